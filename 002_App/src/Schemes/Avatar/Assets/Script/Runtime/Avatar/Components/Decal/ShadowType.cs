@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum ShadowType
+{
+    None,
+    Plane,
+    Dynamic,
+}

@@ -1,0 +1,6 @@
+namespace Game.Common
+{
+    public class GameString
+    {
+    }
+}
