@@ -1,0 +1,7 @@
+public enum QualityLevelType
+{
+    Low = 0,
+    Medium = 1,
+    High = 2,
+    Extreme = 3,
+}
