@@ -32,7 +32,7 @@ static class Program
         Application.persistentDataPath = data + "/Persistent";
         Application.platform = RuntimePlatform.WindowsPlayer;
 
-        new GameObject("game_main");
+        new GameObject("game_main").AddComponent<Startup>();
         int ran = EngineHost.Run(frames);
         Console.WriteLine("Player: " + ran + " frames" + (EngineHost.QuitRequested ? ", quit" : ", frame cap reached"));
         return 0;

@@ -10,6 +10,7 @@ public class LibCore
 {
     public const string LUA_SCRIPT_PATH    = "LKFile/Script";
     public const string LUA_DEFINE_PATH    = "LKFile/Define";
+    public const int LUA_REGISTRYINDEX = LuaDef.LUA_REGISTRYINDEX;
 
     #region external
     const string LibCoreDLL = "libCore";
@@ -169,7 +170,7 @@ public class LibCore
         return ret;
     }
 
-    static void AutoDoFile()
+    public static void AutoDoFile()
     {
         try
         {

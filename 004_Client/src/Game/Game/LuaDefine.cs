@@ -1,0 +1,4 @@
+public static class LuaDefine
+{
+    public const int LUA_REGISTRYINDEX = UniLua.LuaDef.LUA_REGISTRYINDEX;
+}

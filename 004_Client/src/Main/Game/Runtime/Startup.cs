@@ -1,0 +1,79 @@
+using UnityEngine;
+using UniLua;
+
+// The boot class on the start scene's `game_main` object: brings Lua up, hands the managers to Lua,
+// runs the entry script and drives what the code expects to be driven each frame.
+public class Startup : MonoBehaviour
+{
+    public static string ms_SceneStartup = "startup";
+    public static string ms_EntryScript = "main.lua";
+    public static int DefaultScreenWidth;
+    public static int DefaultScreenHeight;
+    public static int LastScreenWidth;
+    public static int LastScreenHeight;
+    public static bool IsOpenCrasheye;
+
+    private bool m_FpsActive;
+    private float m_Fps;
+
+    void Awake()
+    {
+        DefaultScreenWidth = Screen.width;
+        DefaultScreenHeight = Screen.height;
+    }
+
+    void Start()
+    {
+        StartGame();
+    }
+
+    void StartGame()
+    {
+        if (!LibCore.Init())
+        {
+            Debug.LogError("Startup: LibCore.Init failed");
+            return;
+        }
+        RegisterManagers();
+        LuaContex contex = LibCore.GetLuaContex();
+        contex.DoFile(contex.RootPath + contex.ScriptPath + ms_EntryScript);
+        LibCore.AutoDoFile();
+    }
+
+    static void RegisterManagers()
+    {
+    }
+
+    void Update()
+    {
+        m_Fps = Time.deltaTime > 0 ? 1f / Time.deltaTime : 0;
+    }
+
+    void SetLuaProfiler(bool active)
+    {
+        LuaProfiler profiler = GetComponent<LuaProfiler>();
+        if (profiler == null)
+        {
+            profiler = gameObject.AddComponent<LuaProfiler>();
+        }
+        profiler.enabled = active;
+    }
+
+    void SetFpsActive(bool active)
+    {
+        m_FpsActive = active;
+    }
+
+    void OnGUI()
+    {
+        if (m_FpsActive)
+        {
+            GUI.Label(new Rect(0, 0, 120, 20), string.Format("fps {0:0.0}", m_Fps));
+        }
+    }
+
+    void OnQuitGame(string msg)
+    {
+        Application.Quit();
+    }
+}
