@@ -89,7 +89,7 @@ public class AnimationLine
 
         for (int i = 1; i < m_LinePoints.Length; i++)
         {
-            if (newT > m_LinePoints[0].m_Time
+            if (newT >= m_LinePoints[0].m_Time
                 && newT < m_LinePoints[i].m_Time)
             {
                 return m_LinePoints[i - 1].m_Value
