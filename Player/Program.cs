@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
     static int Main(string[] args)
     {
@@ -26,19 +26,15 @@ static class Program
             if (fresh && Directory.Exists(Path.Combine(repo, ".run"))) Directory.Delete(Path.Combine(repo, ".run"), true);
             if (!Directory.Exists(data)) CopyDir(Path.Combine(repo, "Data"), data);
         }
-        data = Path.GetFullPath(data);
-        Application.dataPath = data;
-        Application.streamingAssetsPath = data + "/StreamingAssets";
-        Application.persistentDataPath = data + "/Persistent";
-        Application.platform = RuntimePlatform.WindowsPlayer;
-
-        new GameObject("game_main").AddComponent<Startup>();
+        StartScene.UsePaths(Path.GetFullPath(data));
+        StartScene.Build();
         int ran = EngineHost.Run(frames);
         Console.WriteLine("Player: " + ran + " frames" + (EngineHost.QuitRequested ? ", quit" : ", frame cap reached"));
+        EngineHost.Reset();
         return 0;
     }
 
-    static string FindRepo()
+    public static string FindRepo()
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
         while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln"))) dir = dir.Parent;
@@ -46,7 +42,7 @@ static class Program
         return dir.FullName;
     }
 
-    static void CopyDir(string from, string to)
+    public static void CopyDir(string from, string to)
     {
         Directory.CreateDirectory(to);
         foreach (var f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));

@@ -45,38 +45,9 @@ public class LuaTestCounter : LuaSingleton<LuaTestCounter>
 
 public class LuaTests
 {
-    static readonly object ms_InitLock = new object();
+    static ILuaState Lua { get { return GameStart.Lua; } }
 
-    // LibCore is one per process: the first test to get here starts it
-    static ILuaState Lua
-    {
-        get
-        {
-            lock (ms_InitLock)
-            {
-                if (!LibCore.Inited)
-                {
-                    string dir = Path.Combine(Path.GetTempPath(), "LuaTests" + Environment.ProcessId);
-                    Application.dataPath = dir;
-                    Application.persistentDataPath = dir + "/Persistent";
-                    Assert.True(LibCore.Init());
-                }
-            }
-            return LibCore.GetLuaContex().Lua;
-        }
-    }
-
-    static void Do(string chunk)
-    {
-        ILuaState lua = Lua;
-        int top = lua.GetTop();
-        if (lua.L_DoString(chunk) != ThreadStatus.LUA_OK)
-        {
-            string error = lua.ToString(-1);
-            lua.SetTop(top);
-            Assert.Fail(error);
-        }
-    }
+    static void Do(string chunk) { GameStart.Do(chunk); }
 
     static string Global(string name)
     {

@@ -42,6 +42,7 @@ public class Startup : MonoBehaviour
 
     static void RegisterManagers()
     {
+        LuaUtil.RegisterManager("LuaPlayerPrefs", LuaSingleton<LuaPlayerPrefs>.Instance);
     }
 
     void Update()

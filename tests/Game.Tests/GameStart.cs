@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using UniLua;
+using UnityEngine;
+using Xunit;
+
+// Starts the program once per test process as the Player does: a working copy of Data/, the start scene, frames.
+public static class GameStart
+{
+    static readonly object ms_Lock = new object();
+    public static string DataDir { get; private set; }
+
+    public static ILuaState Lua
+    {
+        get
+        {
+            lock (ms_Lock)
+            {
+                if (DataDir == null)
+                {
+                    DataDir = Path.Combine(Path.GetTempPath(), "GameTests" + Environment.ProcessId, "Data");
+                    if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+                    Program.CopyDir(Path.Combine(Program.FindRepo(), "Data"), DataDir);
+                    StartScene.UsePaths(DataDir);
+                    StartScene.Build();
+                    for (int i = 0; i < 600 && !LibCore.Inited; i++) EngineHost.Step();
+                    Assert.True(LibCore.Inited);
+                }
+            }
+            return LibCore.GetLuaContex().Lua;
+        }
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++) EngineHost.Step();
+    }
+
+    // runs a Lua chunk; a Lua error fails the test
+    public static void Do(string chunk)
+    {
+        ILuaState lua = Lua;
+        int top = lua.GetTop();
+        if (lua.L_DoString(chunk) != ThreadStatus.LUA_OK)
+        {
+            string error = lua.ToString(-1);
+            lua.SetTop(top);
+            Assert.Fail(error);
+        }
+    }
+
+    // the value of a Lua expression as a string
+    public static string Eval(string expr)
+    {
+        ILuaState lua = Lua;
+        Do("__eval = tostring(" + expr + ")");
+        lua.GetGlobal("__eval");
+        string s = lua.ToString(-1);
+        lua.Pop(1);
+        return s;
+    }
+}
