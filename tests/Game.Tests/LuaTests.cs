@@ -48,7 +48,7 @@ public class LuaTests
     static readonly object ms_InitLock = new object();
 
     // LibCore is one per process: the first test to get here starts it
-    static ILuaState Lua
+    internal static ILuaState Lua
     {
         get
         {
@@ -66,7 +66,7 @@ public class LuaTests
         }
     }
 
-    static void Do(string chunk)
+    internal static void Do(string chunk)
     {
         ILuaState lua = Lua;
         int top = lua.GetTop();
@@ -78,7 +78,7 @@ public class LuaTests
         }
     }
 
-    static string Global(string name)
+    internal static string Global(string name)
     {
         Lua.GetGlobal(name);
         string value = Lua.ToString(-1);

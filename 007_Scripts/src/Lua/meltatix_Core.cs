@@ -189,7 +189,7 @@ public class LibCore
                     if (GetLuaContex().Lua.Type(-1) != LuaType.LUA_TTABLE)
                     {
                         Debug.Log(string.Format("Can't find table [{0}]", tableName));
-                        GetLuaContex().Lua.Pop(2);
+                        GetLuaContex().Lua.Pop(1);
                         continue;
                     }
 

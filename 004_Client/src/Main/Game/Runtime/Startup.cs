@@ -20,6 +20,7 @@ public class Startup : MonoBehaviour
     {
         DefaultScreenWidth = Screen.width;
         DefaultScreenHeight = Screen.height;
+        gameObject.AddComponent<SdkReceive>();
     }
 
     void Start()
@@ -42,6 +43,8 @@ public class Startup : MonoBehaviour
 
     static void RegisterManagers()
     {
+        LuaUtil.RegisterManager("LuaSdkManager", LuaSingleton<LuaSdkManager>.Instance);
+        LuaUtil.RegisterManager("LuaUserIconManager", LuaSingleton<LuaUserIconManager>.Instance);
     }
 
     void Update()
