@@ -681,7 +681,7 @@ namespace Engine.Resource
 
         IEnumerator LoadLevelAsync(ResHandle handle, LoadSceneMode mode, System.Action callback)
         {
-            AsyncOperation async = SceneManager.LoadSceneAsync(handle.Name, mode);
+            AsyncOperation async = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(handle.Name, mode);
             yield return async;
             if (callback != null)
             {

@@ -510,7 +510,7 @@ namespace Engine.Resource
         public EABUnloadType GetABUnloadType(ResHandle handle)
         {
             ResPathConfig config = GetPathConfig(handle.TypeID);            
-            return config.ABUnloadType;
+            return config != null ? config.ABUnloadType : EABUnloadType.Hold;
         }
 
         public void ClearCache(string url)

@@ -945,7 +945,7 @@ namespace Engine.Resource
                             int assetBundleCount = 0;
                             for (assetBundleCount = 0; assetBundleCount < m_LoadingABs.Count; assetBundleCount++)
                             {
-                                if (abName == m_LoadingABs[assetBundleCount].ABName)
+                                if (allDeps[i] == m_LoadingABs[assetBundleCount].ABName)
                                 {
                                     loadInfo = m_LoadingABs[assetBundleCount];
                                     break;
@@ -1308,7 +1308,9 @@ namespace Engine.Resource
             if (m_AllAssetPath.TryGetValue(handle.TypeID, out resIdInfoMap))
             {
                 AssetPathInfo pathInfo = null;
-                if (resIdInfoMap != null && resIdInfoMap.TryGetValue(handle.Name.GetHashCode(), out pathInfo))
+                string resName = handle.Name;
+                int idxOfExt = resName.LastIndexOf('.');
+                if (resIdInfoMap != null && resIdInfoMap.TryGetValue((idxOfExt >= 0 ? resName.Substring(0, idxOfExt) : resName).GetHashCode(), out pathInfo))
                 {
                     if (pathInfo != null)
                     {
@@ -1426,6 +1428,7 @@ namespace Engine.Resource
                             else if (async.asset == null)
                             {
                                 UnityEngine.Debug.LogError("async.asset == null");
+                                req.Callback(req.Handle, null);
                             }
                             else
                             {

@@ -455,8 +455,6 @@ namespace Engine.Resource
                         m_WaitingTexs.RemoveAt(i);
                         loadFile.Loaded(loadedTex);
 
-                        ++i;
-
                         if (LKFileLoader.LoadCountPerFrame > 0 && loaded > LKFileLoader.LoadCountPerFrame)
                         {
                             break;

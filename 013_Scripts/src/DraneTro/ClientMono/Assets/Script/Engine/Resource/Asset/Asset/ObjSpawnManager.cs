@@ -590,7 +590,7 @@ namespace Engine.Resource
             for (int i = m_Loading.Size - 1; i >= 0; --i)
             {
                 var li = m_Loading[i];
-                if (li == null || li.m_Handle == null)
+                if (li == null || li.m_Handle == null || li.m_Callback == null)
                 {
                     m_Loading.RemoveAt(i);
                 }

@@ -33,6 +33,12 @@ namespace Engine.Resource
         GameFont=2025,
         CoreRes=2026,    //CoreScene的资源集合
         URLTex=2027,
+        GameUI = 2028, ResTypeScript = 2029,
+        EResType_Resources = EquipObj, EResGameObject = EquipObj, Ani = EquipAnim, Material = GameMaterial, EResBundle_Material = GameMaterial,
+        Effect = SkillEffect, EffectPrefab = SkillEffect, PFX = SkillEffect, EResType_GameObjectEffect = SkillEffect, EResType_AudioClip = Sound,
+        UIResource = UI, ERT_SYSTEM_CALTENO = UI, ResGUI = UI, UITexture = UITex, Texture = UITex, TTexture = UITex, TMaterial = UIMat,
+        ERT_SYSTEM_ATLAS = UIAltas, TUITexAtlasPrefab = UIAltas, TUITexAtlasTexture = UIAtlasTex, TOS = ToS, Others = SceneData, ECamera = CameraClip,
+        Text = SkillInfo, Erestype_PostEffectTexture = PostTexture, ResommonShader = GameShader, ResTypeSkillIcon = URLTex, TFile = URLTex,
     };
 
     public enum EABUnloadType
