@@ -7,74 +7,44 @@ using Xunit;
 
 public class ResourceTests
 {
-    static readonly object ms_InitLock = new object();
     static bool ms_Packed;
 
-    // LibCore as LuaTests starts it (same temp data dir), plus the shipped Data/StreamingAssets/LKUpdate/<pack>/
-    // files packed into <client dir>/LKFile/<pack>/ the way the install step does it (InsertData + Flush)
+    // the started program (GameStart) with the shipped LKUpdate/<pack>/ files of its data copy packed into
+    // LKFile/<pack>/ as the install step does it (InsertData + Flush); nothing to do once the start has done it
     static ILuaState Lua
     {
         get
         {
-            lock (ms_InitLock)
+            ILuaState lua = GameStart.Lua;
+            if (!ms_Packed)
             {
-                if (!LibCore.Inited)
+                ms_Packed = true;
+                string from = PluginTool.Instance.GetClientDir("LKUpdate");
+                LKFileSystemMgr.Init(false);
+                foreach (string pack in new[] { "Unpack", "AB" })
                 {
-                    string dir = Path.Combine(Path.GetTempPath(), "LuaTests" + Environment.ProcessId);
-                    Application.dataPath = dir;
-                    Application.persistentDataPath = dir + "/Persistent";
-                    Assert.True(LibCore.Init());
-                }
-                if (!ms_Packed)
-                {
-                    string from = Path.Combine(RepoDir, "Data", "StreamingAssets", "LKUpdate");
-                    LKFileSystemMgr.Init(false);
-                    foreach (string pack in new[] { "Unpack", "AB" })
-                    {
-                        string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
-                        string root = Path.Combine(from, pack);
-                        foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-                        {
-                            string key = Path.GetRelativePath(root, f).Replace('\\', '/');
-                            Assert.True(LKFileSystemMgr.InsertData(lk, key, File.ReadAllBytes(f)));
-                        }
-                        Assert.True(LKFileSystemMgr.Flush(lk));
-                    }
-                    ms_Packed = true;
+                    string root = Path.Combine(from, pack);
+                    if (!Directory.Exists(root)) continue;
+                    string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
+                    foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+                        Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(root, f).Replace('\\', '/'), File.ReadAllBytes(f)));
+                    Assert.True(LKFileSystemMgr.Flush(lk));
                 }
             }
-            return LibCore.GetLuaContex().Lua;
-        }
-    }
-
-    static string RepoDir
-    {
-        get
-        {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "Game.csproj"))) dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-            return dir;
+            return lua;
         }
     }
 
     static void Do(string chunk)
     {
         ILuaState lua = Lua;
-        if (lua.L_DoString(chunk) != ThreadStatus.LUA_OK)
-        {
-            string error = lua.ToString(-1);
-            lua.Pop(1);
-            Assert.Fail(error);
-        }
+        GameStart.Do(chunk);
     }
 
     static bool LuaTrue(string expr)
     {
-        Do("__r = " + expr);
-        Lua.GetGlobal("__r");
-        bool r = Lua.ToBoolean(-1);
-        Lua.Pop(1);
-        return r;
+        ILuaState lua = Lua;
+        return GameStart.Eval(expr) == "true";
     }
 
     // frames until done; the sleep lets file reads that run in the background (WWW) finish
@@ -106,7 +76,6 @@ public class ResourceTests
     [Fact]
     public void LuaSpawnsPooledPrefabAndReusesItAfterDestory()
     {
-        LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
         Do("box = nil; LuaNormalSpawnManager:CreateWithCallback('test_box', 2001, function(name, obj) boxName = name; box = obj end)");
         Assert.True(RunUntil(() => LuaTrue("box ~= nil")));
 
@@ -132,7 +101,6 @@ public class ResourceTests
     [Fact]
     public void UnknownPrefabReportsNilAndTheNextLoadStillCompletes()
     {
-        LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
         Do("ghost = 1; ghostName = nil; LuaNormalSpawnManager:CreateWithCallback('no_such_box', 2001, function(name, obj) ghostName = name; ghost = obj end)");
         Do("other = nil; LuaNormalSpawnManager:CreateWithCallback('test_box', 2001, function(name, obj) other = obj end)");
         Assert.True(RunUntil(() => LuaTrue("ghostName ~= nil and other ~= nil")));
@@ -207,6 +175,7 @@ public class ResourceTests
     public void AssetNamedWithExtensionIsFound()
     {
         AudioClip clip = null;
+        ResourceManager res = Res;
         AssetSpawnManager.Instance.SpawnAsset(H("ui_click.ogg", EResType.Sound), (h, o) => clip = (AudioClip)o);
         Assert.True(RunUntil(() => clip != null));
         Assert.Equal(0.5f, clip.length);
@@ -226,7 +195,7 @@ public class ResourceTests
     [Fact]
     public void UrlTextureIsCachedAndClearCacheRemovesIt()
     {
-        string url = "file://" + Path.Combine(RepoDir, "Data/StreamingAssets/LKUpdate/Unpack/UITex/ui_frame.png");
+        string url = "file://" + Path.Combine(Program.FindRepo(), "Data/StreamingAssets/LKUpdate/Unpack/UITex/ui_frame.png");
         Texture2D tex = null;
         Res.Load(H(url, EResType.URLTex), (h, o) => tex = (Texture2D)o);
         Assert.True(RunUntil(() => tex != null));
