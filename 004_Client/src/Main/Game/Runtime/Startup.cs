@@ -46,6 +46,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaPlayerPrefs", LuaSingleton<LuaPlayerPrefs>.Instance);
         LuaUtil.RegisterManager("LuaSdkManager", LuaSingleton<LuaSdkManager>.Instance);
         LuaUtil.RegisterManager("LuaUserIconManager", LuaSingleton<LuaUserIconManager>.Instance);
+        LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
     }
 
     void Update()
