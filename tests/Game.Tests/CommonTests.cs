@@ -55,3 +55,20 @@ public class CommonTests
         TimeControl.BaseScale = 1;
     }
 }
+
+public class GameHelperTests
+{
+    [Fact]
+    public void CampsAndJointsFollowTheGameRules()
+    {
+        Assert.True(Game.Common.GameHelper.IsEnemy(Game.Common.ECamps.BLUE, Game.Common.ECamps.CAMP_RED_SIDE));
+        Assert.False(Game.Common.GameHelper.IsEnemy(Game.Common.ECamps.eBlue, Game.Common.ECamps.Blue));
+        Assert.Equal(Game.Common.ECamps.Blue, Game.Common.GameHelper.GetOtherComp(Game.Common.ECamps.RED));
+        Assert.Equal("red_root", Game.Common.GameHelper.GetCampRootName(Game.Common.ECamps.eRed));
+        Assert.Equal("", Game.Common.GameHelper.GetCampRootName(Game.Common.ECamps.ECT_NONE));
+        Assert.Equal(new[] { 3, 1, 2 }, Game.Common.GameHelper.ToInt("3,1,2"));
+        Assert.Equal(Game.Common.GameConfig.HitBoneName, Game.Common.GameHelper.ChangeToAvatarJoint(Game.Common.GameConfig.AvatarHitName));
+        Assert.True(Game.Common.GameHelper.IsBattleJoint(Game.Common.GameConfig.BattleJoints[0]));
+        Assert.False(Game.Common.GameHelper.IsBattleJoint("Bip01"));
+    }
+}
