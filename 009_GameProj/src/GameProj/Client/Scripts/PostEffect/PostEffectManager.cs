@@ -93,7 +93,7 @@ namespace Engine.PostEffect
                         {
                             if (glow != null)
                             {
-                                DestroyImmediate(glow);
+                                Object.DestroyImmediate(glow);
                             }
                         }
                         
@@ -116,7 +116,7 @@ namespace Engine.PostEffect
                         {
                             if (amplify != null)
                             {
-                                DestroyImmediate(amplify);
+                                Object.DestroyImmediate(amplify);
                             }
                         }
                     }
@@ -137,7 +137,7 @@ namespace Engine.PostEffect
                         {
                             if (motionBlur != null)
                             {
-                                DestroyImmediate(motionBlur);
+                                Object.DestroyImmediate(motionBlur);
                             }
                         }
                             
@@ -159,7 +159,7 @@ namespace Engine.PostEffect
                         {
                             if (screenBlend != null)
                             {
-                                DestroyImmediate(screenBlend);
+                                Object.DestroyImmediate(screenBlend);
                             }
                         }
                     }
