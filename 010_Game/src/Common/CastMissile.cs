@@ -102,7 +102,7 @@ namespace Game.Skill
             else
                 Game.Common.GameLog.LogWarning("CastMissile:Preload ms_PreloadEffectCallback is null");
         }
-        public override bool StartEvent(Game.Common.GameSkill skill)
+        public override bool StartEvent(Game.Skill.GameSkill skill)
         {
             if (SkillCallbacks.ms_CastMissileCallback != null)
             {

@@ -92,7 +92,7 @@ namespace Game.Skill
                 Game.Common.GameLog.LogWarning("EffectPlay:Preload ms_PreloadEffectCallback is null");
         }
 
-        public override bool StartEvent(Game.Common.GameSkill skill)
+        public override bool StartEvent(Game.Skill.GameSkill skill)
         {
             base.StartEvent(skill);
             string name = m_EffectName;

@@ -52,7 +52,7 @@ namespace Game.Skill
         {
             return LifeTime;
         }
-        public override bool StartEvent(Game.Common.GameSkill skill)
+        public override bool StartEvent(Game.Skill.GameSkill skill)
         {
             if (SkillCallbacks.ms_CharacterMove == null)
             {

@@ -63,7 +63,7 @@ namespace Game.Skill
                 Game.Common.GameLog.LogWarning("CastMissile:Preload ms_PreloadAudioCallback is null");
         }
 
-        public override bool StartEvent(Game.Common.GameSkill skill)
+        public override bool StartEvent(Game.Skill.GameSkill skill)
         {
             base.StartEvent(skill);
             caster = skill.Caster;

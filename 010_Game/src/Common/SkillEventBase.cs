@@ -28,7 +28,7 @@ namespace Game.Skill
         public Hashtable m_Params;
         protected EventState m_State;
         protected float m_EventTime;
-        protected Game.Common.GameSkill m_Skill;
+        protected Game.Skill.GameSkill m_Skill;
         protected bool m_Enbale = true;
 
         public static float ms_EndlessLifeTime = -1.0f;

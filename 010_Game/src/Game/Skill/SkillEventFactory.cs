@@ -54,7 +54,8 @@ namespace Game.Skill
         public static SkillEventBase GetEventReader(string name)
         {
             SkillEventBase evt = GetInstance().GetEvent(name);
-            evt.InitAsMaker();
+            if (evt != null)
+                evt.InitAsMaker();
             return evt;
         }
 

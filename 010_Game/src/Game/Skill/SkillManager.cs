@@ -46,7 +46,8 @@ namespace Game.Skill
             m_UsingSkills.Release();
             m_UsingSkills = null;
 
-            m_UnusedSkills.Release();
+            if (m_UnusedSkills != null)
+                m_UnusedSkills.Release();
             m_UnusedSkills = null;
         }
 

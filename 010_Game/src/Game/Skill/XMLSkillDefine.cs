@@ -38,12 +38,4 @@ namespace Game.Skill
     }
 
     #endregion
-
-    public enum ECloseUpType
-    {
-        ForceOpen,
-        ForceClose,
-        Chance,
-        CustomChance,
-    }
 }

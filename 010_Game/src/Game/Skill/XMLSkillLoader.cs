@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Engine.Common;
 using Game.Common;
 using UnityEngine;
@@ -32,14 +33,21 @@ namespace Game.Skill
 
         public static void SkillSerialize(string skillText, ref SkillInfo info)
         {
-            System.Security.SecurityElement reader = XmlParser.LoadXml(skillText);
-
-            if (reader.Tag == "Skill")
+            try
             {
-                info.m_CloseUpChance = int.Parse(reader.Attribute(SkillInfo.ms_CloseUpChance));
-                info.m_FFTime = float.Parse(reader.Attribute(SkillInfo.ms_FFTime));
+                System.Security.SecurityElement reader = XmlParser.LoadXml(skillText);
 
-                LoadBase(reader, ref info);
+                if (reader.Tag == "Skill")
+                {
+                    info.m_CloseUpChance = int.Parse(reader.Attribute(SkillInfo.ms_CloseUpChance));
+                    info.m_FFTime = float.Parse(reader.Attribute(SkillInfo.ms_FFTime), CultureInfo.InvariantCulture);
+
+                    LoadBase(reader, ref info);
+                }
+            }
+            catch (Exception e)
+            {
+                GameLog.LogError("XmlSkillLoader::SkillSerialize faild " + info.ID + " " + e);
             }
         }
 
@@ -83,6 +91,7 @@ namespace Game.Skill
 
             if (newEvent == null)
             {
+                GameLog.LogError("XmlSkillLoader::LoadEvent unknown event " + subTag);
                 return;
             }
 
@@ -94,7 +103,10 @@ namespace Game.Skill
                 newEvent.Enable = ReadAttrBool(reader.Attribute(SkillEventBase.ms_Enable));
             if (reader.Attribute(SkillEventBase.ms_LifeTime) != null)
                 newEvent.LifeTime = ReadAttrFloat(reader.Attribute(SkillEventBase.ms_LifeTime));
+            if (reader.Attribute(SkillEventBase.ms_QualityLevel) != null)
+                newEvent.QualityLevel = ReadAttrInt(reader.Attribute(SkillEventBase.ms_QualityLevel));
 
+            if (reader.Attributes != null)
             foreach (System.Collections.DictionaryEntry diction in reader.Attributes)
             {
                 string diction_key = diction.Key.ToString();
@@ -231,7 +243,7 @@ namespace Game.Skill
         private static float ReadAttrFloat(string reader)
         {
             float result = 0;
-            float.TryParse(reader, out result);
+            float.TryParse(reader, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
             return result;
         }
 
@@ -265,9 +277,9 @@ namespace Game.Skill
         {
             Vector3 vec = Vector3.zero;
 
-            float.TryParse(reader.Attribute("x"), out vec.x);
-            float.TryParse(reader.Attribute("y"), out vec.y);
-            float.TryParse(reader.Attribute("z"), out vec.z);
+            float.TryParse(reader.Attribute("x"), NumberStyles.Float, CultureInfo.InvariantCulture, out vec.x);
+            float.TryParse(reader.Attribute("y"), NumberStyles.Float, CultureInfo.InvariantCulture, out vec.y);
+            float.TryParse(reader.Attribute("z"), NumberStyles.Float, CultureInfo.InvariantCulture, out vec.z);
 
             return vec;
         }
