@@ -47,19 +47,12 @@ namespace Game.Common
     {
     }
 
-    // sub-state values are state * 1000 + n (EquipAnimation.GetSubStates)
     public enum EAnimationState
     {
         Invalid = -1,
-        Idle = 0,
-        Skill = 1,
-        Casting = 2,
-        Hurt = 3,
-        Death = 5,
-        SwimIdle = 6,
-        Swim = 7,
     }
 
+    // a sub-state's value is its state * 1000 + n (EquipAnimation.GetSubStates)
     public enum EAnimationSubState
     {
         Idle1 = 1,
