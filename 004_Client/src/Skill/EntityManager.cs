@@ -1609,7 +1609,7 @@ public class EntityManager : LuaSingleton<EntityManager>
     /// </summary>
     private void PlayAudio(int casterID, string name, bool loop, float duration)
     {
-        AudioManager.Instance.PlaySound(name, loop, duration);
+        AudioManager.Instance.PlaySound(name, loop, duration, -1);
     }
 
     private void StopAudio(int casterID, string name)
