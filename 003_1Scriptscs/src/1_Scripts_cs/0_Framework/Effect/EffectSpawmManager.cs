@@ -267,7 +267,7 @@ namespace Engine.Effect {
                         trans.localPosition = Vector3.zero;
                         trans.localScale = Vector3.one;
                         trans.localRotation = Quaternion.identity;
-                        Util.SetLayer(go, eft.m_GameEffect.Trans.gameObject.layer);
+                        global::Util.SetLayer(go, eft.m_GameEffect.Trans.gameObject.layer);
                         eft.m_GameEffect.Initialize(go);
                         if (eft.m_GameEffect.IsEffectActive()) {
                             eft.m_GameEffect.Play();

@@ -48,6 +48,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaUserIconManager", LuaSingleton<LuaUserIconManager>.Instance);
         LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
         LuaUtil.RegisterManager("LuaAudioManager", LuaSingleton<LuaAudioManager>.Instance);
+        LuaUtil.RegisterManager("LuaEffectManager", LuaSingleton<LuaEffectManager>.Instance);
     }
 
     void Update()
