@@ -97,7 +97,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (string.IsNullOrEmpty(name))
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_PlayEffect(), name is null or empty!");
-            return -1;
+            _Lua.PushNil(); return 1;
         }
 
         GameObject go = SingletonMonoBehaviour<Engine.Effect.EffectManager>.Instance.PlayEffect(name);
@@ -185,7 +185,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (luaObj == null)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Fix(), LuaObject is null!");
-            return -1;
+            return 0;
         }
 
         float radianX = (float)_Lua.ToNumber(3);
@@ -225,7 +225,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (luaObjSource == null || luaObjTarget == null)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Attach(), LuaObject is null!");
-            return -1;
+            return 0;
         }
 
         float duration = (float)_Lua.ToNumber(4);
@@ -233,7 +233,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (_Lua.Type(5) != LuaType.LUA_TFUNCTION)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Attach(), call back is not function!");
-            return -1;
+            return 0;
         }
 
         int callback = LuaBase.Bind(5);
@@ -262,7 +262,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (luaObj == null)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Move(), LuaObject is null!");
-            return -1;
+            return 0;
         }
 
         float x, y, z;
@@ -282,7 +282,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (_Lua.Type(11) != LuaType.LUA_TFUNCTION)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Move(), call back is not function!");
-            return -1;
+            return 0;
         }
 
         int callback = LuaBase.Bind(11);
@@ -310,7 +310,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (luaObj == null)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Accelerate(), LuaObject is null!");
-            return -1;
+            return 0;
         }
 
         float x, y, z;
@@ -334,7 +334,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (_Lua.Type(13) != LuaType.LUA_TFUNCTION)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Accelerate(), call back is not function!");
-            return -1;
+            return 0;
         }
 
         int callback = LuaBase.Bind(13);
@@ -363,7 +363,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (luaObjSource == null || luaObjTarget == null)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Follow(), LuaObject is null!");
-            return -1;
+            return 0;
         }
 
         float offsetX, offsetY, offsetZ;
@@ -377,7 +377,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         if (_Lua.Type(8) != LuaType.LUA_TFUNCTION)
         {
             UnityEngine.Debug.Log("@ EffectManager.Lua_Follow(), call back is not function!");
-            return -1;
+            return 0;
         }
 
         int callback = LuaBase.Bind(8);
