@@ -1,8 +1,16 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // What the start scene holds and where the game's files are: the host's part, shared by the Player and the tests.
 public static class StartScene
 {
+    // the start scene is built again whenever it is loaded (Restart does)
+    static StartScene()
+    {
+        SceneManager.buildScenes.Add(Startup.ms_SceneStartup);
+        SceneManager.sceneLoaded += delegate (Scene scene, LoadSceneMode mode) { if (scene.name == Startup.ms_SceneStartup) Build(); };
+    }
+
     public static void UsePaths(string data)
     {
         Application.dataPath = data;
@@ -11,8 +19,24 @@ public static class StartScene
         Application.platform = RuntimePlatform.WindowsPlayer;
     }
 
+    // game_main with the boot class; its NGUI root holds the loading screen (background, status line, version, title)
     public static void Build()
     {
-        new GameObject("game_main").AddComponent<Startup>();
+        GameObject main = new GameObject("game_main");
+        GameObject ui = Child(main, "ui_root");
+        ui.AddComponent<UIRoot>();
+        GameObject loading = Child(ui, "start_loading");
+        Child(loading, "bg").AddComponent<UITexture>();
+        Child(Child(loading, "anchor_b"), "txt").AddComponent<UILabel>();
+        Child(Child(loading, "anchor_t_l"), "vers").AddComponent<UILabel>();
+        Child(loading, "title");
+        main.AddComponent<Startup>();
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
     }
 }

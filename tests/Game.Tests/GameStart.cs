@@ -4,7 +4,8 @@ using UniLua;
 using UnityEngine;
 using Xunit;
 
-// Starts the program once per test process as the Player does: a working copy of Data/, the start scene, frames.
+// Starts the program once per test process as the Player does: a working copy of Data/, the start scene, frames;
+// the update server stand-in (TestServer) answers its start.
 public static class GameStart
 {
     static readonly object ms_Lock = new object();
@@ -21,10 +22,10 @@ public static class GameStart
                     DataDir = Path.Combine(Path.GetTempPath(), "GameTests" + Environment.ProcessId, "Data");
                     if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
                     Program.CopyDir(Path.Combine(Program.FindRepo(), "Data"), DataDir);
+                    TestServer.Start(DataDir);
                     StartScene.UsePaths(DataDir);
                     StartScene.Build();
-                    for (int i = 0; i < 600 && !LibCore.Inited; i++) EngineHost.Step();
-                    Assert.True(LibCore.Inited);
+                    Assert.True(RunUntil(() => LibCore.Inited));
                 }
             }
             return LibCore.GetLuaContex().Lua;
@@ -34,6 +35,18 @@ public static class GameStart
     public static void Frames(int n)
     {
         for (int i = 0; i < n; i++) EngineHost.Step();
+    }
+
+    // frames until done, within a time limit: downloads and file reads run in the background in real time
+    public static bool RunUntil(Func<bool> done, double seconds = 30)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!done() && DateTime.Now < end)
+        {
+            EngineHost.Step();
+            System.Threading.Thread.Sleep(1);
+        }
+        return done();
     }
 
     // runs a Lua chunk; a Lua error fails the test

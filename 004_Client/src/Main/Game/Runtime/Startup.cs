@@ -1,7 +1,9 @@
 using UnityEngine;
 using UniLua;
+using Game.Common;
 
-// The boot class on the start scene's `game_main` object: brings Lua up, hands the managers to Lua,
+// The boot class on the start scene's `game_main` object: shows the start screen, installs the data on the first
+// start, gets the server info and the update (StartManager), then brings Lua up, hands the managers to Lua,
 // runs the entry script and drives what the code expects to be driven each frame.
 public class Startup : MonoBehaviour
 {
@@ -24,7 +26,45 @@ public class Startup : MonoBehaviour
 
     void Start()
     {
-        StartGame();
+        StartManager.Instance.Init(transform.Find("ui_root").GetComponent<UIRoot>());
+        UIStartmanager.Instance.InitUI();
+        StartManager.Instance.SetShowFinishDelegate(Install);
+        StartManager.Instance.ShowUI(null);
+    }
+
+    void Install()
+    {
+        if (StartManager.Instance.CompareSetupVers())
+        {
+            StartManager.Instance.SetInstallFinishDelegate(OnInstalled);
+            StartManager.Instance.InstallBegin();
+        }
+        else
+        {
+            AcqServerInfo();
+        }
+    }
+
+    // the installed LKUpdate/<pack>/ folders go into the LKFile/<pack>/ packs, as an upgrade's do
+    void OnInstalled()
+    {
+        StartManager.Instance.InstallLoad();
+        StartManager.Instance.InsertLKFiles(PluginTool.Instance.GetClientDir(PluginTool.ms_LKUpdate), PluginTool.Instance.GetClientDir(PluginTool.ms_LKFile));
+        AcqServerInfo();
+    }
+
+    void AcqServerInfo()
+    {
+        StartManager.Instance.SetAcqServerInfoFinishDelegate(Upgrade);
+        StartManager.Instance.AcqServerInfoBegin();
+    }
+
+    // the game config just fetched applies from now on, as game_def.xml does
+    void Upgrade()
+    {
+        GameConfig.Load();
+        StartManager.Instance.SetUpgradeFinishDelegate(StartGame);
+        StartManager.Instance.UpgradeBegin();
     }
 
     void StartGame()
@@ -43,6 +83,7 @@ public class Startup : MonoBehaviour
     static void RegisterManagers()
     {
         LuaUtil.RegisterManager("LuaPlayerPrefs", LuaSingleton<LuaPlayerPrefs>.Instance);
+        LuaUtil.RegisterManager("LuaStartManager", LuaSingleton<LuaStartManager>.Instance);
     }
 
     void Update()

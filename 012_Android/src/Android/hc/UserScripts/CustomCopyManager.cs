@@ -85,6 +85,23 @@ public class CustomCopyManager : SingletonMonoBehaviour<CustomCopyManager>
         srcPath1 = srcPath1.Replace('\\', '/');
         dstPath1 = dstPath1.Replace('\\', '/');
         Debug.LogError("<<<<android copy " +  srcPath1 +", " + dstPath1 + ", "+this.name );
+        if (Application.platform != RuntimePlatform.Android)
+        {
+            // no Java side to copy and call back: the shipped data folder is a plain folder here
+            try
+            {
+                Util.MakeFolder(System.IO.Path.GetDirectoryName(dstPath1));
+                System.IO.File.Copy(PluginTool.Instance.AppContentPath() + srcPath1, dstPath1, true);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("CustomCopyManager:AtomCopy failed, " + e.Message);
+                ToEnd(false);
+                return false;
+            }
+            AndroidCopyEnd(dstPath1);
+            return true;
+        }
         PluginTool.Instance.CopyOnThread(srcPath1, dstPath1, this.name, "AndroidCopyEnd" );
 		return true;
 	}

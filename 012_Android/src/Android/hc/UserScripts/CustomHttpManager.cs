@@ -33,6 +33,7 @@ public class CustomHttpManager : SingletonMonoBehaviour<CustomHttpManager>
 
     private ActivityDelegate m_ActivityCallback = null;
     private ActivityDelegate m_GMQuestionCallback = null;
+    private string m_ActivityResult = null;
 
     private bool m_IsRunning = false;
 
@@ -128,6 +129,8 @@ public class CustomHttpManager : SingletonMonoBehaviour<CustomHttpManager>
 
     private void Update()
     {
+        string activityResult = Interlocked.Exchange(ref m_ActivityResult, null);
+        if (activityResult != null) ReqFinishCallback(activityResult);
         if (m_IsRunning)
         {
             ++m_CurrTick;
@@ -198,7 +201,7 @@ public class CustomHttpManager : SingletonMonoBehaviour<CustomHttpManager>
     public void RequestActivation(string url, string method)
     {
         CustomHttpReq req = new CustomHttpReq(url, method);
-        req.SetDelegate(ReqFinishCallback);
+        req.SetDelegate(delegate(string resultCode) { m_ActivityResult = resultCode; });
 
         Thread thread = new Thread(req.BeginRequest);
         thread.IsBackground = true;

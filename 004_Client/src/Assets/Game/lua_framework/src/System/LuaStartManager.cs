@@ -507,7 +507,7 @@ public class LuaStartManager : LuaSingleton<LuaStartManager>
         string m_strKey = LuaBase._Lua.ToString(2);
         string m_strValue = "";
 
-        GameConfig.TryGetConfig(m_strKey, ref m_strValue);
+        GameConfig.TryGetConfig(m_strKey, out m_strValue);
 
         LuaBase._Lua.PushString(m_strValue);
         return 1;

@@ -328,7 +328,7 @@ public class StartManager : SingletonMonoBehaviour<StartManager>
 						continue;
 					}
 					
-					string[] keyValue = line.Split('=');
+					string[] keyValue = line.Split(new char[] { '=' }, 2);
 					if (keyValue.Length < 2)
 					{
 						GameLog.LogError(String.Format("Parse const_text.txt faile,line:{0}", i));
@@ -2731,13 +2731,14 @@ public class StartManager : SingletonMonoBehaviour<StartManager>
 			{
 				GameLog.LogError("StartManager:AcqAnoucementInfo() xml server info files failed!");
 				DoAcqXmlInfoFinish();
+				return;
 			}
 
 			string tmpPath = GetTmpPath(m_AnoucementFileName);
 			string dstPath = GetDstDir(m_AnoucementFileName);
 			CopyHelper.DirectCopy(tmpPath, dstPath);
 
-			string gameConfigTmpPath = GetTmpPath(m_GameConfigFileName);
+			gameConfigTmpPath = GetTmpPath(m_GameConfigFileName);
 			string gameConfigPath = GetDstDir(m_GameConfigFileName);
 			CopyHelper.DirectCopy(gameConfigTmpPath, gameConfigPath);
 
@@ -3014,7 +3015,7 @@ public class StartManager : SingletonMonoBehaviour<StartManager>
 			{
 				if(strLine.IndexOf(m_urlNameAtFile)>=0)
 				{
-					string[] keyValue = strLine.Split('=');
+					string[] keyValue = strLine.Split(new char[] { '=' }, 2);
 					if (keyValue.Length < 2)
 					{
 						GameLog.LogError(String.Format("Parse m_CommonDefFile failed! At GetCurrentPlatformType()"));
