@@ -49,7 +49,7 @@ public class LuaTests
 
     static void Do(string chunk) { GameStart.Do(chunk); }
 
-    static string Global(string name)
+    internal static string Global(string name)
     {
         Lua.GetGlobal(name);
         string value = Lua.ToString(-1);

@@ -22,6 +22,7 @@ public class Startup : MonoBehaviour
     {
         DefaultScreenWidth = Screen.width;
         DefaultScreenHeight = Screen.height;
+        gameObject.AddComponent<SdkReceive>();
     }
 
     void Start()
@@ -83,6 +84,9 @@ public class Startup : MonoBehaviour
     static void RegisterManagers()
     {
         LuaUtil.RegisterManager("LuaPlayerPrefs", LuaSingleton<LuaPlayerPrefs>.Instance);
+        LuaUtil.RegisterManager("LuaSdkManager", LuaSingleton<LuaSdkManager>.Instance);
+        LuaUtil.RegisterManager("LuaUserIconManager", LuaSingleton<LuaUserIconManager>.Instance);
+        LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
         LuaUtil.RegisterManager("LuaStartManager", LuaSingleton<LuaStartManager>.Instance);
     }
 
