@@ -13,7 +13,7 @@ public class SdkTests
         GameObject old = GameObject.Find("game_main");
         if (old != null) Object.DestroyImmediate(old);
         StartScene.Build();
-        EngineHost.Step();
+        Assert.True(GameStart.RunUntil(() => !PlayerPrefs.HasKey("s2.dofile")));
     }
 
     [Fact]

@@ -44,14 +44,18 @@ public class StartFlowTests
 {
     static string Root { get { return PluginTool.Instance.RootPath; } }
 
-    // starts the program again the game's way (Restart) and runs frames until its start has run a snippet at the end
-    static void StartAgain()
+    static void Restart()
     {
-        File.WriteAllText(Root + "started.lua", "started = { Reload = function(self) self.done = true end }");
-        PlayerPrefs.SetString("s2.dofile", "started.lua");
-        GameStart.Do("started = nil");
         new GameObject("restart").AddComponent(Type.GetType("Restart, Assembly-CSharp"));
-        Assert.True(GameStart.RunUntil(() => GameStart.Eval("started and started.done") == "true"));
+    }
+
+    // starts the program again and runs frames until its start is through: at the end LibCore.AutoDoFile takes
+    // the s2.dofile key
+    static void StartAgain(Action start)
+    {
+        PlayerPrefs.SetString("s2.dofile", ";");
+        start();
+        Assert.True(GameStart.RunUntil(() => !PlayerPrefs.HasKey("s2.dofile")));
     }
 
     static string Text(GameObject root, string path)
@@ -73,7 +77,7 @@ public class StartFlowTests
 
         TestServer.TakeRequests();
         long packSize = new FileInfo(pack).Length;
-        StartAgain();
+        StartAgain(Restart);
 
         string[] asked = TestServer.TakeRequests().Distinct().OrderBy(r => r, StringComparer.Ordinal).ToArray();
         Assert.Equal(new[] { "GET /anoucement.xml", "GET /game_config.txt", "GET /game_def.xml", "GET /server_list.xml",
@@ -91,7 +95,7 @@ public class StartFlowTests
         File.WriteAllText(upVersion, "cur_version=1.0.0.2\nmin_version=1.0.0.0\nversion_list=1.0.0.2-1@1.0.0.1-0.5@1.0.0.0-0\n");
         try
         {
-            new GameObject("restart").AddComponent(Type.GetType("Restart, Assembly-CSharp"));
+            Restart();
             GameObject note = null;
             Assert.True(GameStart.RunUntil(() => (note = GameObject.Find("start_note")) != null));
             Assert.Equal("The update failed: the server could not be reached. Try again?", Text(note, "txt"));
@@ -112,8 +116,7 @@ public class StartFlowTests
             // the test run goes on with a program started anew
             File.WriteAllText(upVersion, served);
             EngineHost.Reset();
-            StartScene.Build();
-            StartAgain();
+            StartAgain(StartScene.Build);
         }
     }
 

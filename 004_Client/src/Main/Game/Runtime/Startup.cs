@@ -29,12 +29,7 @@ public class Startup : MonoBehaviour
     {
         StartManager.Instance.Init(transform.Find("ui_root").GetComponent<UIRoot>());
         UIStartmanager.Instance.InitUI();
-        StartManager.Instance.SetShowFinishDelegate(Install);
         StartManager.Instance.ShowUI(null);
-    }
-
-    void Install()
-    {
         if (StartManager.Instance.CompareSetupVers())
         {
             StartManager.Instance.SetInstallFinishDelegate(OnInstalled);

@@ -330,7 +330,7 @@ public class UIStartmanager : SingletonMonoBehaviour<UIStartmanager> {
             return false;
         }
 
-        if (m_UITex.mainTexture.name == bgKey)
+        if (m_UITex.mainTexture != null && m_UITex.mainTexture.name == bgKey)
         {
             return false;
         }
