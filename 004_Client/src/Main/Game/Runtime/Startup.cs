@@ -82,6 +82,8 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaSdkManager", LuaSingleton<LuaSdkManager>.Instance);
         LuaUtil.RegisterManager("LuaUserIconManager", LuaSingleton<LuaUserIconManager>.Instance);
         LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
+        LuaUtil.RegisterManager("LuaAudioManager", LuaSingleton<LuaAudioManager>.Instance);
+        LuaUtil.RegisterManager("LuaEffectManager", LuaSingleton<LuaEffectManager>.Instance);
         LuaUtil.RegisterManager("LuaStartManager", LuaSingleton<LuaStartManager>.Instance);
     }
 
