@@ -100,7 +100,7 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
-        public static void Quit() => EngineHost.RequestQuit();
+        public static void Quit() { if (QuitWanted()) EngineHost.RequestQuit(); }
     }
 
     public static partial class PlayerPrefs

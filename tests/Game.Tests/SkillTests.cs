@@ -22,6 +22,7 @@ public class SkillTests
         foreach (string pack in new[] { "Unpack", "AB" })
         {
             string root = Path.Combine(from, pack);
+            if (!Directory.Exists(root)) continue;
             string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
             foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
                 Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(root, f).Replace('\\', '/'), File.ReadAllBytes(f)));

@@ -44,18 +44,18 @@ public class StartFlowTests
 {
     static string Root { get { return PluginTool.Instance.RootPath; } }
 
-    static void Restart()
-    {
-        new GameObject("restart").AddComponent(Type.GetType("Restart, Assembly-CSharp"));
-    }
-
-    // starts the program again and runs frames until its start is through: at the end LibCore.AutoDoFile takes
-    // the s2.dofile key
-    static void StartAgain(Action start)
+    // the boot class starts anew on a new start scene; the start is through when LibCore.AutoDoFile, at its end, has
+    // taken the s2.dofile key
+    static void StartAgain()
     {
         PlayerPrefs.SetString("s2.dofile", ";");
-        start();
-        Assert.True(GameStart.RunUntil(() => !PlayerPrefs.HasKey("s2.dofile")));
+        UnityEngine.Object.DestroyImmediate(GameObject.Find("game_main"));
+        StartScene.Build();
+    }
+
+    static bool Started()
+    {
+        return !PlayerPrefs.HasKey("s2.dofile");
     }
 
     static string Text(GameObject root, string path)
@@ -77,7 +77,8 @@ public class StartFlowTests
 
         TestServer.TakeRequests();
         long packSize = new FileInfo(pack).Length;
-        StartAgain(Restart);
+        StartAgain();
+        Assert.True(GameStart.RunUntil(Started));
 
         string[] asked = TestServer.TakeRequests().Distinct().OrderBy(r => r, StringComparer.Ordinal).ToArray();
         Assert.Equal(new[] { "GET /anoucement.xml", "GET /game_config.txt", "GET /game_def.xml", "GET /server_list.xml",
@@ -93,10 +94,12 @@ public class StartFlowTests
         string upVersion = Path.Combine(TestServer.Folder, "win/up_version.txt");
         string served = File.ReadAllText(upVersion);
         File.WriteAllText(upVersion, "cur_version=1.0.0.2\nmin_version=1.0.0.0\nversion_list=1.0.0.2-1@1.0.0.1-0.5@1.0.0.0-0\n");
+        bool quitAsked = false;
+        Func<bool> stay = () => { quitAsked = true; return false; };
+        GameObject note = null;
         try
         {
-            Restart();
-            GameObject note = null;
+            StartAgain();
             Assert.True(GameStart.RunUntil(() => (note = GameObject.Find("start_note")) != null));
             Assert.Equal("The update failed: the server could not be reached. Try again?", Text(note, "txt"));
             Assert.Equal("OK", Text(note, "grid/btn_ok/lb"));
@@ -108,16 +111,19 @@ public class StartFlowTests
             Assert.True(GameStart.RunUntil(() => note.activeSelf));
             Assert.Contains("GET /win/1.0.0.2/upgrade_list.txt", TestServer.TakeRequests());
 
+            Application.wantsToQuit += stay;
             note.transform.Find("grid/btn_no").SendMessage("OnClick");
-            Assert.True(EngineHost.QuitRequested);
+            Assert.True(quitAsked);
         }
         finally
         {
-            // the test run goes on with a program started anew
+            Application.wantsToQuit -= stay;
             File.WriteAllText(upVersion, served);
-            EngineHost.Reset();
-            StartAgain(StartScene.Build);
         }
+        // the server has no newer version now: a retry ends the start
+        note.transform.Find("grid/btn_ok").SendMessage("OnClick");
+        Assert.True(GameStart.RunUntil(Started));
+        Assert.False(note.activeSelf);
     }
 
     [Fact]
