@@ -12,7 +12,7 @@ public class AnimStateTrans
 		AnimStateTrans trans = new AnimStateTrans();
 		isDefaultState = false;
 		float time = -1.0f;
-		if(!float.TryParse(param, out time))
+		if(!float.TryParse(param, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out time))
 		{
 			Debug.LogWarning( string.Format( "AnimStateTrans::CreateTrans({0}, {1}) faild", param, isDefaultState ) );
 		}
@@ -60,6 +60,7 @@ public class AnimationControl
 
 					return 0;
 				}
+				if(str[str.Length - 1] != '\n') str += "\n";
 				string[] lines = str.Split('\n');
 				if(lines == null || lines.Length < 2)
 				{
@@ -143,7 +144,7 @@ public class AnimationControl
 		try
 		{
 			int idx = AnimStateToIndex( current );
-			if(idx > 0)
+			if(idx >= 0)
 			{
 				state = (int)ms_defaultNextState[idx];
 			}

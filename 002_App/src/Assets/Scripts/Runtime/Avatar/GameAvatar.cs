@@ -241,7 +241,7 @@ namespace Game.Avatar
                     }
                     else
                     {
-                        m_LoadingEquipIDs.Add(equipID);
+                        if (!string.IsNullOrEmpty(EquipData.GetDataRes(equipID))) m_LoadingEquipIDs.Add(equipID);
                         loadEquipIds.Add(equipID);
                     }
 
@@ -1216,6 +1216,7 @@ namespace Game.Avatar
                     if (_Lua.Type(-1) != UniLua.LuaType.Function)
                     {
                         _Lua.Pop(1);
+                        return 0;
                     }
                     _Lua.PushString("------------------------Lua卸载错误");
                     if (_Lua.PCall(1, 0, 0) != ThreadStatus.OK)

@@ -58,6 +58,7 @@ namespace Game.Avatar
                     {
                         UnityEngine.Debug.LogError("not found main function in lua script. can't start game.");
                         lua.Pop(1);
+                        return resultConfig;
                     }
                     lua.PushInteger(id);
                     

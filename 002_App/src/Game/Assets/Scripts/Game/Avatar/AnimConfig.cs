@@ -64,6 +64,7 @@ namespace Game.Avatar
         {
             if (string.IsNullOrEmpty(str))
                 return false;
+            if (str[str.Length - 1] != '\n') str += "\n";
 
             if (m_AnimList != null)
                 m_AnimList.Clear();

@@ -132,7 +132,7 @@ public class ShadowMesh : MonoBehaviour
 
     bool FindActiveShadows()
     {
-        if (m_Shadows == null || m_Shadows.Count == 0)
+        if (m_Shadows == null)
         {
             return false;
         }
@@ -264,9 +264,9 @@ public class ShadowMesh : MonoBehaviour
         if (rebuildIndices)
         {
             mIndices = new int[indexCount];
-            mVerts = new Vector3[indexCount];
-            mUVs = new Vector2[indexCount];
-            mNormals = new Vector3[indexCount];
+            mVerts = new Vector3[vertCount];
+            mUVs = new Vector2[vertCount];
+            mNormals = new Vector3[vertCount];
 
             int index = 0;
 
