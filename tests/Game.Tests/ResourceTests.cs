@@ -113,7 +113,7 @@ public class ResourceTests
     [Fact]
     public void HoldsPreloadsAndContainActOnTheLoadedTable()
     {
-        ResHandle clip = H("ui_click", EResType.Sound);
+        ResHandle clip = H("ui_tick", EResType.Sound);
         Assert.False(Res.ContainRes(clip));
         Res.PreloadRes(clip);
         Assert.True(RunUntil(() => Res.ContainRes(clip)));

@@ -18,6 +18,7 @@ public class Startup : MonoBehaviour
 
     void Awake()
     {
+        DontDestroyOnLoad(gameObject);
         DefaultScreenWidth = Screen.width;
         DefaultScreenHeight = Screen.height;
         gameObject.AddComponent<SdkReceive>();
