@@ -20,6 +20,7 @@ public class Startup : MonoBehaviour
 
     void Awake()
     {
+        DontDestroyOnLoad(gameObject);
         DefaultScreenWidth = Screen.width;
         DefaultScreenHeight = Screen.height;
         gameObject.AddComponent<SdkReceive>();
