@@ -43,6 +43,7 @@ public class Startup : MonoBehaviour
     static void RegisterManagers()
     {
         LuaUtil.RegisterManager("LuaPlayerPrefs", LuaSingleton<LuaPlayerPrefs>.Instance);
+        LuaUtil.RegisterManager("LuaSceneManager", LuaSingleton<LuaSceneManager>.Instance);
     }
 
     void Update()
