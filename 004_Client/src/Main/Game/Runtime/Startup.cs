@@ -20,6 +20,7 @@ public class Startup : MonoBehaviour
     {
         DefaultScreenWidth = Screen.width;
         DefaultScreenHeight = Screen.height;
+        gameObject.AddComponent<SdkReceive>();
     }
 
     void Start()
@@ -43,6 +44,9 @@ public class Startup : MonoBehaviour
     static void RegisterManagers()
     {
         LuaUtil.RegisterManager("LuaPlayerPrefs", LuaSingleton<LuaPlayerPrefs>.Instance);
+        LuaUtil.RegisterManager("LuaSdkManager", LuaSingleton<LuaSdkManager>.Instance);
+        LuaUtil.RegisterManager("LuaUserIconManager", LuaSingleton<LuaUserIconManager>.Instance);
+        LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
         LuaUtil.RegisterManager("LuaSceneManager", LuaSingleton<LuaSceneManager>.Instance);
     }
 
