@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Text;
 using Engine.SimpleAI;
 using UnityEngine;
@@ -5,6 +7,185 @@ using Xunit;
 
 public class SceneTests
 {
+    static bool ms_Packed;
+
+    // the started program with its data copy's LKUpdate/<pack>/ files packed into LKFile/<pack>/ as the install step does
+    static void Start()
+    {
+        Assert.NotNull(GameStart.Lua);
+        if (ms_Packed)
+            return;
+        ms_Packed = true;
+        string from = PluginTool.Instance.GetClientDir("LKUpdate");
+        LKFileSystemMgr.Init(false);
+        foreach (string pack in new[] { "Unpack", "AB" })
+        {
+            string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
+            foreach (string f in Directory.GetFiles(System.IO.Path.Combine(from, pack), "*", SearchOption.AllDirectories))
+                Assert.True(LKFileSystemMgr.InsertData(lk, System.IO.Path.GetRelativePath(System.IO.Path.Combine(from, pack), f).Replace('\\', '/'), File.ReadAllBytes(f)));
+            Assert.True(LKFileSystemMgr.Flush(lk));
+        }
+    }
+
+    static bool RunUntil(Func<bool> done, int maxFrames = 300)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            EngineHost.Step();
+            System.Threading.Thread.Sleep(1);
+        }
+        return done();
+    }
+
+    static string Eval(string expr)
+    {
+        return GameStart.Eval(expr);
+    }
+
+    // the shipped level by day, through Lua as the game loads it
+    static void LoadShanghai()
+    {
+        Start();
+        GameStart.Do("loaded = nil; LuaSceneManager:LoadLevel('shanghai', 'day', 'shanghai_height', 'shanghai_obs', function(err) loaded = err end)");
+        Assert.True(RunUntil(() => Eval("loaded") != "nil"));
+    }
+
+    static void AssertColor(Color expected, Color actual)
+    {
+        Assert.True(Mathf.Approximately(expected.r, actual.r) && Mathf.Approximately(expected.g, actual.g) && Mathf.Approximately(expected.b, actual.b) && Mathf.Approximately(expected.a, actual.a), expected + " != " + actual);
+    }
+
+    [Fact]
+    public void LoadLevelBuildsTheLevelWithItsMapsAndTimeOfScene()
+    {
+        LoadShanghai();
+
+        Assert.Equal("", Eval("loaded"));
+        Assert.NotNull(GameObject.Find("scene_root/object_static/house"));
+        Assert.Equal("day", Eval("LuaSceneManager:GetToSName()"));
+        Assert.Equal(FogMode.Linear, RenderSettings.fogMode);
+        Assert.Equal(150f, RenderSettings.fogEndDistance);
+        Assert.Equal(256, LightmapSettings.lightmaps[0].lightmapFar.width);
+        AssertColor(new Color(1, 0.9f, 0.6f, 1), Shader.GetGlobalColor("_GlobalRimColor"));
+
+        SimpleWorld w = SimpleWorld.Instance;
+        Assert.Equal(16, w.m_numberOfSide);
+        Assert.Equal(2f, w.CellSize);
+        Assert.True(w.IsBlocked(new Vector3(5, 0, 1)));
+        Assert.False(w.IsBlocked(new Vector3(-5, 0, 1)));
+        Assert.Equal(4f, w.GetHeightByPos(new Vector3(-5, 0, 1)));
+        Assert.Equal(7.5f, w.GetHeightByPos(new Vector3(0, 0, 15)));
+        // the free cell closed in by a ring of obstacles is out of reach
+        Assert.False(w.IsBlocked(new Vector3(11, 0, 11)));
+        Assert.Single(Path(new Vector3(-5, 0, 1), new Vector3(11, 0, 11)));
+        AssertWalkable(Path(new Vector3(-5, 0, 1), new Vector3(11, 0, 1)));
+    }
+
+    [Fact]
+    public void SetTimeOfSceneAppliesItsFogAndColours()
+    {
+        LoadShanghai();
+        GameStart.Do("night = nil; LuaSceneManager:SetTimeOfScene('night', function() night = true end)");
+        Assert.True(RunUntil(() => Eval("night") == "true"));
+
+        Assert.Equal("night", Eval("LuaSceneManager:GetToSName()"));
+        Assert.Equal(FogMode.ExponentialSquared, RenderSettings.fogMode);
+        Assert.Equal(0.03f, RenderSettings.fogDensity);
+        AssertColor(new Color(0.05f, 0.07f, 0.15f, 1), RenderSettings.fogColor);
+        AssertColor(new Color(0.4f, 0.45f, 0.7f, 1), Shader.GetGlobalColor("_GlobalLightColor"));
+        Assert.Equal(1, GameObject.Find("time_of_scene").transform.childCount);
+
+        ShaderGlobalProperty globals = GameObject.Find(ShaderGlobalProperty.ms_Name).GetComponent<ShaderGlobalProperty>();
+        globals.ClearRimColor();
+        GameStart.Frames(1);
+        AssertColor(Color.clear, Shader.GetGlobalColor("_GlobalRimColor"));
+        globals.ResetRimColor();
+        AssertColor(new Color(0.3f, 0.4f, 1, 1), Shader.GetGlobalColor("_GlobalRimColor"));
+    }
+
+    [Fact]
+    public void SubSceneIsCachedWhenDestroyedAndRemovedWhenUnloaded()
+    {
+        LoadShanghai();
+        GameStart.Do("sub = nil; LuaSceneManager:LoadLevelAdditive('shanghai_sub', 'sub_scene_root', function(obj) sub = obj end)");
+        Assert.True(RunUntil(() => Eval("sub") != "nil"));
+        Assert.NotNull(GameObject.Find("shanghai_sub/teahouse"));
+        Assert.Equal(FogMode.Exponential, RenderSettings.fogMode);
+
+        GameStart.Do("LuaSceneManager:DestroyLevelAdditive(sub)");
+        Assert.Null(GameObject.Find("shanghai_sub"));
+        Assert.Equal(FogMode.Linear, RenderSettings.fogMode);
+        GameStart.Do("again = nil; LuaSceneManager:LoadLevelAdditive('shanghai_sub', 'sub_scene_root', function(obj) again = obj end)");
+        Assert.Equal("true", Eval("again == sub"));
+
+        GameStart.Do("LuaSceneManager:DestroyLevelAdditive(sub, true)");
+        Assert.Null(GameObject.Find("shanghai_sub"));
+        GameStart.Do("again = nil; LuaSceneManager:LoadLevelAdditive('shanghai_sub', 'sub_scene_root', function(obj) again = obj end)");
+        Assert.True(RunUntil(() => Eval("again") != "nil"));
+        Assert.NotNull(GameObject.Find("shanghai_sub/teahouse"));
+    }
+
+    [Fact]
+    public void ManualActiveShowsItsTargetsAfterTheirDelays()
+    {
+        LoadShanghai();
+        GameObject a = GameObject.Find("scene_root/object_manual_active").transform.Find("lanterns/lantern_a").gameObject;
+        GameObject b = a.transform.parent.Find("lantern_b").gameObject;
+        for (int round = 0; round < 2; round++)
+        {
+            GameStart.Do("LuaSceneManager:SetManualActive('lanterns', true)");
+            Assert.False(a.activeInHierarchy || b.activeInHierarchy);
+            GameStart.Frames(20);
+            Assert.True(a.activeInHierarchy);
+            Assert.False(b.activeInHierarchy);
+            GameStart.Frames(30);
+            Assert.True(b.activeInHierarchy);
+            GameStart.Do("LuaSceneManager:SetManualActive('lanterns', false)");
+            Assert.False(a.activeSelf || b.activeSelf);
+        }
+
+        Animation door = GameObject.Find("scene_root/object_manual_active/gate/door").GetComponent<Animation>();
+        GameStart.Do("LuaSceneManager:SetManualActive('gate', true)");
+        Assert.False(door.isPlaying);
+        GameStart.Frames(35);
+        Assert.True(door.enabled && door.isPlaying);
+    }
+
+    [Fact]
+    public void BirdFliesItsTrackAndStartsOver()
+    {
+        LoadShanghai();
+        Transform bird = GameObject.Find("scene_root/object_dynamic/bird").transform;
+        Vector3 start = new Vector3(-6, 8, -6), turn = new Vector3(6, 8, 6);
+
+        Assert.True(RunUntil(() => Vector3.Distance(bird.position, turn) < 0.2f));
+        Assert.True(RunUntil(() => Vector3.Distance(bird.position, start) < 0.2f, 150));
+        GameStart.Frames(15);
+        Assert.Equal(-6f, bird.position.z, 3);
+        Assert.True(bird.position.x > -5);
+    }
+
+    [Fact]
+    public void UnknownLevelCallsBackWithNoTimeOfScene()
+    {
+        LoadShanghai();
+        GameStart.Do("loaded = nil; LuaSceneManager:LoadLevel('nowhere', 'day', 'nowhere_height', 'nowhere_obs', function(err) loaded = err end)");
+
+        Assert.True(RunUntil(() => Eval("loaded") != "nil"));
+        Assert.Equal("", Eval("loaded"));
+        Assert.Equal("", Eval("LuaSceneManager:GetToSName()"));
+        Assert.Equal("nowhere", SceneManager.Instance.SceneName);
+    }
+
+    [Fact]
+    public void LuaCallsWithBadArgumentsReturnNothingAndGoOn()
+    {
+        Start();
+        GameStart.Do("went = 0; LuaSceneManager:LoadLevelAdditive('shanghai_sub', 'sub_scene_root', 5); went = 1; LuaSceneManager:LoadLevelAdditive('', 'x', print); went = 2");
+        Assert.Equal("2", Eval("went"));
+        GameStart.Do("n = select('#', LuaSceneManager:LoadLevel('shanghai', 'day', '', '', function() end))");
+        Assert.Equal("0", Eval("n"));
+    }
     // a grid in SimpleWorld's map format: "side cellSize" then one number per cell, rows from -z
     static byte[] Map(int side, float cell, string cells)
     {

@@ -254,17 +254,17 @@ public class LuaSceneManager : LuaSingleton<LuaSceneManager>
         string rootName = _Lua.L_CheckString(3);
         if (string.IsNullOrEmpty(path))
         {
-            return -1;
+            return 0;
         }
         if (string.IsNullOrEmpty(rootName))
         {
-            return -1;
+            return 0;
         }
 
         if (_Lua.Type(4) != LuaType.Function)
         {
             Debug.LogWarning("Call loadleveladditive failed.");
-            return -1;
+            return 0;
         }
         Bind(ref self.m_pfnAdditiveLevelLoaded, 4);
 
@@ -274,7 +274,7 @@ public class LuaSceneManager : LuaSingleton<LuaSceneManager>
             self.Call_LoadLevelAdditiveCallback(self.m_pfnAdditiveLevelLoaded, rootName, subRoot);
         });
 
-        return 1;
+        return 0;
     }
     [MonoPInvokeCallback(typeof(LuaAPI.lua_CFunction))]
     private static int Lua_DestroyLevelAdditive(System.IntPtr l)

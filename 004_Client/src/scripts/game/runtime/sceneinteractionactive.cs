@@ -39,6 +39,7 @@ public class DelayActive : SceneInteractionBase
     public override void InteractStop()
     {
         gameObject.SetActive(false);
+        DisactiveAll();
     }
 
 	void Update ()

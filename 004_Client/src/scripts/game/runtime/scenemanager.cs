@@ -177,7 +177,7 @@ public class SceneManager : SingletonMonoBehaviour<SceneManager>
         {
             GameLog.LogError(string.Format("SceneManager:LoadLevel hit Exception {0} {1}", e.ToString(), levelName));
         }
-        return 1;
+        return 0;
     }
 
     private void InitSubRoot(GameObject subRoot,string levelName)
@@ -241,7 +241,7 @@ public class SceneManager : SingletonMonoBehaviour<SceneManager>
 
     private void CheckCleanSubSceneCache()
     {
-        if (m_CachedSubSceneRoot.Size >= GetMaxExistSubScene())
+        if (m_CachedSubSceneRoot.Size > 0 && m_CachedSubSceneRoot.Size >= GetMaxExistSubScene())
         {
             GameObject cleanNode = m_CachedSubSceneRoot[0];
             m_CachedSubSceneRoot.RemoveAt(0);
