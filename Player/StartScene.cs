@@ -14,5 +14,8 @@ public static class StartScene
     public static void Build()
     {
         new GameObject("game_main").AddComponent<Startup>();
+        GameObject cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
     }
 }

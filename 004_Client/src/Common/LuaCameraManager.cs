@@ -119,7 +119,7 @@ public class LuaCameraManager : LuaSingleton<LuaCameraManager>
     {
         LuaObject luaTransform = LuaObject.GetLuaObject(_Lua, 2);
 
-        if (luaTransform == null) return -1;
+        if (luaTransform == null) return 0;
 
         CameraManager.Instance.ThirdFollow(luaTransform.transform);
 
@@ -153,7 +153,7 @@ public class LuaCameraManager : LuaSingleton<LuaCameraManager>
         string path = _Lua.L_CheckString(++index);
         int mode = (int)_Lua.L_CheckNumber(++index);
 
-        CameraManager.Instance.FixPathByFile(luaTransform.transform, path, (CameraRoadByFile.RoadMode)mode);
+        CameraManager.Instance.FixPathByFile(luaTransform != null ? luaTransform.transform : null, path, (CameraRoadByFile.RoadMode)mode);
         return 0;
     }
 
@@ -256,13 +256,13 @@ public class LuaCameraManager : LuaSingleton<LuaCameraManager>
 		string name = _Lua.ToString(2);
 		if (String.IsNullOrEmpty(name)) {
 			GameLog.LogWarning ("@ name is null or empty!");
-			return -1;
+			return 0;
 		}
 		LuaObject luaTransform = LuaObject.GetLuaObject(_Lua, 3);
 		if (luaTransform == null) 
         {
             GameLog.LogWarning("@ param LuaObject is null!");
-            return -1;
+            return 0;
 		}
 		float tweenTime = (float)_Lua.ToNumber(4);
 
@@ -341,7 +341,7 @@ public class LuaCameraManager : LuaSingleton<LuaCameraManager>
     private static int Lua_GetLuaRT(System.IntPtr nPtr)
     {
         LuaObject luaObject = LuaObject.GetLuaObject(_Lua, 2);
-        if (luaObject == null) return -1;
+        if (luaObject == null) { _Lua.PushNil(); return 1; }
 
         Vector3 pos = Vector3.zero;
         Vector3 rot = Vector3.zero;
@@ -371,7 +371,7 @@ public class LuaCameraManager : LuaSingleton<LuaCameraManager>
     private static int Lua_ReleaseLuaRT(System.IntPtr nPtr)
     {
         LuaRenderTexture rt = LuaBase.GetLuaObject(_Lua, 2) as LuaRenderTexture;
-        if (rt == null) return -1;
+        if (rt == null) return 0;
 
         CameraManager.Instance.ReleaseLuaRT(rt);
         return 0;

@@ -11,6 +11,7 @@ namespace Game.CameraCT
         TrackCam,       //摄像机跟踪某个目标
         AnimCam,        //摄像机动画
         SmoothCam,
+        CAM_PLAYER_ANIM = AnimCam,
     }
 
     /// <summary>
@@ -19,6 +20,7 @@ namespace Game.CameraCT
     public enum TrackLerpType
     {
         Lerp,           //摄像机横向移动
+        eLerpTypeLinear = Lerp,
         SLerp,          //摄像机弧线移动
         Berizer         //摄像机3次贝赛尔曲线移动
     }

@@ -47,6 +47,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaSdkManager", LuaSingleton<LuaSdkManager>.Instance);
         LuaUtil.RegisterManager("LuaUserIconManager", LuaSingleton<LuaUserIconManager>.Instance);
         LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
+        LuaUtil.RegisterManager("LuaCameraManager", LuaSingleton<LuaCameraManager>.Instance);
     }
 
     void Update()
