@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Game.CameraCT;
 using Game.Common;
+using Game.Skill;
 using UniLua;
 using UnityEngine;
 using Xunit;
@@ -149,6 +150,35 @@ public class CameraTests
         Seconds(0.2f);
         Assert.True(Cam.position.y < 2);
         Seconds(0.6f);
+        Near(new Vector3(0, 2, -5), Cam.position);
+    }
+
+    // the skill's ShakeEvent calls the host delegate that EntityManager.SkillAdapterBegin sets to ShakeBegin
+    [Fact]
+    public void ShakeEventOfASkillShakesTheCamera()
+    {
+        Do("LuaCameraManager:SetCameraShakeData({ { amplitude = 0.5, cycle = 0.4, cycleCount = 1, ampAcceleration = 0 } })");
+        SkillCallbacks.ms_PlayCamShake = CameraManager.Instance.ShakeBegin;
+        bool loaded = false, ended = false;
+        SkillManager.Instance.PreloadInfos(new[] { 1001 }, (left, last) => loaded = true);
+        Assert.True(RunUntil(() => loaded));
+        GameSkill skill = SkillManager.Instance.CreateSkill(5, 1001, s => ended = true);
+        skill.Cast(new[] { 9 });
+        float top = 2;
+        for (int i = 0; i < 60 && !ended; i++)
+        {
+            EngineHost.Step();
+            skill.Update(Time.deltaTime);
+            top = Mathf.Max(top, Cam.position.y);
+        }
+        SkillManager.Instance.DestroySkill(skill);
+        Assert.True(ended);
+        for (int i = 0; i < 15; i++)
+        {
+            EngineHost.Step();
+            top = Mathf.Max(top, Cam.position.y);
+        }
+        Assert.True(top > 2.45f, "top " + top);
         Near(new Vector3(0, 2, -5), Cam.position);
     }
 
