@@ -8,6 +8,7 @@ using Xunit;
 public class SceneTests
 {
     static bool ms_Packed;
+    static readonly string[] ms_LevelRoots = { "render_root", "scene_root", "time_of_scene", "shanghai_sub" };
 
     // the started program with its data copy's LKUpdate/<pack>/ files packed into LKFile/<pack>/ as the install step does
     static void Start()
@@ -42,10 +43,14 @@ public class SceneTests
         return GameStart.Eval(expr);
     }
 
-    // the shipped level by day, through Lua as the game loads it
+    // the shipped level by day, through Lua as the game loads it; the objects of the start and of other tests are kept
+    // (a level load replaces all but DontDestroyOnLoad objects)
     static void LoadShanghai()
     {
         Start();
+        foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+            if (t.parent == null && Array.IndexOf(ms_LevelRoots, t.name) < 0)
+                UnityEngine.Object.DontDestroyOnLoad(t.gameObject);
         GameStart.Do("loaded = nil; LuaSceneManager:LoadLevel('shanghai', 'day', 'shanghai_height', 'shanghai_obs', function(err) loaded = err end)");
         Assert.True(RunUntil(() => Eval("loaded") != "nil"));
     }
