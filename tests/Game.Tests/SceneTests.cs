@@ -22,8 +22,8 @@ public class SceneTests
         foreach (string pack in new[] { "Unpack", "AB" })
         {
             string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
-            foreach (string f in Directory.GetFiles(System.IO.Path.Combine(from, pack), "*", SearchOption.AllDirectories))
-                Assert.True(LKFileSystemMgr.InsertData(lk, System.IO.Path.GetRelativePath(System.IO.Path.Combine(from, pack), f).Replace('\\', '/'), File.ReadAllBytes(f)));
+            foreach (string f in Directory.GetFiles(Path.Combine(from, pack), "*", SearchOption.AllDirectories))
+                Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(Path.Combine(from, pack), f).Replace('\\', '/'), File.ReadAllBytes(f)));
             Assert.True(LKFileSystemMgr.Flush(lk));
         }
     }
@@ -82,8 +82,8 @@ public class SceneTests
         Assert.Equal(7.5f, w.GetHeightByPos(new Vector3(0, 0, 15)));
         // the free cell closed in by a ring of obstacles is out of reach
         Assert.False(w.IsBlocked(new Vector3(11, 0, 11)));
-        Assert.Single(Path(new Vector3(-5, 0, 1), new Vector3(11, 0, 11)));
-        AssertWalkable(Path(new Vector3(-5, 0, 1), new Vector3(11, 0, 1)));
+        Assert.Single(Walk(new Vector3(-5, 0, 1), new Vector3(11, 0, 11)));
+        AssertWalkable(Walk(new Vector3(-5, 0, 1), new Vector3(11, 0, 1)));
     }
 
     [Fact]
@@ -98,6 +98,7 @@ public class SceneTests
         Assert.Equal(0.03f, RenderSettings.fogDensity);
         AssertColor(new Color(0.05f, 0.07f, 0.15f, 1), RenderSettings.fogColor);
         AssertColor(new Color(0.4f, 0.45f, 0.7f, 1), Shader.GetGlobalColor("_GlobalLightColor"));
+        Assert.Equal("shanghai_lightmap_night", LightmapSettings.lightmaps[0].lightmapFar.name);
         Assert.Equal(1, GameObject.Find("time_of_scene").transform.childCount);
 
         ShaderGlobalProperty globals = GameObject.Find(ShaderGlobalProperty.ms_Name).GetComponent<ShaderGlobalProperty>();
@@ -128,6 +129,16 @@ public class SceneTests
         GameStart.Do("again = nil; LuaSceneManager:LoadLevelAdditive('shanghai_sub', 'sub_scene_root', function(obj) again = obj end)");
         Assert.True(RunUntil(() => Eval("again") != "nil"));
         Assert.NotNull(GameObject.Find("shanghai_sub/teahouse"));
+    }
+
+    [Fact]
+    public void SubSceneLoadsWithNoRoomInTheCache()
+    {
+        LoadShanghai();
+        GameStart.Do("sub = nil; LuaSceneManager:SetMaxExistSubScene(0); LuaSceneManager:LoadLevelAdditive('shanghai_sub', 'sub_scene_root', function(obj) sub = obj end)");
+        bool loaded = RunUntil(() => Eval("sub") != "nil");
+        GameStart.Do("LuaSceneManager:SetMaxExistSubScene(1)");
+        Assert.True(loaded);
     }
 
     [Fact]
@@ -197,7 +208,7 @@ public class SceneTests
         return Encoding.ASCII.GetBytes(side + " " + cell + "\n" + cells);
     }
 
-    static Vector3[] Path(Vector3 from, Vector3 to)
+    static Vector3[] Walk(Vector3 from, Vector3 to)
     {
         Vector3[] path = null;
         PathManagerEx.Instance.MoveToPosition(from, to, p => path = p);
@@ -240,8 +251,8 @@ public class SceneTests
         SimpleWorld.Instance.LoadBlockAndHeight(Map(5, 2, obs), Map(5, 2, "0 0 0 0 0 1 1 1 1 1 2 2 2 2 2 3 3 3 3 3 4 4 4 4 4"));
         Vector3 a = new Vector3(-4, 0, -4), b = new Vector3(4, 0, -4);
 
-        Assert.Equal(new[] { a, new Vector3(-4, 0, 4) }, Path(a, new Vector3(-4, 0, 4)));
-        Vector3[] around = Path(a, b);
+        Assert.Equal(new[] { a, new Vector3(-4, 0, 4) }, Walk(a, new Vector3(-4, 0, 4)));
+        Vector3[] around = Walk(a, b);
         Assert.Equal(a, around[0]);
         Assert.Equal(b, around[around.Length - 1]);
         AssertWalkable(around);
@@ -249,7 +260,7 @@ public class SceneTests
         Assert.All(around[1..^1], p => Assert.Equal(SimpleWorld.Instance.GetHeightByPos(p), p.y));
         // a start inside the wall does not hold the walker in
         Vector3 inside = new Vector3(0, 0, -4);
-        Assert.Equal(new[] { inside, b }, Path(inside, b));
+        Assert.Equal(new[] { inside, b }, Walk(inside, b));
     }
 
     [Fact]
@@ -259,9 +270,9 @@ public class SceneTests
         SimpleWorld.Instance.LoadBlockAndHeight(Map(3, 1, "0 1 0 1 0 0 0 0 1"), Map(3, 1, "0 0 0 0 0 0 0 0 0"));
         Vector3 corner = new Vector3(-1, 0, -1);
 
-        Assert.Equal(new[] { corner }, Path(corner, Vector3.zero));
-        Assert.Equal(new[] { corner }, Path(corner, new Vector3(1, 0, 1)));
-        Assert.Equal(new[] { corner }, Path(corner, new Vector3(5, 0, 0)));
-        Assert.Equal(new[] { new Vector3(9, 0, 9) }, Path(new Vector3(9, 0, 9), Vector3.zero));
+        Assert.Equal(new[] { corner }, Walk(corner, Vector3.zero));
+        Assert.Equal(new[] { corner }, Walk(corner, new Vector3(1, 0, 1)));
+        Assert.Equal(new[] { corner }, Walk(corner, new Vector3(5, 0, 0)));
+        Assert.Equal(new[] { new Vector3(9, 0, 9) }, Walk(new Vector3(9, 0, 9), Vector3.zero));
     }
 }
