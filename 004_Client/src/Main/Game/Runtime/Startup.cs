@@ -50,6 +50,8 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
         LuaUtil.RegisterManager("LuaAudioManager", LuaSingleton<LuaAudioManager>.Instance);
         LuaUtil.RegisterManager("LuaEffectManager", LuaSingleton<LuaEffectManager>.Instance);
+        LuaUtil.RegisterManager("LuaCameraManager", LuaSingleton<LuaCameraManager>.Instance);
+        LuaUtil.RegisterManager("LuaSceneManager", LuaSingleton<LuaSceneManager>.Instance);
     }
 
     void Update()
