@@ -2,7 +2,6 @@ using System;
 using Engine.Resource;
 using UnityEngine;
 using UniLua;
-using Asset;
 
 namespace Engine.CALTENO
 {

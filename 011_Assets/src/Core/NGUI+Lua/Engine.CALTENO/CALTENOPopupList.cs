@@ -36,6 +36,7 @@ namespace Engine.CALTENO
 
         public override void Start()
         {
+            base.Start();
             pl = base.GetComponent<UIPopupList>();
             if (pl == null)
             {

@@ -1735,7 +1735,7 @@ namespace Engine.CALTENO
             component.PlayFlyText(targetTrans, vTarget, () =>
             {
                 self.CallLuaCallback(component.m_pfnFinish);
-                LuaObject.UnBind(ref component.m_pfnFinish);
+                component.m_pfnFinish = -1;
             });
             return 0;
         }

@@ -1357,6 +1357,19 @@ namespace Engine.CALTENO {
 			AddFunction("ResetAnchorAnim", Lua_ResetAnchorAnim);
 			AddFunction("SetText", Lua_SetText);
             AddFunction("GetText", Lua_GetText);
+			AddFunction("AddAnimat", l => Inst(w => w.Lua_AddAnimat(_Lua)));
+			AddFunction("RemoveAnimat", l => Inst(w => w.Lua_RemoveAnimat(_Lua)));
+			AddFunction("SetSpriteType", l => Inst(w => w.Lua_SetSpriteType(_Lua)));
+			AddFunction("TogetherWith", l => Inst(w => w.Lua_TogetherWith(_Lua)));
+			AddFunction("IsHover", l => Inst(w => w.Lua_IsHover(_Lua)));
+			AddFunction("FixedGray", l => Inst(w => w.Lua_FixedGray(_Lua)));
+			AddFunction("ResetColor", l => Inst(w => w.Lua_ResetColor(_Lua)));
+			AddFunction("GetWorldPosition", l => Inst(w => w.Lua_GetWorldPosition(_Lua)));
+		}
+
+		static int Inst(Func<CALTENOWidget, int> f) {
+			CALTENOWidget self = LuaObject.GetLuaObject(_Lua, 1) as CALTENOWidget;
+			return self == null ? 0 : f(self);
 		}
 
 		static Action<CALTENOWidget> ms_ClickCallback = null;
@@ -1468,6 +1481,8 @@ namespace Engine.CALTENO {
 				}
 			}
 		}
+
+		protected virtual void OnHover(bool isOver) { IsHover = isOver; }
 
 		protected virtual void OnPress(bool isPress) {
 			if (_pfnOnPress != -1) {
@@ -1896,7 +1911,7 @@ namespace Engine.CALTENO {
 			CachedTrans.localScale = Vector3.one;
 			CachedTrans.localPosition = Vector3.zero;
 
-			if (panels != null) {
+			if (panels != null && parent.HRoot != null) {
 				for (int i = 0; i < panels.Length; ++i) {
 					var panel = panels[i];
 					parent.HRoot.AddChildPanel(panel);

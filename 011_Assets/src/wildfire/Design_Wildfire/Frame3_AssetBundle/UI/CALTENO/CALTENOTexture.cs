@@ -3,6 +3,7 @@ using System.Text;
 using UnityEngine;
 using Engine.Resource;
 using UniLua;
+using lua_CFunction = UniLua.LuaAPI.lua_CFunction;
 
 
 namespace Engine.CALTENO
@@ -176,7 +177,7 @@ namespace Engine.CALTENO
             //如果原先是动态图片，现在又要改称静态的默认图片
             if (!NotTexAutoDestroy)
             {
-                if (!m_UserTexHandle.IsEmpty && m_UserTexHandle.TypeID == EResType.TTexture)
+                if (!m_UserTexHandle.IsEmpty && m_UserTexHandle.TypeID == (int)EResType.TTexture)
                 {
                     m_DefaultTex = m_UserTexHandle.Name;
                     DestroyUserTex();
