@@ -29,7 +29,7 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
     }
 
-    public static class Input
+    public static partial class Input
     {
         static readonly Dictionary<KeyCode, (bool down, int frame)> keys = new Dictionary<KeyCode, (bool, int)>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
