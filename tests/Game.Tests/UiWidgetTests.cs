@@ -1,0 +1,219 @@
+using System;
+using System.IO;
+using Engine.CALTENO;
+using UniLua;
+using UnityEngine;
+using Xunit;
+
+// The basic CALTENO widgets as Lua drives them, on panels that Lua builds from the shipped prefab widget_sample (ui.ab).
+public class UiWidgetTests
+{
+    static CALTENORoot ms_Host;
+    static Camera ms_Camera;
+
+    // the started program with its resource packs installed (as ResourceTests does), the scene's anim_style_node, and a
+    // UI root (UIRoot, UI camera, a CALTENORoot host whose Lua table is the global ui_host) as CALTENOManager would make it
+    static ILuaState Lua
+    {
+        get
+        {
+            ILuaState lua = GameStart.Lua;
+            if (ms_Host == null)
+            {
+                string from = PluginTool.Instance.GetClientDir("LKUpdate");
+                LKFileSystemMgr.Init(false);
+                foreach (string pack in new[] { "Unpack", "AB" })
+                {
+                    string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
+                    foreach (string f in Directory.GetFiles(Path.Combine(from, pack), "*", SearchOption.AllDirectories))
+                        Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(Path.Combine(from, pack), f).Replace('\\', '/'), File.ReadAllBytes(f)));
+                    Assert.True(LKFileSystemMgr.Flush(lk));
+                }
+                if (GameObject.Find(CALTENOLabel.StyleStoreNodeName) == null)
+                    UnityEngine.Object.Instantiate(Resources.Load<GameObject>(CALTENOLabel.StyleStoreNodeName)).name = CALTENOLabel.StyleStoreNodeName;
+
+                GameObject root = new GameObject("ui_root");
+                root.AddComponent<UIRoot>();
+                GameObject cam = new GameObject("camera");
+                cam.transform.SetParent(root.transform, false);
+                ms_Camera = cam.AddComponent<Camera>();
+                ms_Camera.orthographic = true;
+                ms_Camera.orthographicSize = 1;
+                ms_Camera.nearClipPlane = -10;
+                ms_Camera.farClipPlane = 10;
+                cam.AddComponent<UICamera>();
+                GameObject host = new GameObject("host");
+                host.transform.SetParent(root.transform, false);
+                host.AddComponent<UIPanel>();
+                ms_Host = host.AddComponent<CALTENORoot>();
+                ms_Host.PushThis();
+                lua.SetGlobal("ui_host");
+                GameStart.Frames(1);
+            }
+            return lua;
+        }
+    }
+
+    static void Do(string chunk)
+    {
+        ILuaState lua = Lua;
+        GameStart.Do(chunk);
+    }
+
+    static bool LuaTrue(string expr)
+    {
+        ILuaState lua = Lua;
+        return GameStart.Eval(expr) == "true";
+    }
+
+    static bool RunUntil(Func<bool> done, int maxFrames = 200)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            EngineHost.Step();
+            System.Threading.Thread.Sleep(1);
+        }
+        return done();
+    }
+
+    // Lua builds a panel from the prefab through the host's AddChildAsync (CALTENOSpawner, ObjSpawnManager)
+    static CALTENORoot NewPanel()
+    {
+        Do("panel = nil; ui_host:AddChildAsync('panel', 'widget_sample', function(w, name) panel = w; panelName = name end)");
+        Assert.True(RunUntil(() => LuaTrue("panel ~= nil")));
+        Lua.GetGlobal("panel");
+        CALTENORoot panel = (CALTENORoot)LuaObject.GetLuaObject(Lua, -1);
+        Lua.Pop(1);
+        Assert.True(LuaTrue("panelName == 'panel'"));
+        Assert.Equal(ms_Host.transform, panel.transform.parent);
+        return panel;
+    }
+
+    static void RemovePanel()
+    {
+        Do("ui_host:RemoveChild(panel); panel = nil");
+        GameStart.Frames(1);
+    }
+
+    // the mouse goes down and up over the object, as seen by the UI camera
+    static void Click(Transform t)
+    {
+        Vector3 pos = ms_Camera.WorldToScreenPoint(t.position);
+        Input.SetMouse(pos, true);
+        GameStart.Frames(1);
+        Input.SetMouse(pos, false);
+        GameStart.Frames(1);
+    }
+
+    [Fact]
+    public void LuaSetsAndReadsBackTextColourDepthSpriteAndSliderValue()
+    {
+        CALTENORoot panel = NewPanel();
+        Do("panel.title:SetText('Hello'); panel.btn:SetText('Go'); btnText = panel.btn:GetText()");
+        Do("panel.icon:SetColor(255, 51, 0); r, g, b, a = panel.icon:GetColor()");
+        Do("panel.icon:SetDepth(7); depth = panel.icon:GetDepth(); panel.icon:SetSprite('icon_gem'); sprite = panel.icon:GetSprite()");
+        Do("changes = 0; panel.slider:AddOnChangeEvent(function() changes = changes + 1 end)");
+        Do("panel.slider:SetSliderValue(0.25); slider = panel.slider:GetSliderValue()");
+
+        Assert.Equal("Hello", panel.transform.Find("title").GetComponent<UILabel>().text);
+        Assert.True(LuaTrue("btnText == 'Go'"));
+        Assert.True(LuaTrue("r == 1 and math.abs(g - 0.2) < 1e-6 and b == 0 and a == 1"));
+        Assert.True(LuaTrue("depth == 7 and sprite == 'icon_gem'"));
+        Assert.True(LuaTrue("slider == 0.25 and changes == 1"));
+        Assert.Equal(0.25f, panel.transform.Find("slider/fg").GetComponent<UISprite>().fillAmount);
+
+        Do("panel.icon:SetAtlas('common')");
+        Assert.True(RunUntil(() => panel.transform.Find("icon").GetComponent<UISprite>().atlas != null));
+        Do("atlas = panel.icon:GetAtlas(); w, h = panel.icon:GetSpriteSize()");
+        Assert.True(LuaTrue("atlas == 'common' and w == 48 and h == 48"));
+        RemovePanel();
+    }
+
+    [Fact]
+    public void ClickOnButtonReachesLuaAndPressScalesUp()
+    {
+        CALTENORoot panel = NewPanel();
+        Do("clicks = 0; panel.btn:SetClick(function() clicks = clicks + 1 end)");
+        Transform btn = panel.transform.Find("btn");
+
+        Click(btn);
+        Assert.True(LuaTrue("clicks == 1"));
+        Click(panel.transform.Find("input"));
+        Assert.True(LuaTrue("clicks == 1"));
+
+        // a pressed popup list grows by clickPressed, then goes back (it used to shrink to nothing)
+        Transform popup = panel.transform.Find("popup");
+        Vector3 pos = ms_Camera.WorldToScreenPoint(popup.position);
+        Input.SetMouse(pos, true);
+        GameStart.Frames(10);
+        Assert.Equal(1.1f, popup.localScale.x, 3);
+        Input.SetMouse(pos, false);
+        GameStart.Frames(10);
+        Assert.Equal(1f, popup.localScale.x, 3);
+        Do("choice = panel.popup:GetCurValue(); index = panel.popup:GetCurSelectIndex()");
+        Assert.True(LuaTrue("choice == 'Deutsch' and index == 1"));
+        RemovePanel();
+    }
+
+    [Fact]
+    public void TypedTextReachesTheInputOnChange()
+    {
+        CALTENORoot panel = NewPanel();
+        Do("typed = {}; panel.input:SetOnChange(function(text) typed[#typed + 1] = text end); panel.input:SetLimitNum(5)");
+        Click(panel.transform.Find("input"));
+
+        Input.SetInputString("abc");
+        GameStart.Frames(1);
+        Input.SetInputString("\bdefg\n");
+        GameStart.Frames(1);
+
+        Assert.True(LuaTrue("#typed == 2 and typed[1] == 'abc' and typed[2] == 'abdef'"));
+        Assert.True(LuaTrue("panel.input:GetText() == 'abdef'"));
+        Assert.Equal("abdef", panel.transform.Find("input/label").GetComponent<UILabel>().text);
+        Assert.False(panel.transform.Find("input").GetComponent<UIInput>().isSelected);
+        RemovePanel();
+    }
+
+    [Fact]
+    public void CountDownShowsMinutesAndSecondsThenCallsItsFinish()
+    {
+        CALTENORoot panel = NewPanel();
+        UILabel label = panel.transform.Find("countdown").GetComponent<UILabel>();
+        float step = EngineHost.FixedStep;
+        EngineHost.FixedStep = 0.5f;
+        try
+        {
+            Do("over = false; panel.countdown:SetCountDownTime(65000, function() over = true end)");
+            GameStart.Frames(1);
+            Assert.Equal("01:05", label.text);
+            GameStart.Frames(2);
+            Assert.Equal("01:04", label.text);
+            Assert.True(LuaTrue("not over"));
+            GameStart.Frames(125);
+            Assert.Equal("00:01", label.text);
+            Assert.True(LuaTrue("not over"));
+            GameStart.Frames(2);
+            Assert.True(LuaTrue("over"));
+        }
+        finally
+        {
+            EngineHost.FixedStep = step;
+        }
+        RemovePanel();
+    }
+
+    [Fact]
+    public void EmptyTextIsClearedAndUnknownChildIsNil()
+    {
+        CALTENORoot panel = NewPanel();
+        Do("panel.title:SetText(nil); panel.btn:SetText(nil); btnText = panel.btn:GetText()");
+        Do("missing = panel.nosuch; panel:SubSetText('nosuch', 'x'); panel:SubSetText('title', 'sub')");
+
+        Assert.True(LuaTrue("btnText == '' and missing == nil"));
+        Assert.Equal("sub", panel.transform.Find("title").GetComponent<UILabel>().text);
+
+        Do("old = panel");
+        RemovePanel();
+        Assert.True(LuaTrue("getmetatable(old) == TraceMt and rawget(old, '_ref') == false"));
+    }
+}
