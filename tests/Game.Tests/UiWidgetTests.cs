@@ -95,13 +95,17 @@ public class UiWidgetTests
         GameStart.Frames(1);
     }
 
-    // the mouse goes down and up over the object, as seen by the UI camera
-    static void Click(Transform t)
+    // the mouse button goes down or up over a point of the UI, as the UI camera sees it
+    static void Press(Vector3 world, bool down)
     {
-        Vector3 pos = ms_Camera.WorldToScreenPoint(t.position);
-        Input.SetMouse(pos, true);
+        Input.SetMouse(ms_Camera.WorldToScreenPoint(world), down);
+    }
+
+    static void Click(Vector3 world)
+    {
+        Press(world, true);
         GameStart.Frames(1);
-        Input.SetMouse(pos, false);
+        Press(world, false);
         GameStart.Frames(1);
     }
 
@@ -122,8 +126,16 @@ public class UiWidgetTests
         Assert.True(LuaTrue("slider == 0.25 and changes == 1"));
         Assert.Equal(0.25f, panel.transform.Find("slider/fg").GetComponent<UISprite>().fillAmount);
 
+        // a widget method registered by the mend: the flash fades the sprite in a loop until removed
+        UISprite icon = panel.transform.Find("icon").GetComponent<UISprite>();
+        Do("panel.icon:AddAnimat('Flash', 'Loop', 1)");
+        GameStart.Frames(10);
+        Assert.InRange(icon.alpha, 0.3f, 0.99f);
+        Do("panel.icon:RemoveAnimat('Flash')");
+        Assert.Equal(1f, icon.alpha);
+
         Do("panel.icon:SetAtlas('common')");
-        Assert.True(RunUntil(() => panel.transform.Find("icon").GetComponent<UISprite>().atlas != null));
+        Assert.True(RunUntil(() => icon.atlas != null));
         Do("atlas = panel.icon:GetAtlas(); w, h = panel.icon:GetSpriteSize()");
         Assert.True(LuaTrue("atlas == 'common' and w == 48 and h == 48"));
         RemovePanel();
@@ -136,18 +148,22 @@ public class UiWidgetTests
         Do("clicks = 0; panel.btn:SetClick(function() clicks = clicks + 1 end)");
         Transform btn = panel.transform.Find("btn");
 
-        Click(btn);
+        Click(btn.position);
         Assert.True(LuaTrue("clicks == 1"));
-        Click(panel.transform.Find("input"));
+        Click(panel.transform.Find("input").position);
         Assert.True(LuaTrue("clicks == 1"));
+
+        // a [url] label gets a collider; a click on the link's first letter gives Lua the link
+        Do("url = nil; panel.title:SetText('[url=http://a]ab[/url] cd'); panel.title:OnClickUrl(function(u) url = u end)");
+        Click(panel.transform.Find("title").TransformPoint(new Vector3(-145, 0, 0)));
+        Assert.True(LuaTrue("url == 'http://a'"));
 
         // a pressed popup list grows by clickPressed, then goes back (it used to shrink to nothing)
         Transform popup = panel.transform.Find("popup");
-        Vector3 pos = ms_Camera.WorldToScreenPoint(popup.position);
-        Input.SetMouse(pos, true);
+        Press(popup.position, true);
         GameStart.Frames(10);
         Assert.Equal(1.1f, popup.localScale.x, 3);
-        Input.SetMouse(pos, false);
+        Press(popup.position, false);
         GameStart.Frames(10);
         Assert.Equal(1f, popup.localScale.x, 3);
         Do("choice = panel.popup:GetCurValue(); index = panel.popup:GetCurSelectIndex()");
@@ -160,7 +176,7 @@ public class UiWidgetTests
     {
         CALTENORoot panel = NewPanel();
         Do("typed = {}; panel.input:SetOnChange(function(text) typed[#typed + 1] = text end); panel.input:SetLimitNum(5)");
-        Click(panel.transform.Find("input"));
+        Click(panel.transform.Find("input").position);
 
         Input.SetInputString("abc");
         GameStart.Frames(1);
