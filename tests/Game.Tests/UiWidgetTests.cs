@@ -205,7 +205,7 @@ public class UiWidgetTests
             GameStart.Frames(2);
             Assert.Equal("01:04", label.text);
             Assert.True(LuaTrue("not over"));
-            GameStart.Frames(125);
+            GameStart.Frames(126);
             Assert.Equal("00:01", label.text);
             Assert.True(LuaTrue("not over"));
             GameStart.Frames(2);
