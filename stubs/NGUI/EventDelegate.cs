@@ -36,7 +36,6 @@ public class EventDelegate
     [SerializeField] MonoBehaviour mTarget;
     [SerializeField] string mMethodName;
     [SerializeField] Parameter[] mParameters;
-    public bool oneShot;
     [NonSerialized] Callback mCachedCallback;
     [NonSerialized] MethodInfo mMethod;
 
@@ -77,13 +76,8 @@ public class EventDelegate
     public static void Execute(List<EventDelegate> list)
     {
         if (list == null) return;
-        for (int i = 0; i < list.Count; )
-        {
-            EventDelegate d = list[i];
-            if (d != null) d.Execute();
-            if (d != null && d.oneShot && i < list.Count && list[i] == d) list.RemoveAt(i);
-            else ++i;
-        }
+        for (int i = 0; i < list.Count; ++i)
+            if (list[i] != null) list[i].Execute();
     }
 
     public static EventDelegate Set(List<EventDelegate> list, Callback callback)
@@ -95,13 +89,11 @@ public class EventDelegate
         return d;
     }
 
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback) { return Add(list, callback, false); }
-
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot)
+    public static EventDelegate Add(List<EventDelegate> list, Callback callback)
     {
         if (callback == null) return null;
         foreach (EventDelegate d in list) if (d != null && d.Matches(callback)) return d;
-        EventDelegate n = new EventDelegate(callback) { oneShot = oneShot };
+        EventDelegate n = new EventDelegate(callback);
         list.Add(n);
         return n;
     }

@@ -14,7 +14,7 @@ public class UICamera : MonoBehaviour
     public static GameObject hoveredObject;
     public LayerMask eventReceiverMask = -1;
     public float rangeDistance = -1f;
-    public float dragThreshold = 4f;
+    const float dragThreshold = 4f;
     [System.NonSerialized] GameObject mPressed;
     [System.NonSerialized] Vector3 mPressPos, mLastPos;
     [System.NonSerialized] bool mDragging;

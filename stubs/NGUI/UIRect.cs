@@ -4,7 +4,7 @@ using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
 {
-    public enum AnchorUpdate { OnEnable, OnUpdate, OnStart }
+    public enum AnchorUpdate { OnEnable, OnUpdate }
 
     [System.Serializable]
     public class AnchorPoint
@@ -48,6 +48,5 @@ public abstract class UIRect : MonoBehaviour
     protected virtual void OnAnchor() { }
 
     protected virtual void OnEnable() { if (updateAnchors == AnchorUpdate.OnEnable) UpdateAnchors(); }
-    protected virtual void Start() { if (updateAnchors == AnchorUpdate.OnStart) UpdateAnchors(); }
     protected virtual void Update() { if (updateAnchors == AnchorUpdate.OnUpdate) UpdateAnchors(); }
 }

@@ -67,7 +67,6 @@ public class UISpriteAnimation : MonoBehaviour
 {
     [SerializeField] int mFPS = 30;
     [SerializeField] string mPrefix = "";
-    public bool loop = true;
     [System.NonSerialized] UISprite mSprite;
     [System.NonSerialized] List<string> mNames = new List<string>();
     [System.NonSerialized] float mDelta;
@@ -96,11 +95,7 @@ public class UISpriteAnimation : MonoBehaviour
         while (mDelta >= rate)
         {
             mDelta -= rate;
-            if (++mIndex >= mNames.Count)
-            {
-                if (!loop) { enabled = false; return; }
-                mIndex = 0;
-            }
+            if (++mIndex >= mNames.Count) mIndex = 0;
             mSprite.spriteName = mNames[mIndex];
         }
     }

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class UIToggle : UIWidgetContainer
 {
-    public static List<UIToggle> list = new List<UIToggle>();
+    static List<UIToggle> list = new List<UIToggle>();
     public static UIToggle current;
     public int group;
     public UIWidget activeSprite;
