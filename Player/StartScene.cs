@@ -17,5 +17,6 @@ public static class StartScene
         GameObject cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";
         cam.AddComponent<Camera>();
+        Object.Instantiate(Resources.Load<GameObject>("anim_style_node")).name = "anim_style_node";
     }
 }
