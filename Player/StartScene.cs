@@ -31,6 +31,10 @@ public static class StartScene
         Child(Child(loading, "anchor_t_l"), "vers").AddComponent<UILabel>();
         Child(loading, "title");
         main.AddComponent<Startup>();
+        GameObject cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+        Object.Instantiate(Resources.Load<GameObject>("anim_style_node")).name = "anim_style_node";
     }
 
     static GameObject Child(GameObject parent, string name)
