@@ -7,8 +7,8 @@ public static class StartScene
     // the start scene is built again whenever it is loaded (Restart does)
     static StartScene()
     {
-        SceneManager.buildScenes.Add(Startup.ms_SceneStartup);
-        SceneManager.sceneLoaded += delegate (Scene scene, LoadSceneMode mode) { if (scene.name == Startup.ms_SceneStartup) Build(); };
+        UnityEngine.SceneManagement.SceneManager.buildScenes.Add(Startup.ms_SceneStartup);
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += delegate (Scene scene, LoadSceneMode mode) { if (scene.name == Startup.ms_SceneStartup) Build(); };
     }
 
     public static void UsePaths(string data)

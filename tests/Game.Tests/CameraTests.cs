@@ -24,6 +24,7 @@ public class CameraTests
             foreach (string pack in new[] { "Unpack", "AB" })
             {
                 string root = Path.Combine(from, pack);
+                if (!Directory.Exists(root)) continue;
                 string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
                 foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
                     Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(root, f).Replace('\\', '/'), File.ReadAllBytes(f)));

@@ -21,6 +21,7 @@ public class SceneTests
         LKFileSystemMgr.Init(false);
         foreach (string pack in new[] { "Unpack", "AB" })
         {
+            if (!Directory.Exists(Path.Combine(from, pack))) continue;
             string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
             foreach (string f in Directory.GetFiles(Path.Combine(from, pack), "*", SearchOption.AllDirectories))
                 Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(Path.Combine(from, pack), f).Replace('\\', '/'), File.ReadAllBytes(f)));
