@@ -136,7 +136,7 @@ public class StartFlowTests
         Assert.Equal("Welcome to the test server", GameStart.Eval("LuaStartManager:GetGameConfigValue('LoginNotice')"));
         Assert.Equal("nil", GameStart.Eval("LuaStartManager:GetGameConfigValue('NoSuchKey')"));
 
-        GameStart.Do("LuaStartManager:RequestServerlist(function(r) serverlist = r end)");
+        GameStart.Do("serverlist = nil; LuaStartManager:RequestServerlist(function(r) serverlist = r end)");
         Assert.True(GameStart.RunUntil(() => GameStart.Eval("serverlist") != "nil"));
         Assert.Equal("1", GameStart.Eval("serverlist"));
     }
