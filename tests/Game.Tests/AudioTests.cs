@@ -6,10 +6,10 @@ using Xunit;
 
 public class AudioTests
 {
-    // the started program with the data packs installed (the packing step lives in ResourceTests)
+    // the started program with the data packs installed
     static void Start()
     {
-        typeof(ResourceTests).GetProperty("Lua", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        GameStart.Lua.GetTop();
         GameStart.Do("LuaAudioManager:StopAll(); LuaAudioManager:SetSoundOn(true); LuaAudioManager:SetMusicOn(true)");
     }
 

@@ -12,14 +12,14 @@ public class AvatarTests
 {
     static bool ms_Ready;
 
-    // the started program with the data packs installed (the packing step lives in ResourceTests), a camera looking at
+    // the started program with the data packs installed, a camera looking at
     // the avatars' spot, and the equipment configs Lua gives (GetEquipConfig: ID, Res, EquipType, Parent,
     // MaterialChange, Effects, BaseScale, AnimConfig)
     static ILuaState Lua
     {
         get
         {
-            typeof(ResourceTests).GetProperty("Lua", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            GameStart.Lua.GetTop();
             if (!ms_Ready)
             {
                 ms_Ready = true;

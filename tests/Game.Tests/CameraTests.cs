@@ -9,27 +9,15 @@ using Xunit;
 
 public class CameraTests
 {
-    static bool ms_Packed;
+    static bool ms_Ready;
 
-    // each test: the started program with its shipped LKUpdate/<pack>/ files packed into LKFile/<pack>/ as the install
-    // step does it; the main camera placed at a known spot, free of camera components; a Lua global `hero` (a LuaObject)
+    // each test: the started program; the main camera placed at a known spot, free of camera components; a Lua global `hero` (a LuaObject)
     public CameraTests()
     {
         ILuaState lua = GameStart.Lua;
-        if (!ms_Packed)
+        if (!ms_Ready)
         {
-            ms_Packed = true;
-            string from = PluginTool.Instance.GetClientDir("LKUpdate");
-            LKFileSystemMgr.Init(false);
-            foreach (string pack in new[] { "Unpack", "AB" })
-            {
-                string root = Path.Combine(from, pack);
-                if (!Directory.Exists(root)) continue;
-                string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
-                foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-                    Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(root, f).Replace('\\', '/'), File.ReadAllBytes(f)));
-                Assert.True(LKFileSystemMgr.Flush(lk));
-            }
+            ms_Ready = true;
             LuaObject hero = new GameObject("hero").AddComponent<LuaObject>();
             hero.RefLua(0);
             hero.PushThis();

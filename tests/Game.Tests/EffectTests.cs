@@ -6,10 +6,10 @@ using Xunit;
 
 public class EffectTests
 {
-    // the started program with the data packs installed (the packing step lives in ResourceTests), no effect playing or pooled
+    // the started program with the data packs installed, no effect playing or pooled
     static void Start()
     {
-        typeof(ResourceTests).GetProperty("Lua", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        GameStart.Lua.GetTop();
         GameStart.Do("LuaEffectManager:StopAllEffects()");
         EffectSpawmManager.Instance.UnloadUnused();
     }

@@ -7,33 +7,7 @@ using Xunit;
 
 public class ResourceTests
 {
-    static bool ms_Packed;
-
-    // the started program (GameStart) with the shipped LKUpdate/<pack>/ files of its data copy packed into
-    // LKFile/<pack>/ as the install step does it (InsertData + Flush); nothing to do once the start has done it
-    static ILuaState Lua
-    {
-        get
-        {
-            ILuaState lua = GameStart.Lua;
-            if (!ms_Packed)
-            {
-                ms_Packed = true;
-                string from = PluginTool.Instance.GetClientDir("LKUpdate");
-                LKFileSystemMgr.Init(false);
-                foreach (string pack in new[] { "Unpack", "AB" })
-                {
-                    string root = Path.Combine(from, pack);
-                    if (!Directory.Exists(root)) continue;
-                    string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
-                    foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-                        Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(root, f).Replace('\\', '/'), File.ReadAllBytes(f)));
-                    Assert.True(LKFileSystemMgr.Flush(lk));
-                }
-            }
-            return lua;
-        }
-    }
+    static ILuaState Lua { get { return GameStart.Lua; } }
 
     static void Do(string chunk)
     {

@@ -7,26 +7,11 @@ using Xunit;
 
 public class SceneTests
 {
-    static bool ms_Packed;
     static readonly string[] ms_LevelRoots = { "render_root", "scene_root", "time_of_scene", "shanghai_sub" };
 
-    // the started program with its data copy's LKUpdate/<pack>/ files packed into LKFile/<pack>/ as the install step does
     static void Start()
     {
         Assert.NotNull(GameStart.Lua);
-        if (ms_Packed)
-            return;
-        ms_Packed = true;
-        string from = PluginTool.Instance.GetClientDir("LKUpdate");
-        LKFileSystemMgr.Init(false);
-        foreach (string pack in new[] { "Unpack", "AB" })
-        {
-            if (!Directory.Exists(Path.Combine(from, pack))) continue;
-            string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
-            foreach (string f in Directory.GetFiles(Path.Combine(from, pack), "*", SearchOption.AllDirectories))
-                Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(Path.Combine(from, pack), f).Replace('\\', '/'), File.ReadAllBytes(f)));
-            Assert.True(LKFileSystemMgr.Flush(lk));
-        }
     }
 
     static bool RunUntil(Func<bool> done, int maxFrames = 300)

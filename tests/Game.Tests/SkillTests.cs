@@ -9,25 +9,9 @@ using Xunit;
 
 public class SkillTests
 {
-    static bool ms_Packed;
-
-    // the started program with its data copy's LKUpdate/<pack>/ files packed into LKFile/<pack>/, as ResourceTests does
     static void Start()
     {
         UniLua.ILuaState lua = GameStart.Lua;
-        if (ms_Packed) return;
-        ms_Packed = true;
-        string from = PluginTool.Instance.GetClientDir("LKUpdate");
-        LKFileSystemMgr.Init(false);
-        foreach (string pack in new[] { "Unpack", "AB" })
-        {
-            string root = Path.Combine(from, pack);
-            if (!Directory.Exists(root)) continue;
-            string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
-            foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-                Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(root, f).Replace('\\', '/'), File.ReadAllBytes(f)));
-            Assert.True(LKFileSystemMgr.Flush(lk));
-        }
     }
 
     static bool RunUntil(Func<bool> done, int maxFrames = 200)

@@ -11,7 +11,7 @@ public class UiWidgetTests
     static CALTENORoot ms_Host;
     static Camera ms_Camera;
 
-    // the started program with its resource packs installed (as ResourceTests does), the scene's anim_style_node, and a
+    // the started program, the scene's anim_style_node, and a
     // UI root (UIRoot, UI camera, a CALTENORoot host whose Lua table is the global ui_host) as CALTENOManager would make it
     static ILuaState Lua
     {
@@ -20,16 +20,6 @@ public class UiWidgetTests
             ILuaState lua = GameStart.Lua;
             if (ms_Host == null)
             {
-                string from = PluginTool.Instance.GetClientDir("LKUpdate");
-                LKFileSystemMgr.Init(false);
-                foreach (string pack in new[] { "Unpack", "AB" })
-                {
-                    if (!Directory.Exists(Path.Combine(from, pack))) continue;
-                    string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
-                    foreach (string f in Directory.GetFiles(Path.Combine(from, pack), "*", SearchOption.AllDirectories))
-                        Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(Path.Combine(from, pack), f).Replace('\\', '/'), File.ReadAllBytes(f)));
-                    Assert.True(LKFileSystemMgr.Flush(lk));
-                }
                 if (GameObject.Find(CALTENOLabel.StyleStoreNodeName) == null)
                     UnityEngine.Object.Instantiate(Resources.Load<GameObject>(CALTENOLabel.StyleStoreNodeName)).name = CALTENOLabel.StyleStoreNodeName;
 
