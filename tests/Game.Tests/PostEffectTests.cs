@@ -7,12 +7,12 @@ using Xunit;
 
 public class PostEffectTests
 {
-    // the started program with its resource packs in place (ResourceTests packs them once) and the post effects on the main camera
+    // the started program and the post effects on its main camera
     static PostEffectManager Post
     {
         get
         {
-            typeof(ResourceTests).GetProperty("Res", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            GameStart.Lua.GetTop();
             PostEffectManager.Instance.Init(0, 0);
             PostEffectManager.Instance.EnterLevel();
             return PostEffectManager.Instance;
