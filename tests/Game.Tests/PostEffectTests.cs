@@ -7,12 +7,13 @@ using Xunit;
 
 public class PostEffectTests
 {
-    // the started program and the post effects on its main camera
+    // the started program with its resource layer up (core shaders loaded) and the post effects on its main camera
     static PostEffectManager Post
     {
         get
         {
             GameStart.Lua.GetTop();
+            ResourceManager.Instance.Init();
             PostEffectManager.Instance.Init(0, 0);
             PostEffectManager.Instance.EnterLevel();
             return PostEffectManager.Instance;
