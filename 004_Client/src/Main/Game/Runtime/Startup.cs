@@ -47,6 +47,8 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaSdkManager", LuaSingleton<LuaSdkManager>.Instance);
         LuaUtil.RegisterManager("LuaUserIconManager", LuaSingleton<LuaUserIconManager>.Instance);
         LuaUtil.RegisterManager("LuaNormalSpawnManager", LuaSingleton<LuaNormalSpawnManager>.Instance);
+        LuaUtil.RegisterManager("LuaAudioManager", LuaSingleton<LuaAudioManager>.Instance);
+        LuaUtil.RegisterManager("LuaEffectManager", LuaSingleton<LuaEffectManager>.Instance);
         LuaUtil.RegisterManager("LuaCameraManager", LuaSingleton<LuaCameraManager>.Instance);
     }
 
