@@ -151,7 +151,8 @@ namespace UnityEngine
         {
             for (; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && CopyValue(f.GetValue(src), map, depth, t.Assembly == s_engine, out var v))
+                    if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly
+                        && (t.Assembly == s_engine || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && CopyValue(f.GetValue(src), map, depth, t.Assembly == s_engine, out var v))
                         f.SetValue(dst, v);
         }
 
