@@ -34,6 +34,10 @@ public static class StartScene
         GameObject cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";
         cam.AddComponent<Camera>();
+        GameObject mask = Child(ui, "mask_ui_camera");
+        mask.layer = LayerMask.NameToLayer("UI");
+        mask.AddComponent<Camera>().enabled = false;
+        Child(mask, "mask_ui_panel").AddComponent<UIPanel>();
         Object.Instantiate(Resources.Load<GameObject>("anim_style_node")).name = "anim_style_node";
     }
 

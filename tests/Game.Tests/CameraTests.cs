@@ -295,6 +295,33 @@ public class CameraTests
         Near(new Vector3(8, 3, 0), Cam.position);
     }
 
+    // a skill's dark scene (EntityManager.DarkScene calls SetMaskCameraState)
+    [Fact]
+    public void DarkSceneTurnsOnTheMaskCameraAndFadesInAMask()
+    {
+        Camera maskCam = GameObject.Find("mask_ui_camera").GetComponent<Camera>();
+        Transform panel = GameObject.Find("mask_ui_panel").transform;
+        CameraManager.Instance.SetMaskCameraState(true);
+        Assert.True(maskCam.enabled);
+        UISprite sprite = null;
+        Assert.True(RunUntil(() => (sprite = panel.GetComponentInChildren<UISprite>()) != null));
+        Assert.Equal("game_main", panel.parent.name);
+        Assert.Equal(maskCam.gameObject.layer, sprite.gameObject.layer);
+        Assert.InRange(sprite.color.a, 0f, 0.1f);
+        Seconds(0.25f);
+        Assert.InRange(sprite.color.a, 0.25f, 0.4f);
+        Seconds(0.5f);
+        Assert.Equal(GameConfig.CamMaskColor, sprite.color);
+        CameraManager.Instance.SetMaskCameraState(false);
+        GameStart.Frames(1);
+        Assert.False(maskCam.enabled);
+        Assert.False(sprite.gameObject.activeInHierarchy);
+        CameraManager.Instance.SetMaskCameraState(true);
+        Assert.True(RunUntil(() => sprite.gameObject.activeInHierarchy));
+        Assert.InRange(sprite.color.a, 0f, 0.1f);
+        CameraManager.Instance.SetMaskCameraState(false);
+    }
+
     [Fact]
     public void MainCameraSettingsAndLocation()
     {

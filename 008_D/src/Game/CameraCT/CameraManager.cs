@@ -14,6 +14,7 @@ namespace Game.CameraCT
         const int SceneLayers = 1; // the scene's objects are on the Default layer
 
         Camera m_Main, m_MaskCam;
+        int m_MaskIndex;
         readonly CameraFollow m_Follow = new CameraFollow();
         readonly CameraRoadByFile m_Road = new CameraRoadByFile();
         readonly CameraAnim m_Anim = new CameraAnim();
@@ -77,6 +78,7 @@ namespace Game.CameraCT
         public override void Clear()
         {
             foreach (ICameraComponent c in m_Components) c.Stop();
+            if (m_MaskIndex != 0) SetMaskCameraState(false);
             m_Shake.Stop();
             if (m_Main != null) m_Shake.Restore();
             foreach (LuaRenderTexture rt in new List<LuaRenderTexture>(m_RTs.Keys)) ReleaseLuaRT(rt);
@@ -398,13 +400,23 @@ namespace Game.CameraCT
             if (main != null) main.cullingMask = visible ? main.cullingMask | SceneLayers : main.cullingMask & ~SceneLayers;
         }
 
-        // the dark scene of a skill: the mask camera (GameConfig.CamMaskUINode) draws the dimmed scene
+        // the dark scene of a skill: the mask camera (GameConfig.CamMaskUINode) comes on and a dim mask (GameConfig.CamMaskColor)
+        // fades in on its layer; light again closes both
         public void SetMaskCameraState(bool dark)
         {
             if (m_MaskCam == null)
+            {
                 GameLog.LogWarning("CameraManager.SetMaskCameraState: no camera " + GameConfig.CamMaskUINode);
-            else
-                m_MaskCam.enabled = dark;
+                return;
+            }
+            m_MaskCam.enabled = dark;
+            if (dark && m_MaskIndex == 0)
+                m_MaskIndex = UIMaskManager.Instance.OpenMask((EGameLayer)m_MaskCam.gameObject.layer, 0, GameConfig.CamMaskColor, ActionType.FadeIn);
+            else if (!dark && m_MaskIndex != 0)
+            {
+                UIMaskManager.Instance.CloseMask(m_MaskIndex);
+                m_MaskIndex = 0;
+            }
         }
         #endregion
 

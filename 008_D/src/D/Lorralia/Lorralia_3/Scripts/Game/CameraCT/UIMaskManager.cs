@@ -153,10 +153,7 @@ public partial class UIMaskManager : Singleton<UIMaskManager>
                 {
                     m_MaskComponent = maskTransform.gameObject.AddComponent<MaskUIComponent>();
                 }
-                else
-                {
-                    m_MaskComponent.Set(m_Action, m_Color);
-                }
+                m_MaskComponent.Set(m_Action, m_Color);
                 
             }
         }
