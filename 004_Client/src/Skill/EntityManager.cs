@@ -178,7 +178,7 @@ public class EntityManager : LuaSingleton<EntityManager>
                     }
 
                     Entity entity = m_Usings[i];
-                    if (null != m_Usings)
+                    if (null != entity)
                     {
                         m_Usings[i].Update(t);
                     }
@@ -872,7 +872,7 @@ public class EntityManager : LuaSingleton<EntityManager>
         int groupID = _Lua.ToInteger(4);
         string clipName = _Lua.ToString(5);
 
-        bool bb = AnimConfigManager.Instance.SetAnimState(path, animID, groupID, clipName);
+        bool bb = AnimConfigManager.Instance.SetAnimState(path, groupID, animID, clipName);
         _Lua.PushBoolean(bb);
         return 1;
     }

@@ -694,6 +694,7 @@ public class Entity : LuaBase
             { 
                 StopSkill(m_Skills[0].LogicID);
             }
+            else m_Skills.RemoveAt(0);
         }
         m_Skills.Clear();
     }

@@ -37,6 +37,7 @@ public class Startup : MonoBehaviour
             return;
         }
         RegisterManagers();
+        gameObject.AddComponent<RuntimeEditor>();
         LuaContex contex = LibCore.GetLuaContex();
         contex.DoFile(contex.RootPath + contex.ScriptPath + ms_EntryScript);
         LibCore.AutoDoFile();
@@ -57,6 +58,7 @@ public class Startup : MonoBehaviour
     void Update()
     {
         m_Fps = Time.deltaTime > 0 ? 1f / Time.deltaTime : 0;
+        LuaSingleton<EntityManager>.Instance.Update(Time.deltaTime);
     }
 
     void SetLuaProfiler(bool active)

@@ -7,7 +7,7 @@ using Game.Common;
 using Network.CommonType;
 using System;
 using Engine.CALTENO;
-using Game.Common.NetLog;
+using static Game.Common.NetLog;
 
     public class LuaCommandManager : LuaSingleton<LuaCommandManager>
     {
@@ -15,6 +15,8 @@ using Game.Common.NetLog;
         {
             base.ManualRegister();       
             AddFunction("RecieveCommand", Lua_RecieveCommand);
+            CALTENOWidget.SetClickCallback(Call_ClickButton);
+            CALTENOTexture.SetReleaseRtCallback(Call_ReleaseRt);
         }
 
 
@@ -262,6 +264,7 @@ using Game.Common.NetLog;
             if ( lua.PCall(argNum, 0, 0) != ThreadStatus.LUA_OK)
             {
                 Debug.LogError(lua.ToString(-1));
+                lua.Pop(1);
             }
 
             // 执行完成后，弹出table,为了平栈，执行前(-2)，执行后(-1)，
@@ -297,7 +300,7 @@ using Game.Common.NetLog;
             lua.PushValue(-2);
 
             // 计算要传参数的数量
-            int argNum = 7;
+            int argNum = 8;
 
             // 计算要弹出的参数
             if (lua.PCall(1, argNum, 0) != ThreadStatus.LUA_OK)
@@ -333,6 +336,7 @@ using Game.Common.NetLog;
                 if (lua.Type(arg) == LuaType.LUA_TNUMBER)
                     info.channelId = (int)lua.L_CheckNumber(arg);
 
+                lua.Pop(argNum + 1);
                 return info;
             }
 
@@ -387,6 +391,7 @@ using Game.Common.NetLog;
                 if ( lua.Type(arg) == LuaType.LUA_TSTRING )
                     info.assetVersion = lua.L_CheckString(arg);
 
+                lua.Pop(argNum + 1);
                 return info;
             }
 
@@ -503,7 +508,7 @@ using Game.Common.NetLog;
                 {
                     skills.Add(lua.L_CheckInteger(-1 * argNum + i));
                 }
-                lua.Pop(argNum);
+                lua.Pop(argNum + 1);
 
                 return skills.ToArray();
             }
@@ -555,7 +560,7 @@ using Game.Common.NetLog;
                 {
                     ids.Add(lua.L_CheckInteger(-1 * argNum + i));
                 }
-                lua.Pop(argNum);
+                lua.Pop(argNum + 1);
 
                 return ids.ToArray();
             }
@@ -584,7 +589,7 @@ using Game.Common.NetLog;
             if (lua.Type(-1) != LuaType.LUA_TFUNCTION)
             {
                 Debug.LogWarning("not found Call_GetSpecPlayerTypeIDByCamp function in lua script. ");
-                lua.Pop(1);
+                lua.Pop(2);
                 return id;
             }
 
@@ -649,7 +654,7 @@ using Game.Common.NetLog;
            else
            {
                int val = lua.L_CheckInteger(-1);
-               lua.Pop(1);
+               lua.Pop(2);
                return val;
            }
                
@@ -693,7 +698,7 @@ using Game.Common.NetLog;
            else
            {
                bool val = lua.ToBoolean(-1);
-               lua.Pop(1);
+               lua.Pop(2);
                return val;
            }
 
@@ -737,7 +742,7 @@ using Game.Common.NetLog;
            else
            {
                int typeID = lua.L_CheckInteger(-1);
-               lua.Pop(1);
+               lua.Pop(2);
                return typeID;
            }
 
@@ -782,7 +787,7 @@ using Game.Common.NetLog;
            else
            {
                int hp = lua.L_CheckInteger(-1);
-               lua.Pop(1);
+               lua.Pop(2);
                return hp;
            }
 
@@ -827,7 +832,7 @@ using Game.Common.NetLog;
            else
            {
                int hp = lua.L_CheckInteger(-1);
-               lua.Pop(1);
+               lua.Pop(2);
                return hp;
            }
 
@@ -874,7 +879,7 @@ using Game.Common.NetLog;
            else
            {
                string strName = lua.L_CheckString(-1);
-               lua.Pop(1);
+               lua.Pop(2);
                return strName;
            }
 

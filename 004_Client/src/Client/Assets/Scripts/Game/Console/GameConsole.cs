@@ -18,7 +18,7 @@ namespace Game
 			string tempStr = string.Empty;
 			Transform tempStartTrans = null;
 
-			Entity logicEntoty = EntityManager.Instance.GetEntityByTag((uint)ENTITY_TAG.LOGIC);
+			Entity logicEntoty = EntityManager.Instance.GetEntityByTag((int)ENTITY_TAG.LOGIC);
 			for(int i=(int)ECamps.BLUE;i<(int)ECamps.MAX;i++)
 			{
 				int [] entityIds = LuaCommandManager.Instance.Call_GetEntityIdsByCamp(i);
