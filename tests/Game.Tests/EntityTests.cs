@@ -25,13 +25,13 @@ public class EntityTests
         return GameStart.Eval(expr);
     }
 
-    // the started program with the data packs installed (the packing step lives in ResourceTests), the managers RuntimeEditor
-    // hands to Lua, the skill adapter EntityManager sets when it registers (other tests replace its callbacks), the shanghai
-    // level (walk grid and heights) with the objects of the start kept, and Lua's equipment configs: the level's battle
-    // field (its joints are the battle positions) and a hero with a sword
+    // the started program, the managers RuntimeEditor hands to Lua, the skill adapter EntityManager sets when it
+    // registers (other tests replace its callbacks), the shanghai level (walk grid and heights) with the objects of the
+    // start kept, and Lua's equipment configs: the level's battle field (its joints are the battle positions) and a hero
+    // with a sword
     static void Start()
     {
-        typeof(ResourceTests).GetProperty("Lua", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        GameStart.Lua.GetTop();
         GameStart.Frames(1);
         typeof(EntityManager).GetMethod("SkillAdapterBegin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(EntityManager.Instance, null);
         foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
