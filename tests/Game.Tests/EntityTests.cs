@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Engine.Effect;
-using Game.Avatar;
 using Game.Common;
 using UnityEngine;
 using Xunit;
@@ -191,6 +189,25 @@ public class EntityTests
     }
 
     [Fact]
+    public void AFailingMoveCallbackIsReportedAndLeavesTheStackAsItWas()
+    {
+        Battle();
+        int top = GameStart.Lua.GetTop();
+        var errors = new List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+        Application.logMessageReceived += log;
+        try
+        {
+            GameStart.Do("blue:MoveTo(0, 0, -8, 0, function() error('no way') end)");
+            Assert.True(RunUntil(() => errors.Count > 0, 60));
+        }
+        finally { Application.logMessageReceived -= log; }
+        Assert.Contains("no way", errors[0]);
+        Assert.Equal(top, GameStart.Lua.GetTop());
+        EndBattle();
+    }
+
+    [Fact]
     public void AnEmptySlotInTheEntityListDoesNotStopTheOthers()
     {
         Battle();
@@ -204,11 +221,11 @@ public class EntityTests
         EndBattle();
     }
 
-    // a plain ExcuteCommand as the game's Lua would have it
     [Fact]
     public void CommandsReachLuaAndLuasCommandsReachTheListeners()
     {
         Start();
+        // Lua's side: a plain ExcuteCommand
         GameStart.Do("got = nil; function CommandManager:ExcuteCommand(cmd, ...) got = table.concat({cmd, ...}, ' ') end");
         EntityManager.Instance.OnFFTimeOut(1, 7);
         Assert.Equal((int)ECmdType.FF_TimeOUT + " 1 7", Eval("got"));

@@ -2346,7 +2346,7 @@ public class Entity : LuaBase
             lua.RawGetI(LibCore.LUA_REGISTRYINDEX, m_pfnMoveToCb);
             lua.L_Unref(LuaDefine.LUA_REGISTRYINDEX, m_pfnMoveToCb);
             m_pfnMoveToCb = -1;
-            lua.PCall(0, 0, 0);
+            if (lua.PCall(0, 0, 0) != ThreadStatus.LUA_OK) { Debug.LogError(lua.ToString(-1)); lua.Pop(1); }
         }
     }
 
