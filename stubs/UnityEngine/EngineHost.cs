@@ -44,6 +44,11 @@ namespace UnityEngine
                 s_pending.RemoveAll(p => Time.time >= p.Value);
                 foreach (var p in due) DestroyNow(p.Key);
             }
+            if (s_quitAsked && !QuitRequested)
+            {
+                QuitRequested = true;
+                foreach (var b in s_behaviours.ToArray()) if (!b.m_destroyed) Messages.Send(b, "OnApplicationQuit");
+            }
         }
 
         public static int Run(int maxFrames)
@@ -59,7 +64,7 @@ namespace UnityEngine
             s_objects.Clear(); s_behaviours.Clear(); s_pending.Clear();
             Coroutine.s_all.Clear(); MonoBehaviour.ClearInvokes();
             Time.Reset(); PlayerPrefs.ResetCache(); Random.InitState(0);
-            QuitRequested = false;
+            QuitRequested = s_quitAsked = false;
         }
 
         // What SceneManager.LoadScene does to the running scene: every root not marked DontDestroyOnLoad goes.
@@ -81,12 +86,9 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); }
         }
 
-        internal static void RequestQuit()
-        {
-            if (QuitRequested) return;
-            QuitRequested = true;
-            foreach (var b in s_behaviours.ToArray()) if (!b.m_destroyed) Messages.Send(b, "OnApplicationQuit");
-        }
+        // as the engine does, the quit takes effect at the end of the frame that asked for it
+        static bool s_quitAsked;
+        internal static void RequestQuit() { s_quitAsked = true; }
 
         internal static void MarkDestroy(Object obj, float t) => s_pending.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
 

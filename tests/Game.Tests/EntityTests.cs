@@ -39,8 +39,8 @@ public class EntityTests
         Assert.True(RunUntil(() => Eval("loaded") != "nil"));
         GameStart.Do(@"
             EntityManager:AddEquipConfig(100, 'shanghai_battle', 0, '$AvatarRoot', false, '', 1, '')
-            EntityManager:AddEquipConfig(101, 'hero_body', 0, '$AvatarRoot', true, '', 1, 'Config/anim_hero_body.txt')
-            EntityManager:AddEquipConfig(102, 'hero_sword', 0, '$WeaponRoot', true, '', 1, '')");
+            EntityManager:AddEquipConfig(111, 'hero_body', 0, '$AvatarRoot', true, '', 1, 'Config/anim_hero_body.txt')
+            EntityManager:AddEquipConfig(112, 'hero_sword', 0, '$WeaponRoot', true, '', 1, '')");
     }
 
     // the battle field (tagged as the battle root) and one fighter per camp at its front battle position, dressed
@@ -53,7 +53,7 @@ public class EntityTests
             field = EntityManager:CreateEntity(100, 0); field:SetTag(1); field:AddEquips(100, -1, -1, true)
             function Fighter(id, camp, joint)
                 local e = EntityManager:CreateEntity(id, 0)
-                e:AddEquips(101, 102, -1, true)
+                e:AddEquips(111, 112, -1, true)
                 e:SetBattleIndex(4)
                 local x, y, z, r = field:GetTransPosAndRot(joint)
                 e:SetBattlePos(camp, x, y, z, r)
