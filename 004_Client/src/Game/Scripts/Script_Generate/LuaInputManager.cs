@@ -817,7 +817,7 @@ public class LuaInputManager : LuaSingleton<LuaInputManager>
         float height = (float)_Lua.ToNumber(4);
         float offsetX = (float)_Lua.ToNumber(5);
         float offsetY = (float)_Lua.ToNumber(6);
-		InputManager.instance.SetTouchArea(t,width, height, offsetX, offsetY);
+		InputManager.instance.SetTouchArea(t, offsetX, offsetX + width, offsetY, offsetY + height);
 		return 0;
 	}
 

@@ -87,8 +87,8 @@ namespace Game.GameInput
             }
         }
 
-        public void EnabledNGuiMode(bool flag) { EasyTouch.instance.enabledNGuiMode = flag; }
-        public bool GetNGuiMode() { return EasyTouch.instance.enabledNGuiMode; }
+        public void EnabledNGuiMode(bool flag) { if (EasyTouch.instance != null) EasyTouch.instance.enabledNGuiMode = flag; }
+        public bool GetNGuiMode() { return EasyTouch.instance != null && EasyTouch.instance.enabledNGuiMode; }
 
         void InitTouch()
         {
@@ -137,7 +137,7 @@ namespace Game.GameInput
             EasyJoystick.On_JoystickMoveEnd += On_JoystickMoveEnd;
             EasyJoystick.On_JoystickTouchStart += On_JoystickMoveDown;
             EasyJoystick.On_JoystickTouchUp += On_JoystickMoveUp;
-            EasyJoystick.On_JoystickGUI += OnJoystickGUIEvent;
+            EasyJoystick.On_JoystickGUI += On_JoystickGUI;
             m_JoystickEnable = true;
         }
 
@@ -174,7 +174,7 @@ namespace Game.GameInput
             EasyJoystick.On_JoystickMoveEnd -= On_JoystickMoveEnd;
             EasyJoystick.On_JoystickTouchStart -= On_JoystickMoveDown;
             EasyJoystick.On_JoystickTouchUp -= On_JoystickMoveUp;
-            EasyJoystick.On_JoystickGUI -= OnJoystickGUIEvent;
+            EasyJoystick.On_JoystickGUI -= On_JoystickGUI;
             if (m_Joystick != null)
             {
                 DestroyImmediate(m_Joystick.gameObject);
@@ -490,6 +490,8 @@ namespace Game.GameInput
                 OnJoystickMoveDown();
             }
         }
+
+        void On_JoystickGUI(Rect zone, Rect touch) { if (OnJoystickGUIEvent != null) OnJoystickGUIEvent(zone, touch); }
 
         void On_JoystickMoveUp()
         {

@@ -29,7 +29,7 @@ public class UIJoyStickPanel
 
 	public void OnJoystickGUI(Rect zone, Rect touch)
     {
-        if (m_JoystickAreaZone == null || m_JoystickAreaZone == null)
+        if (m_JoystickAreaZone == null || m_JoystickTouchZone == null)
         { return ; }
         if (UICamera.currentCamera == null) { return; }
 
