@@ -72,6 +72,7 @@ public class Startup : MonoBehaviour
             return;
         }
         RegisterManagers();
+        gameObject.AddComponent<RuntimeEditor>();
         LuaContex contex = LibCore.GetLuaContex();
         contex.DoFile(contex.RootPath + contex.ScriptPath + ms_EntryScript);
         LibCore.AutoDoFile();
@@ -93,6 +94,7 @@ public class Startup : MonoBehaviour
     void Update()
     {
         m_Fps = Time.deltaTime > 0 ? 1f / Time.deltaTime : 0;
+        if (LibCore.Inited) LuaSingleton<EntityManager>.Instance.Update(Time.deltaTime);
     }
 
     void SetLuaProfiler(bool active)
