@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -36,16 +37,6 @@ public class AvatarTests
             }
             return GameStart.Lua;
         }
-    }
-
-    static bool RunUntil(Func<bool> done, int maxFrames = 200)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
     }
 
     // an avatar made in C# as 004's Entity makes it, its Lua table the global `name`, dressed from Lua; frames until no

@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.Collections.Generic;
 using Game.Common;
@@ -7,21 +8,6 @@ using Xunit;
 public class EntityTests
 {
     static readonly string[] ms_LevelRoots = { "render_root", "scene_root", "time_of_scene", "shanghai_sub" };
-
-    static bool RunUntil(Func<bool> done, int maxFrames = 300)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
-    }
-
-    static string Eval(string expr)
-    {
-        return GameStart.Eval(expr);
-    }
 
     // the started program, the managers RuntimeEditor hands to Lua, the skill adapter EntityManager sets when it
     // registers (other tests replace its callbacks), the shanghai level (walk grid and heights) with the objects of the

@@ -62,6 +62,11 @@ public static class GameStart
         }
     }
 
+    public static bool LuaTrue(string expr)
+    {
+        return Eval(expr) == "true";
+    }
+
     // the value of a Lua expression as a string
     public static string Eval(string expr)
     {

@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.IO;
 using Engine.Resource;
@@ -8,29 +9,6 @@ using Xunit;
 public class ResourceTests
 {
     static ILuaState Lua { get { return GameStart.Lua; } }
-
-    static void Do(string chunk)
-    {
-        ILuaState lua = Lua;
-        GameStart.Do(chunk);
-    }
-
-    static bool LuaTrue(string expr)
-    {
-        ILuaState lua = Lua;
-        return GameStart.Eval(expr) == "true";
-    }
-
-    // frames until done; the sleep lets file reads that run in the background (WWW) finish
-    static bool RunUntil(Func<bool> done, int maxFrames = 200)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
-    }
 
     static ResourceManager Res
     {

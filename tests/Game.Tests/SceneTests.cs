@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.IO;
 using System.Text;
@@ -12,21 +13,6 @@ public class SceneTests
     static void Start()
     {
         Assert.NotNull(GameStart.Lua);
-    }
-
-    static bool RunUntil(Func<bool> done, int maxFrames = 300)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
-    }
-
-    static string Eval(string expr)
-    {
-        return GameStart.Eval(expr);
     }
 
     // the shipped level by day, through Lua as the game loads it; the objects of the start and of other tests are kept

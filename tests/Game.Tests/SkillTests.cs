@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,16 +13,6 @@ public class SkillTests
     static void Start()
     {
         UniLua.ILuaState lua = GameStart.Lua;
-    }
-
-    static bool RunUntil(Func<bool> done, int maxFrames = 200)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
     }
 
     // the skill files loaded afresh through SkillManager.PreloadInfos; the listener's calls

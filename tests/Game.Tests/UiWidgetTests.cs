@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.IO;
 using Engine.CALTENO;
@@ -45,6 +46,7 @@ public class UiWidgetTests
         }
     }
 
+    // the host is made on first use
     static void Do(string chunk)
     {
         ILuaState lua = Lua;
@@ -54,17 +56,7 @@ public class UiWidgetTests
     static bool LuaTrue(string expr)
     {
         ILuaState lua = Lua;
-        return GameStart.Eval(expr) == "true";
-    }
-
-    static bool RunUntil(Func<bool> done, int maxFrames = 200)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
+        return GameStart.LuaTrue(expr);
     }
 
     // Lua builds a panel from the prefab through the host's AddChildAsync (CALTENOSpawner, ObjSpawnManager)
