@@ -52,6 +52,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaEffectManager", LuaSingleton<LuaEffectManager>.Instance);
         LuaUtil.RegisterManager("LuaCameraManager", LuaSingleton<LuaCameraManager>.Instance);
         LuaUtil.RegisterManager("LuaSceneManager", LuaSingleton<LuaSceneManager>.Instance);
+        LuaUtil.RegisterManager("LuaResourcesManager", LuaSingleton<LuaResourcesManager>.Instance);
     }
 
     void Update()
