@@ -14,6 +14,17 @@ public class UIPanel : UIRect
     public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
     public Vector4 baseClipRegion { get { return mClipRange; } set { mClipRange = value; } }
 
+    // the clip region's corners in world space: bottom left, top left, top right, bottom right
+    public Vector3[] worldCorners
+    {
+        get
+        {
+            float x = mClipRange.x + clipOffset.x, y = mClipRange.y + clipOffset.y, w = mClipRange.z * 0.5f, h = mClipRange.w * 0.5f;
+            Transform t = transform;
+            return new[] { t.TransformPoint(new Vector3(x - w, y - h)), t.TransformPoint(new Vector3(x - w, y + h)), t.TransformPoint(new Vector3(x + w, y + h)), t.TransformPoint(new Vector3(x + w, y - h)) };
+        }
+    }
+
     public void RebuildAllDrawCalls()
     {
         foreach (UIWidget w in GetComponentsInChildren<UIWidget>(true))

@@ -130,6 +130,7 @@ namespace Engine.CALTENO
             if ( m_CurTextIndex >= m_TotalText.Length)
             {
                 _label.text = "";
+                m_TotalText = null;
                 if ( m_ptfOnFinish > 0)
                 {
                     //call lua function

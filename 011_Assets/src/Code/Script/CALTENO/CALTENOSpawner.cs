@@ -216,7 +216,7 @@ namespace Engine.CALTENO
                         }
 
                         if (task.callback != null)
-                            task.callback(task, widget, task.repeat);
+                            task.callback(task, widget, task.loadingCount);
                     }
                     break;
                 }

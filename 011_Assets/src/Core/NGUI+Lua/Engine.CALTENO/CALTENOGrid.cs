@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Engine.Ref;
 using UniLua;
 
 namespace Engine.CALTENO

@@ -243,6 +243,7 @@ namespace Engine.CALTENO
 
         public override void Start()
         {
+            base.Start();
             if (StaticWidget != null)
             {
                 _sp = StaticWidget as UISprite;

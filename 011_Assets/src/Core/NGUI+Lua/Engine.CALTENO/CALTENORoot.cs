@@ -145,18 +145,19 @@ namespace Engine.CALTENO
             {
                 return 0;
             }
+            if (self.hideIndex != 0)
+            {
+                LuaObject._Lua.L_Unref(RegistryIndex, self.hideIndex);
+                self.hideIndex = 0;
+            }
+            if (LuaObject._Lua.Type(2) == LuaType.LUA_TFUNCTION)
+            {
+                LuaObject._Lua.PushValue(2);
+                self.hideIndex = LuaObject._Lua.L_Ref(RegistryIndex);
+            }
             UIAnimatTools.TweenHide(self.gameObject, () =>
             {
                 self.Hide();
-                if (self.hideIndex != 0)
-                {
-                    LuaObject._Lua.L_Unref(RegistryIndex, self.hideIndex);
-                    self.hideIndex = 0;
-                }
-                if (LuaObject._Lua.Type(2) == LuaType.LUA_TFUNCTION)
-                {
-                    LuaObject._Lua.PushValue(2);
-                    self.hideIndex = LuaObject._Lua.L_Ref(RegistryIndex);
                     if (self.hideIndex != 0)
                     {
                         LuaObject._Lua.RawGetI(RegistryIndex, self.hideIndex);
@@ -166,7 +167,6 @@ namespace Engine.CALTENO
                             LuaObject._Lua.Pop(1);
                         }
                     }
-                }
 
             });
             return 0;

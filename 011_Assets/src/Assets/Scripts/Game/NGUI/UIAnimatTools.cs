@@ -176,9 +176,8 @@ namespace Engine.CALTENO
         public static TweenAlpha TweenHide(GameObject go, EventDelegate.Callback onFinish)
         {
             TweenAlpha tweenalpha = go.GetComponent<TweenAlpha>();
-            if (tweenalpha == null)
+            if (tweenalpha == null) tweenalpha = go.AddComponent<TweenAlpha>();
             {
-                tweenalpha = go.AddComponent<TweenAlpha>();
                 tweenalpha.from = 1.0f;
                 tweenalpha.to = 0f;
                 tweenalpha.duration = 0.5f;
@@ -193,7 +192,7 @@ namespace Engine.CALTENO
             }
             tweenalpha.ResetToBeginning();
             tweenalpha.PlayForward();
-            tweenalpha.AddOnFinished(onFinish);
+            tweenalpha.SetOnFinished(onFinish);
             return tweenalpha;
         }
 
@@ -257,10 +256,10 @@ namespace Engine.CALTENO
                 SetTweenScaleData(animStore, tweenscale, animStyle);
             }
 
-            if (tweenalpha == null)
+            if (tweenalpha == null) tweenalpha = go.AddComponent<TweenAlpha>();
+            tweenalpha.onFinished.Clear();
             {
                 GameObject animStoreObj = GameObject.Find(StyleStoreNodeName);
-                tweenalpha = go.AddComponent<TweenAlpha>();
                 if (animStoreObj == null)
                 {
                     Debug.LogWarning(string.Format("not found {0} Node", StyleStoreNodeName));
