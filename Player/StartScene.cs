@@ -1,8 +1,16 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // What the start scene holds and where the game's files are: the host's part, shared by the Player and the tests.
 public static class StartScene
 {
+    // the start scene is built again whenever it is loaded (Restart does)
+    static StartScene()
+    {
+        UnityEngine.SceneManagement.SceneManager.buildScenes.Add(Startup.ms_SceneStartup);
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += delegate (Scene scene, LoadSceneMode mode) { if (scene.name == Startup.ms_SceneStartup) Build(); };
+    }
+
     public static void UsePaths(string data)
     {
         Application.dataPath = data;
@@ -11,7 +19,8 @@ public static class StartScene
         Application.platform = RuntimePlatform.WindowsPlayer;
     }
 
-    // game_main with the boot class and the NGUI root (its camera sees 720 UI units from top to bottom)
+    // game_main with the boot class; its NGUI root holds the loading screen (background, status line, version, title)
+    // and its camera (it sees 720 UI units from top to bottom)
     public static void Build()
     {
         GameObject main = new GameObject("game_main");
@@ -23,6 +32,11 @@ public static class StartScene
         uiCam.nearClipPlane = -10;
         uiCam.farClipPlane = 10;
         uiCam.gameObject.AddComponent<UICamera>();
+        GameObject loading = Child(ui, "start_loading");
+        Child(loading, "bg").AddComponent<UITexture>();
+        Child(Child(loading, "anchor_b"), "txt").AddComponent<UILabel>();
+        Child(Child(loading, "anchor_t_l"), "vers").AddComponent<UILabel>();
+        Child(loading, "title");
         main.AddComponent<Startup>();
         GameObject cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Engine.CALTENO;
 using UniLua;
 using UnityEngine;
@@ -11,23 +10,12 @@ public class UiListTests
 {
     static CALTENORoot ms_Host;
 
-    // the started program with its resource packs installed (as ResourceTests does) and a CALTENORoot host under
-    // game_main/ui_root whose Lua table is the global list_host
+    // the started program (its start installed the resource packs) and a CALTENORoot host under game_main/ui_root whose
+    // Lua table is the global list_host
     static void Start()
     {
         ILuaState lua = GameStart.Lua;
         if (ms_Host != null) return;
-        string from = PluginTool.Instance.GetClientDir("LKUpdate");
-        LKFileSystemMgr.Init(false);
-        foreach (string pack in new[] { "Unpack", "AB" })
-        {
-            string root = Path.Combine(from, pack);
-            if (!Directory.Exists(root)) continue;
-            string lk = PluginTool.Instance.GetClientDir("LKFile/" + pack);
-            foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-                Assert.True(LKFileSystemMgr.InsertData(lk, Path.GetRelativePath(root, f).Replace('\\', '/'), File.ReadAllBytes(f)));
-            Assert.True(LKFileSystemMgr.Flush(lk));
-        }
         GameObject host = new GameObject("list_host");
         host.transform.SetParent(GameObject.Find("game_main/ui_root").transform, false);
         host.AddComponent<UIPanel>();
