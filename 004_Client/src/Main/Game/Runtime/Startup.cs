@@ -1,6 +1,7 @@
 using UnityEngine;
 using UniLua;
 using Game.Common;
+using Engine.CALTENO;
 
 // The boot class on the start scene's `game_main` object: shows the start screen, installs the data on the first
 // start, gets the server info and the update (StartManager), then brings Lua up, hands the managers to Lua,
@@ -71,6 +72,11 @@ public class Startup : MonoBehaviour
             Debug.LogError("Startup: LibCore.Init failed");
             return;
         }
+        // the UI window states live under the scene's NGUI root; the middle-layer panels shown or hidden keep the current
+        // state's panel stack
+        CALTENOManager.Instance.Init(transform.Find("ui_root").GetComponent<UIRoot>());
+        CALTENORoot.ms_ShowCallback = CALTENOManager.Instance.OnPanelShow;
+        CALTENORoot.ms_HideCallback = CALTENOManager.Instance.OnPanelHide;
         RegisterManagers();
         LuaContex contex = LibCore.GetLuaContex();
         contex.DoFile(contex.RootPath + contex.ScriptPath + ms_EntryScript);
@@ -89,6 +95,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaSceneManager", LuaSingleton<LuaSceneManager>.Instance);
         LuaUtil.RegisterManager("LuaStartManager", LuaSingleton<LuaStartManager>.Instance);
         LuaUtil.RegisterManager("LuaResourcesManager", LuaSingleton<LuaResourcesManager>.Instance);
+        LuaUtil.RegisterManager("CALTENOManager", LuaSingleton<CALTENOManager>.Instance);
     }
 
     void Update()

@@ -266,7 +266,7 @@ public class CALTENOManager : LuaSingleton<CALTENOManager>
         //特殊状态，由管理机来告知状态机，自己的状态集合
         if (string.IsNullOrEmpty(szStateName))
         {
-            szStateName = _pDefState.GetName();
+            szStateName = _pDefState != null ? _pDefState.GetName() : globalStateName;
         }
 
         CALTENOState p = GetUIState(szStateName);
@@ -305,7 +305,7 @@ public class CALTENOManager : LuaSingleton<CALTENOManager>
         {
             newWG = newGO.AddComponent<CALTENOWidget>();
         }
-        newWG.ConstructUI(0, _uiRoot.GetComponent<CALTENORoot>());
+        newWG.ConstructUI(0, widget.HRoot);
         newWG.PushThis();
 		return 1;
     }
@@ -337,19 +337,19 @@ public class CALTENOManager : LuaSingleton<CALTENOManager>
         if (LuaBase._Lua.Type(5) != LuaType.LUA_TFUNCTION)//第5个有可能是nill
         {
             Debug.LogWarning("Call UIManager:Load Failed. " + uiName);
-            return -1;
+            return 0;
         }
 
         if (LuaBase._Lua.Type(6) != LuaType.LUA_TFUNCTION)//第6个有可能是nill
         {
             Debug.LogWarning("Call UIManager:Load Failed. " + uiName);
-            return -1;
+            return 0;
         }
 
         int pfnLoaded = LuaBase.Bind(5);
-        if (pfnLoaded == -1) return -1;
+        if (pfnLoaded == -1) return 0;
         int pfnUnloaded = LuaBase.Bind(6);
-        if (pfnUnloaded == -1) return -1;
+        if (pfnUnloaded == -1) return 0;
 
         LoadUI(state, uiName, path, pfnLoaded, pfnUnloaded);
 
@@ -383,12 +383,12 @@ public class CALTENOManager : LuaSingleton<CALTENOManager>
     //地图之上的，状态机转发过来可以统一处理。
     public void OnPanelHide(CALTENORoot panel)
     {
-        _pCurState.OnPanelHide(panel);
+        if (_pCurState != null) _pCurState.OnPanelHide(panel);
     }
 
     public void OnPanelShow(CALTENORoot panel)
     {
-        _pCurState.OnPanelShow(panel);
+        if (_pCurState != null) _pCurState.OnPanelShow(panel);
     }
     //------------------卸载---------
     [MonoPInvokeCallback(typeof(LuaAPI.lua_CFunction))]
@@ -411,7 +411,7 @@ public class CALTENOManager : LuaSingleton<CALTENOManager>
         //特殊状态，由管理机来告知状态机，自己的状态集合
         if (string.IsNullOrEmpty(szStateName))
         {
-            szStateName = _pDefState.GetName();
+            szStateName = _pDefState != null ? _pDefState.GetName() : globalStateName;
         }
 
         CALTENOState p = GetUIState(szStateName);

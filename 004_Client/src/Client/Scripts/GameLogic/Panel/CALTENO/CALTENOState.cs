@@ -125,6 +125,7 @@ public class CALTENOState
         {
             SUIDesc uiDesc = _uis[i];
             Call_UIUnloaded(uiDesc);
+            uiDesc.Clear();
 
             if (uiDesc._uiPanel != null)
             {
@@ -192,6 +193,7 @@ public class CALTENOState
         }
 
         desc._uiPanel = uiRoot;
+        desc._isLoading = false;
         float time_uiload_start = Time.realtimeSinceStartup;
         Call_UILoaded(desc);
         float time_uiload_end = Time.realtimeSinceStartup;
@@ -269,12 +271,12 @@ public class CALTENOState
             //解决加载一半退出也调用回调的问题
             if (!desc._isLoading)
             {
+                desc._isLoading = true;
                 //加载UI预设资源
                 if (asyncload != null)//退出登陆之后是不会执行这个方法的，所以资源池没有emtpy
                 {
                     asyncload(this, name, path, EventUILoaded);//执行了对应的prefab的加载，然后执行eventUILoadd，创初UIROOT以及执行对应的初始化（UI lua table（lua纯测试的时候找到对应的tag后存在lua里，这里获取了））
                 }
-                desc._isLoading = true;
             }
         }
 
