@@ -78,6 +78,7 @@ public class Startup : MonoBehaviour
         CALTENORoot.ms_ShowCallback = CALTENOManager.Instance.OnPanelShow;
         CALTENORoot.ms_HideCallback = CALTENOManager.Instance.OnPanelHide;
         RegisterManagers();
+        gameObject.AddComponent<RuntimeEditor>();
         LuaContex contex = LibCore.GetLuaContex();
         contex.DoFile(contex.RootPath + contex.ScriptPath + ms_EntryScript);
         LibCore.AutoDoFile();
@@ -94,6 +95,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaCameraManager", LuaSingleton<LuaCameraManager>.Instance);
         LuaUtil.RegisterManager("LuaSceneManager", LuaSingleton<LuaSceneManager>.Instance);
         LuaUtil.RegisterManager("LuaStartManager", LuaSingleton<LuaStartManager>.Instance);
+        LuaUtil.RegisterManager("LuaInputManager", LuaSingleton<LuaInputManager>.Instance);
         LuaUtil.RegisterManager("LuaResourcesManager", LuaSingleton<LuaResourcesManager>.Instance);
         LuaUtil.RegisterManager("CALTENOManager", LuaSingleton<CALTENOManager>.Instance);
     }
@@ -101,6 +103,7 @@ public class Startup : MonoBehaviour
     void Update()
     {
         m_Fps = Time.deltaTime > 0 ? 1f / Time.deltaTime : 0;
+        if (LibCore.Inited) LuaSingleton<EntityManager>.Instance.Update(Time.deltaTime);
     }
 
     void SetLuaProfiler(bool active)

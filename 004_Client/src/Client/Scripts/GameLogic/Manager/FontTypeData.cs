@@ -37,14 +37,3 @@ public static class FontTypeData
 
 // imported by CALTENOManager and CALTENOState; none of the types they use live in it
 namespace Engine.Hotfix { }
-
-namespace Game.Common
-{
-    // layer numbers (the entity part declares the same enum; one of the two goes when both are in)
-    public enum ELayer
-    {
-        UI = 5,
-        SHOW = 10,
-        HIDE = 11,
-    }
-}
