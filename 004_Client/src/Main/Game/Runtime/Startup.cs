@@ -89,6 +89,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaCameraManager", LuaSingleton<LuaCameraManager>.Instance);
         LuaUtil.RegisterManager("LuaSceneManager", LuaSingleton<LuaSceneManager>.Instance);
         LuaUtil.RegisterManager("LuaStartManager", LuaSingleton<LuaStartManager>.Instance);
+        LuaUtil.RegisterManager("LuaScenarioManager", LuaSingleton<LuaScenarioManager>.Instance);
     }
 
     void Update()

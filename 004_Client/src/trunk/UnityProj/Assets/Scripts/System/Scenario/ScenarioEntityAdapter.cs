@@ -69,7 +69,7 @@ public class ScenarioEntityAdapter : Singleton<ScenarioEntityAdapter>, IEntityAd
             return;
         }
 
-        m_CompareIdDict.Add(markId, -1);
+        m_CompareIdDict[markId] = -1;
 
         LuaCommandManager.Instance.SendCommand(ECmdType.eCreateMonsterByID, tableId, markId, (int)MonsterCreateType.SCENARY_MONSTER, 0, -1);
     }
