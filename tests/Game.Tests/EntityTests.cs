@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.Collections.Generic;
 using Game.Common;
@@ -7,21 +8,6 @@ using Xunit;
 public class EntityTests
 {
     static readonly string[] ms_LevelRoots = { "render_root", "scene_root", "time_of_scene", "shanghai_sub" };
-
-    static bool RunUntil(Func<bool> done, int maxFrames = 300)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
-    }
-
-    static string Eval(string expr)
-    {
-        return GameStart.Eval(expr);
-    }
 
     // the started program, the managers RuntimeEditor hands to Lua, the skill adapter EntityManager sets when it
     // registers (other tests replace its callbacks), the shanghai level (walk grid and heights) with the objects of the
@@ -39,8 +25,8 @@ public class EntityTests
         Assert.True(RunUntil(() => Eval("loaded") != "nil"));
         GameStart.Do(@"
             EntityManager:AddEquipConfig(100, 'shanghai_battle', 0, '$AvatarRoot', false, '', 1, '')
-            EntityManager:AddEquipConfig(101, 'hero_body', 0, '$AvatarRoot', true, '', 1, 'Config/anim_hero_body.txt')
-            EntityManager:AddEquipConfig(102, 'hero_sword', 0, '$WeaponRoot', true, '', 1, '')");
+            EntityManager:AddEquipConfig(111, 'hero_body', 0, '$AvatarRoot', true, '', 1, 'Config/anim_hero_body.txt')
+            EntityManager:AddEquipConfig(112, 'hero_sword', 0, '$WeaponRoot', true, '', 1, '')");
     }
 
     // the battle field (tagged as the battle root) and one fighter per camp at its front battle position, dressed
@@ -53,7 +39,7 @@ public class EntityTests
             field = EntityManager:CreateEntity(100, 0); field:SetTag(1); field:AddEquips(100, -1, -1, true)
             function Fighter(id, camp, joint)
                 local e = EntityManager:CreateEntity(id, 0)
-                e:AddEquips(101, 102, -1, true)
+                e:AddEquips(111, 112, -1, true)
                 e:SetBattleIndex(4)
                 local x, y, z, r = field:GetTransPosAndRot(joint)
                 e:SetBattlePos(camp, x, y, z, r)

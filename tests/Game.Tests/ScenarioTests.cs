@@ -9,7 +9,7 @@ public class ScenarioTests
 {
     public ScenarioTests()
     {
-        Assert.True(GameStart.RunUntil(() => GameStart.Eval("CommandManager") != "nil"));
+        Assert.True(GameStart.RunUntil(() => GameStart.LuaTrue("CommandManager ~= nil")));
         GameStart.Do(@"LuaCameraManager:Init(); LuaCameraManager:SetLocation(0, 2, -5, 0, 0, 0)
             cmds = {}; done = 0; preloaded = false
             function CommandManager:ExcuteCommand(cmd, ...)
@@ -17,7 +17,7 @@ public class ScenarioTests
                 if cmd == 1 then local _, mark = ...; self:RecieveCommand(1, mark, 100 + mark) end
             end
             LuaScenarioManager:PreloadSequencer('seq_show', function() preloaded = true end)");
-        Assert.True(GameStart.RunUntil(() => GameStart.Eval("preloaded") == "true"));
+        Assert.True(GameStart.RunUntil(() => GameStart.LuaTrue("preloaded")));
     }
 
     const string Text = "5 1001 2", Create = "1 3001 1 0 0 -1", Walk = "14 101 2 0 3 90 1.5";
