@@ -98,6 +98,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaInputManager", LuaSingleton<LuaInputManager>.Instance);
         LuaUtil.RegisterManager("LuaResourcesManager", LuaSingleton<LuaResourcesManager>.Instance);
         LuaUtil.RegisterManager("CALTENOManager", LuaSingleton<CALTENOManager>.Instance);
+        LuaUtil.RegisterManager("LuaScenarioManager", LuaSingleton<LuaScenarioManager>.Instance);
     }
 
     void Update()
