@@ -20,11 +20,18 @@ public static class StartScene
     }
 
     // game_main with the boot class; its NGUI root holds the loading screen (background, status line, version, title)
+    // and its camera (it sees 720 UI units from top to bottom)
     public static void Build()
     {
         GameObject main = new GameObject("game_main");
         GameObject ui = Child(main, "ui_root");
         ui.AddComponent<UIRoot>();
+        Camera uiCam = Child(ui, "camera").AddComponent<Camera>();
+        uiCam.orthographic = true;
+        uiCam.orthographicSize = 1;
+        uiCam.nearClipPlane = -10;
+        uiCam.farClipPlane = 10;
+        uiCam.gameObject.AddComponent<UICamera>();
         GameObject loading = Child(ui, "start_loading");
         Child(loading, "bg").AddComponent<UITexture>();
         Child(Child(loading, "anchor_b"), "txt").AddComponent<UILabel>();
@@ -34,6 +41,10 @@ public static class StartScene
         GameObject cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";
         cam.AddComponent<Camera>();
+        GameObject mask = Child(ui, "mask_ui_camera");
+        mask.layer = LayerMask.NameToLayer("UI");
+        mask.AddComponent<Camera>().enabled = false;
+        Child(mask, "mask_ui_panel").AddComponent<UIPanel>();
         Object.Instantiate(Resources.Load<GameObject>("anim_style_node")).name = "anim_style_node";
     }
 
