@@ -99,6 +99,7 @@ public class Startup : MonoBehaviour
         LuaUtil.RegisterManager("LuaResourcesManager", LuaSingleton<LuaResourcesManager>.Instance);
         LuaUtil.RegisterManager("CALTENOManager", LuaSingleton<CALTENOManager>.Instance);
         LuaUtil.RegisterManager("LuaScenarioManager", LuaSingleton<LuaScenarioManager>.Instance);
+        LuaUtil.RegisterManager("LuaQualityManager", LuaSingleton<LuaQualityManager>.Instance);
     }
 
     void Update()
