@@ -96,7 +96,7 @@ namespace UnityEngine
             // as the engine's serializer does, a serialized field of a [Serializable] class is never null
             for (var t = type; t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && f.FieldType.IsClass && f.FieldType.IsSerializable
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && f.FieldType.IsClass && f.FieldType.IsDefined(typeof(SerializableAttribute), false)
                         && f.FieldType.Assembly != typeof(object).Assembly && f.FieldType.GetConstructor(Type.EmptyTypes) != null && f.GetValue(c) == null)
                         f.SetValue(c, Activator.CreateInstance(f.FieldType));
             AttachRaw(c);
