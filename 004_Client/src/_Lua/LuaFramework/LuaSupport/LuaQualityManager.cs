@@ -242,7 +242,7 @@ public class LuaQualityManager : LuaSingleton<LuaQualityManager>
         if(go == null)
         {
             Debug.LogError("@ LuaQualityManager:Lua_SetFpsActive() error, cannot find obj named: game_main");
-            return -1;
+            return 0;
         }
         go.SendMessage("SetFpsActive", fpsActive);
         return 0;
