@@ -10,6 +10,7 @@ using Game.Avatar;
 using Engine.SimpleAI;
 using Engine.Resource;
 using Engine.Common;
+using Game;
 
 public class GameCore : LuaObject
 {
@@ -219,7 +220,7 @@ public class GameCore : LuaObject
             if (obj == null)
             {
                 Debug.LogError("@ GameCore:DevTool() error, cannot find obj named: game_main");
-                return -1;
+                return 0;
             }
 
             var data = _Lua.ToBoolean(3);
@@ -231,7 +232,7 @@ public class GameCore : LuaObject
             if (obj == null)
             {
                 Debug.LogError("@ GameCore:DevTool() error, cannot find obj named: game_main");
-                return -1;
+                return 0;
             }
 
             var data = _Lua.ToBoolean(3);

@@ -80,6 +80,8 @@ public class Startup : MonoBehaviour
         RegisterManagers();
         gameObject.AddComponent<RuntimeEditor>();
         LuaContex contex = LibCore.GetLuaContex();
+        gameObject.AddComponent<GameCore>().PushThis();
+        contex.Lua.SetGlobal("GameCore");
         contex.DoFile(contex.RootPath + contex.ScriptPath + ms_EntryScript);
         LibCore.AutoDoFile();
     }

@@ -334,7 +334,7 @@ namespace Game
 			UniLua.ILuaState lua= LibCore.GetLuaContex().Lua;
 			lua.GetGlobal("GMCmd");
 			if(lua.Type(-1) != UniLua.LuaType.Table)
-				return;
+			{ lua.Pop(1); return; }
 			int iRef = lua.GetTop();
 			lua.PushNil();
 			while( lua.Next(iRef) )
@@ -434,6 +434,7 @@ namespace Game
 				if(lua.PCall(0, 0, 0) != UniLua.ThreadStatus.LUA_OK)
 				{
 					UnityEngine.Debug.LogError( lua.ToString(-1) );
+					lua.Pop(1);
 				}
 			}
 		}

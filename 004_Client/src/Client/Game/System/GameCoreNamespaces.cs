@@ -1,0 +1,2 @@
+// the namespace GameCore.cs imports; nothing it uses lives in it
+namespace Engine.PlatExt { }

@@ -1,0 +1,106 @@
+using System.Diagnostics;
+using System.IO;
+using Game.Common;
+using UnityEngine;
+using Xunit;
+
+public class ConsoleTests
+{
+    static bool Drawn(string kind, string text)
+    {
+        return GUI.drawn.Exists(d => d.kind == kind && d.text == text);
+    }
+
+    static void Press(string text)
+    {
+        GUI.PressNext(text);
+        GameStart.Frames(1);
+    }
+
+    [Fact]
+    public void GameCoreAnswersLua()
+    {
+        Assert.Equal(GameStart.DataDir + "/StreamingAssets/", GameStart.Eval("GameCore:GetDataDir()"));
+        Assert.Equal("900150983cd24fb0d6963f7d28e17f72", GameStart.Eval("GameCore:GetMd5('abc')"));
+        Assert.Equal(((int)RuntimePlatform.WindowsPlayer).ToString(), GameStart.Eval("GameCore:GetRuntimePlatform()"));
+        // without game_main the dev tool only logs; the Lua code after it still runs
+        GameObject main = GameObject.Find("game_main");
+        main.name = "game_main_away";
+        try { GameStart.Do("after = nil; GameCore:DevTool('fps', true); after = 1"); }
+        finally { main.name = "game_main"; }
+        Assert.Equal("1", GameStart.Eval("after"));
+    }
+
+    [Fact]
+    public void ShowConsoleOpensTheTreeWhoseNodesReachLua()
+    {
+        GameStart.Lua.GetTop();
+        GameStart.Frames(1);
+        GameStart.Do(@"function CommandManager:ExcuteCommand(cmd, text) gm = cmd .. ':' .. text end
+            function CommandManager:GetEntityIdsByCamp(camp) return camp * 10 + 1, camp * 10 + 2, -1, -1, -1, -1, -1 end
+            function CommandManager:GetEntityName(id) return 'hero' .. id end
+            function CommandManager:GetEntityHP(id) return id * 100 end
+            function CommandManager:GetEntityMP(id) return 50 end
+            GMCmd = { ['Lua/hello'] = function() hello = (hello or 0) + 1 end, ['Lua/broken'] = function() error('broken') end }");
+        int top = GameStart.Lua.GetTop();
+        GameStart.Do("GameCore:ShowConsole()");
+        GameStart.Frames(1);
+        Assert.True(Drawn("Button", "<--后退"));
+
+        Press("GM命令");
+        GUI.TypeNext("additem 1001 5");
+        Press("发送");
+        Assert.Equal((int)ECmdType.GM + ":additem 1001 5", GameStart.Eval("gm"));
+
+        Press("Lua=>");
+        Press("hello");
+        Press("broken");
+        Assert.Equal("1", GameStart.Eval("hello"));
+
+        // the battle page asks Lua every frame
+        Press("<--后退");
+        Press("战斗信息");
+        Press("hero12");
+        GameStart.Frames(30);
+        Assert.True(Drawn("Label", "1200"));
+        Assert.Equal(top, GameStart.Lua.GetTop());
+
+        GameStart.Do("GameCore:DevTool('cmd', false)");
+        GameStart.Frames(1);
+        Assert.False(Drawn("Button", "<--后退"));
+        GameStart.Do("CommandManager.ExcuteCommand = nil; CommandManager.GetEntityIdsByCamp = nil; GMCmd = nil");
+    }
+
+    // Restart takes every part down, so it runs in a Player of its own (answered by this run's update server); a
+    // snippet at the start loads the level holding Restart and names the snippet the second start runs
+    [Fact]
+    public void RestartDestroysTheRunningObjectsAndBootsAgain()
+    {
+        GameStart.Lua.GetTop();
+        string data = Path.Combine(Path.GetDirectoryName(GameStart.DataDir), "RestartData");
+        if (Directory.Exists(data)) Directory.Delete(data, true);
+        Program.CopyDir(Path.Combine(Program.FindRepo(), "Data"), data);
+        File.Copy(GameStart.DataDir + "/Resources/Start/url_define.txt", data + "/Resources/Start/url_define.txt", true);
+        Directory.CreateDirectory(data + "/Persistent");
+        File.WriteAllText(data + "/Persistent/PlayerPrefs.txt", "s\ts2.dofile\trestart_test.lua\n");
+        File.WriteAllText(data + "/StreamingAssets/restart_test.lua", @"print('boot 1'); oldCore = GameCore
+            LuaPlayerPrefs:SetString('s2.dofile', 'restart_back.lua')
+            LuaSceneManager:LoadLevel('restart', '', '', '', function() end)");
+        File.WriteAllText(data + "/StreamingAssets/restart_back.lua", @"print('boot 2, old GameCore released: '
+            .. tostring(rawget(oldCore, '_ref') == false) .. ', new one: ' .. GameCore:GetMd5('abc')); GameCore:Quit()");
+
+        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (string a in new[] { typeof(Program).Assembly.Location, "--data", data, "--frames", "20000" }) start.ArgumentList.Add(a);
+        string output;
+        using (Process player = Process.Start(start))
+        {
+            output = player.StandardOutput.ReadToEnd();
+            player.WaitForExit();
+        }
+        int boot1 = output.IndexOf("boot 1"), restart = output.IndexOf("Restart Awake");
+        int boot2 = output.IndexOf("boot 2, old GameCore released: true, new one: 900150983cd24fb0d6963f7d28e17f72");
+        Assert.True(boot1 >= 0 && restart > boot1 && boot2 > restart, output);
+        Assert.Contains("Restart Destroy", output);
+        Assert.EndsWith("frames, quit", output.TrimEnd());
+    }
+}
