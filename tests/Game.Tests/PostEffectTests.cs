@@ -8,11 +8,10 @@ using Xunit;
 
 public class PostEffectTests
 {
-    // the started program with its resource layer up (core shaders loaded) and the post effects on its main camera
+    // the started program (its resource layer up, core shaders loaded) and the post effects on its main camera
     static void Start()
     {
         GameStart.Lua.GetTop();
-        ResourceManager.Instance.Init();
         GameStart.Do("LuaQualityManager:InitPostEffect(0, 0); LuaQualityManager:EnterLevel()");
     }
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UniLua;
+using Engine.Resource;
 using Game.Common;
 using Engine.CALTENO;
 
@@ -65,8 +66,10 @@ public class Startup : MonoBehaviour
         StartManager.Instance.UpgradeBegin();
     }
 
+    // the installed data is in place: the resource layer comes up (its loader reads the packs once), then Lua
     void StartGame()
     {
+        ResourceManager.Instance.Init();
         if (!LibCore.Init())
         {
             Debug.LogError("Startup: LibCore.Init failed");
