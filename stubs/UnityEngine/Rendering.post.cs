@@ -1,6 +1,6 @@
 // Stand-in for Unity's camera pass as image effects see it: each frame after LateUpdate, every enabled camera (by depth)
 // hands a screen-sized texture through OnRenderImage(source, destination) of its enabled scripts in component order,
-// the last one writing to the camera's targetTexture (null: the screen). Nothing is drawn.
+// the last one writing to the camera's targetTexture (null: the screen); a script renders once it has started. Nothing is drawn.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -16,7 +16,7 @@ namespace UnityEngine
         {
             foreach (var cam in Camera.allCameras.OrderBy(c => c.depth))
             {
-                var effects = cam.GetComponents<MonoBehaviour>().Select(b => (b, m: ImageEffect(b.GetType()))).Where(e => e.m != null && e.b.m_on).ToList();
+                var effects = cam.GetComponents<MonoBehaviour>().Select(b => (b, m: ImageEffect(b.GetType()))).Where(e => e.m != null && e.b.m_on && e.b.m_started).ToList();
                 if (effects.Count == 0) continue;
                 var src = RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 24);
                 for (int i = 0; i < effects.Count; i++)
