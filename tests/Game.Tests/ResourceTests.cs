@@ -60,6 +60,8 @@ public class ResourceTests
         Assert.Equal(0, ObjSpawnManager.Instance.Loading.Size);
         Assert.Equal(0, Res.Loadings.Size);
         Do("LuaNormalSpawnManager:Destory(other)");
+        Do("goesOn = false; LuaNormalSpawnManager:CreateWithCallback('', 2001, nil); LuaNormalSpawnManager:Destory(nil); goesOn = true");
+        Assert.True(LuaTrue("goesOn"));
     }
 
     [Fact]

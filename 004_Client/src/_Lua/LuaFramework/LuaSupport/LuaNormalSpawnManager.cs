@@ -20,7 +20,7 @@ public class LuaNormalSpawnManager : LuaSingleton<LuaNormalSpawnManager>
         if (string.IsNullOrEmpty(path))
         {
             UnityEngine.Debug.LogWarning("@ LuaNormalSpawnManager.Lua_CreateWithCallback(), string is null or empty!");
-            return -1;
+            return 0;
         }
 
         int resType = (int)_Lua.ToInteger(3);
@@ -28,13 +28,13 @@ public class LuaNormalSpawnManager : LuaSingleton<LuaNormalSpawnManager>
         if (_Lua.Type(4) != LuaType.LUA_TFUNCTION)
         {
             UnityEngine.Debug.LogWarning("@ LuaNormalSpawnManager.Lua_CreateWithCallback(), index 3 type is not function!");
-            return -1;
+            return 0;
         }
 
         int callback = LuaBase.Bind(4);
         if (callback == -1)
         {
-            return -1;
+            return 0;
         }
 
         SingletonMonoBehaviour<ObjSpawnManager>.Instance.CreateObject(ResHandle.CreateResHandle(path, resType, 0), (handle, baseObj) =>
@@ -72,7 +72,7 @@ public class LuaNormalSpawnManager : LuaSingleton<LuaNormalSpawnManager>
         if (luaObj == null)
         {
             UnityEngine.Debug.LogWarning("@ LuaNormalSpawnManager.Lua_Destory(), param is not LuaObject!");
-            return -1;
+            return 0;
         }
 
         SingletonMonoBehaviour<ObjSpawnManager>.Instance.DestoryObject(luaObj.gameObject, false);
