@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.IO;
 using Game.CameraCT;
@@ -46,16 +47,6 @@ public class CameraTests
     static void Near(Vector3 expected, Vector3 actual)
     {
         Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
-    }
-
-    static bool RunUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 200 && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
     }
 
     [Fact]

@@ -67,6 +67,15 @@ public static class GameStart
         return Eval(expr) == "true";
     }
 
+    // the transform of the LuaObject a Lua global holds
+    public static Transform LuaTransform(string global)
+    {
+        Lua.GetGlobal(global);
+        LuaObject o = LuaObject.GetLuaObject(Lua, -1);
+        Lua.Pop(1);
+        return o.transform;
+    }
+
     // the value of a Lua expression as a string
     public static string Eval(string expr)
     {

@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using System.IO;
 using System.Text;
@@ -46,8 +47,6 @@ public class LuaTestCounter : LuaSingleton<LuaTestCounter>
 public class LuaTests
 {
     static ILuaState Lua { get { return GameStart.Lua; } }
-
-    static void Do(string chunk) { GameStart.Do(chunk); }
 
     internal static string Global(string name)
     {

@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using Engine.CALTENO;
 using UniLua;
@@ -34,25 +35,6 @@ public class UiListTests
     {
         Start();
         return GameStart.Eval(expr) == "true";
-    }
-
-    static bool RunUntil(Func<bool> done, int maxFrames = 200)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            EngineHost.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        return done();
-    }
-
-    static Transform LuaTransform(string global)
-    {
-        ILuaState lua = GameStart.Lua;
-        lua.GetGlobal(global);
-        LuaObject o = LuaObject.GetLuaObject(lua, -1);
-        lua.Pop(1);
-        return o.transform;
     }
 
     static Transform NewPanel()

@@ -1,3 +1,4 @@
+using static GameStart;
 using System;
 using Engine.CALTENO;
 using UniLua;
@@ -14,11 +15,6 @@ public class UiStateTests
         ILuaState lua = GameStart.Lua;
         CALTENOManager.Instance.Clear();
         CALTENOManager.Instance.Init(GameObject.Find("game_main/ui_root").GetComponent<UIRoot>());
-    }
-
-    static bool LuaTrue(string expr)
-    {
-        return GameStart.Eval(expr) == "true";
     }
 
     static bool Until(string expr)
@@ -143,12 +139,4 @@ public class UiStateTests
         Assert.True(LuaTrue("next(weak) == nil"));
     }
 
-    static Transform LuaTransform(string global)
-    {
-        ILuaState lua = GameStart.Lua;
-        lua.GetGlobal(global);
-        LuaObject o = LuaObject.GetLuaObject(lua, -1);
-        lua.Pop(1);
-        return o.transform;
-    }
 }
