@@ -22,7 +22,6 @@ public class Startup : MonoBehaviour
 
     void Awake()
     {
-        DontDestroyOnLoad(gameObject);
         DefaultScreenWidth = Screen.width;
         DefaultScreenHeight = Screen.height;
         gameObject.AddComponent<SdkReceive>();
