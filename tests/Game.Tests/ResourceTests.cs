@@ -68,19 +68,17 @@ public class ResourceTests
     public void HoldsPreloadsAndContainActOnTheLoadedTable()
     {
         ResHandle clip = H("ui_tick", EResType.Sound);
-        Assert.False(Res.ContainRes(clip));
-        Res.PreloadRes(clip);
-        Assert.True(RunUntil(() => Res.ContainRes(clip)));
+        Assert.True(LuaTrue("LuaResourcesManager:ContainRes('ui_tick', 2007) == false"));
+        Do("LuaResourcesManager:PreloadRes('ui_tick', 2007)");
+        Assert.True(RunUntil(() => LuaTrue("LuaResourcesManager:ContainRes('ui_tick', 2007)")));
         Assert.Equal(0, Res.Loaded[clip].Ref);
 
         ResHandle mat = H("m_box", EResType.GameMaterial);
-        Res.AddResHold(mat);
-        Res.AddResHold(mat);
+        Do("LuaResourcesManager:AddResHold('m_box', 2004); LuaResourcesManager:AddResHold('m_box', 2004)");
         Assert.True(RunUntil(() => Res.ResHolds[mat].m_Obj != null));
         Assert.Equal(2, Res.ResHolds[mat].Ref);
         Assert.Equal(1, Res.Loaded[mat].Ref);
-        Res.RemoveResHold(mat);
-        Res.RemoveResHold(mat);
+        Do("LuaResourcesManager:RemoveResHold('m_box', 2004); LuaResourcesManager:RemoveResHold('m_box', 2004)");
         Assert.False(Res.ResHolds.ContainsKey(mat));
         Assert.Equal(0, Res.Loaded[mat].Ref);
     }
@@ -155,7 +153,7 @@ public class ResourceTests
         Assert.True(RunUntil(() => tex != null));
         UnpackFileLoader urlLoader = Res.GetLoader().UnpackLoader;
         Assert.True(urlLoader.IsFileExists(url));
-        Res.ClearCache(url);
+        Do("LuaResourcesManager:ClearCache('" + url + "')");
         Assert.False(urlLoader.IsFileExists(url));
     }
 
