@@ -111,6 +111,5 @@ namespace AGE { }
 namespace Interactive { }
 namespace Engine.PostEffect.Test { }
 namespace Engine.CameraCT { }
-namespace Game.GameInput { }
 namespace Game.Logic { }
 namespace Network.CommonType { }

@@ -7,7 +7,6 @@ using UniLua;
 public class LuaContex
 {
     private Action<int, string> m_Log;
-    private List<GCHandle> m_TableFunctions;
 
     public LuaContex(Action<int, string> log, ILuaState lua)
     {
@@ -19,9 +18,9 @@ public class LuaContex
     public string RootPath { get { return PluginTool.Instance.RootPath; } }
     public string ScriptPath { get { return PluginTool.Instance.ScriptRoot; } }
 
-    // brackets LuaBase.RefLua filling a table: the object's list of GCHandles is the current one meanwhile
-    public void BegTableFunction(List<GCHandle> list) { m_TableFunctions = list; }
-    public void EndTableFunction(List<GCHandle> list) { if (m_TableFunctions == list) m_TableFunctions = null; }
+    // bracket LuaBase.RefLua filling a table; nothing here needs its list of GCHandles
+    public void BegTableFunction(List<GCHandle> list) { }
+    public void EndTableFunction(List<GCHandle> list) { }
 
     public bool DoFile(string file)
     {

@@ -57,6 +57,11 @@ namespace Engine.SimpleAI
             return i < 0 || m_Obs[2 + i] != 0;
         }
 
+        public bool IsBlocked(int x, int z)
+        {
+            return x < 0 || z < 0 || x >= m_numberOfSide || z >= m_numberOfSide || m_Obs[2 + z * m_numberOfSide + x] != 0;
+        }
+
         public float GetHeightByPos(Vector3 pos)
         {
             int i = GetIndexByPos(pos);

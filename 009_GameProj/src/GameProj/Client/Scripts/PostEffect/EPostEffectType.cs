@@ -11,5 +11,3 @@ namespace Engine.PostEffect
         PE_Gradual = ScreenBlend,
     }
 }
-
-namespace Engine.PostEffect.Test { }
