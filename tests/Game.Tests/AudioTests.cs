@@ -80,12 +80,7 @@ public class AudioTests
     public void UnknownClipIsReportedAndPlaysNothing()
     {
         Start();
-        var logs = new List<string>();
-        Application.LogCallback log = (text, stack, type) => logs.Add(text);
-        Application.logMessageReceived += log;
-        GameStart.Do("LuaAudioManager:PlaySound_C('no_such_clip', false, -1)");
-        GameStart.Frames(5);
-        Application.logMessageReceived -= log;
+        var logs = GameStart.Logged(() => { GameStart.Do("LuaAudioManager:PlaySound_C('no_such_clip', false, -1)"); GameStart.Frames(5); });
         Assert.Contains(logs, l => l.Contains("Load Audio faild,Res = no_such_clip"));
         Assert.False(Playing("no_such_clip"));
     }

@@ -173,20 +173,14 @@ public class AvatarTests
     [Fact]
     public void EquipWithoutConfigIsReportedAndTheOthersStillLoad()
     {
-        var logs = new List<string>();
-        Application.LogCallback log = (c, s, t) => logs.Add(c);
         ILuaState lua = Lua;
-        Application.logMessageReceived += log;
-        try
-        {
-            GameAvatar avatar = NewAvatar("avt", 999, 101, 102);
-            Assert.Contains(logs, l => l.Contains("999") && l.Contains("equipRes is empty"));
-            Assert.Equal("101 102", GameStart.Eval("table.concat({avt:GetLoadedEquipIDs()}, ' ')"));
-            Assert.Equal("HP_Weapons01", EquipOf("avt", 102).transform.parent.name);
-            Assert.Equal("true", GameStart.Eval("avt:GetEquip(101):GetVisible()"));
-            Remove(avatar);
-        }
-        finally { Application.logMessageReceived -= log; }
+        GameAvatar avatar = null;
+        var logs = GameStart.Logged(() => avatar = NewAvatar("avt", 999, 101, 102));
+        Assert.Contains(logs, l => l.Contains("999") && l.Contains("equipRes is empty"));
+        Assert.Equal("101 102", GameStart.Eval("table.concat({avt:GetLoadedEquipIDs()}, ' ')"));
+        Assert.Equal("HP_Weapons01", EquipOf("avt", 102).transform.parent.name);
+        Assert.Equal("true", GameStart.Eval("avt:GetEquip(101):GetVisible()"));
+        Remove(avatar);
     }
 
     [Fact]

@@ -126,12 +126,7 @@ public class EffectTests
     public void UnknownEffectIsReportedAndShowsNothing()
     {
         Start();
-        var logs = new List<string>();
-        Application.LogCallback log = (text, stack, type) => logs.Add(text);
-        Application.logMessageReceived += log;
-        GameStart.Do("u = LuaEffectManager:PlayEffect('no_such_effect')");
-        GameStart.Frames(5);
-        Application.logMessageReceived -= log;
+        var logs = GameStart.Logged(() => { GameStart.Do("u = LuaEffectManager:PlayEffect('no_such_effect')"); GameStart.Frames(5); });
         Assert.Contains(logs, l => l.Contains("Load Effect Failed no_such_effect"));
         Assert.Equal("0", GameStart.Eval("u:GetChildCount()"));
     }

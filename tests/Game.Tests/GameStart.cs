@@ -67,6 +67,17 @@ public static class GameStart
         return Eval(expr) == "true";
     }
 
+    // the texts logged while `run` runs (of one type only, if given)
+    public static System.Collections.Generic.List<string> Logged(Action run, LogType? only = null)
+    {
+        var logs = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (only == null || type == only) logs.Add(text); };
+        Application.logMessageReceived += log;
+        try { run(); }
+        finally { Application.logMessageReceived -= log; }
+        return logs;
+    }
+
     // the transform of the LuaObject a Lua global holds
     public static Transform LuaTransform(string global)
     {

@@ -75,12 +75,8 @@ public class PostEffectTests
     public void UnknownEffectTypeIsReportedAndIgnored()
     {
         Start();
-        List<string> logs = new List<string>();
-        Application.LogCallback log = (text, stack, type) => logs.Add(text);
-        Application.logMessageReceived += log;
         int before = Camera.main.GetComponents<Component>().Length;
-        GameStart.Do("LuaQualityManager:SetPostEffectState(9, true); after = 1");
-        Application.logMessageReceived -= log;
+        var logs = GameStart.Logged(() => GameStart.Do("LuaQualityManager:SetPostEffectState(9, true); after = 1"));
         Assert.Equal(before, Camera.main.GetComponents<Component>().Length);
         Assert.Contains("@ try to set post effect that is not exist!", logs);
         Assert.Equal("1", GameStart.Eval("after"));

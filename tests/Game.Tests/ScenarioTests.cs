@@ -76,15 +76,11 @@ public class ScenarioTests
     [Fact]
     public void AMissingSequenceIsReportedAndCallsBack()
     {
-        var errors = new List<string>();
-        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
-        Application.logMessageReceived += log;
-        try
+        var errors = GameStart.Logged(() =>
         {
             GameStart.Do("LuaScenarioManager:PlaySequencer('seq_none', function() done = done + 1 end)");
             Assert.True(GameStart.RunUntil(() => Done == "1"));
-        }
-        finally { Application.logMessageReceived -= log; }
+        }, LogType.Error);
         Assert.Contains("ScenarioManager: no sequence seq_none", errors);
         Assert.Equal("", Cmds);
     }

@@ -66,14 +66,13 @@ public class SdkTests
     public void MalformedAnswerIsLoggedAndNotPassedOn()
     {
         StartGame("badLogin = 'none'; function LuaSdkManager:LoginFinish(code) badLogin = code end");
-        string logged = null;
-        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) logged = text; };
-        Application.logMessageReceived += log;
-        OKSdk.UnitySendMessage("game_main", "onLoginFinish", "{\"code\":\"0\",\"userId\":");
-        EngineHost.Run(2);
-        Application.logMessageReceived -= log;
+        var logged = GameStart.Logged(() =>
+        {
+            OKSdk.UnitySendMessage("game_main", "onLoginFinish", "{\"code\":\"0\",\"userId\":");
+            EngineHost.Run(2);
+        }, LogType.Exception);
 
-        Assert.StartsWith("System.FormatException", logged);
+        Assert.StartsWith("System.FormatException", logged[logged.Count - 1]);
         Assert.Equal("none", LuaTests.Global("badLogin"));
     }
 }

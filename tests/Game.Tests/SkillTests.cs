@@ -111,12 +111,8 @@ public class SkillTests
     [Fact]
     public void UnknownEventTagIsReportedAndTheOtherSkillsStillLoad()
     {
-        var errors = new List<string>();
-        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
-        Application.logMessageReceived += log;
-        List<int> calls;
-        try { calls = Preload(9001, 1001); }
-        finally { Application.logMessageReceived -= log; }
+        List<int> calls = null;
+        var errors = GameStart.Logged(() => calls = Preload(9001, 1001), LogType.Error);
         Assert.Single(calls);
         Assert.Contains(errors, e => e.Contains("FlashEvent"));
         Assert.Equal(4, SkillManager.Instance.GetInfo(1001).GetEventList(0).Count);
