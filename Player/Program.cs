@@ -55,8 +55,9 @@ public static class Program
             ran++;
             if (luaFrame < 0 && LibCore.Inited) luaFrame = ran - 1;
         }
-        Console.WriteLine("Player: " + ran + " frames" + (EngineHost.QuitRequested ? ", quit" : ", frame cap reached"));
+        bool quit = EngineHost.QuitRequested;
         EngineHost.Reset();
+        Console.WriteLine("Player: " + ran + " frames" + (quit ? ", quit" : ", frame cap reached"));
         return 0;
     }
 

@@ -72,7 +72,8 @@ public class ConsoleTests
     }
 
     // Restart takes every part down, so it runs in a Player of its own (answered by this run's update server); a
-    // snippet at the start loads the level holding Restart and names the snippet the second start runs
+    // snippet at the start loads the level holding Restart and names the snippet the second start runs, which spawns an asset
+    // (the first start's resource layer is released with its roots)
     [Fact]
     public void RestartDestroysTheRunningObjectsAndBootsAgain()
     {
@@ -86,8 +87,9 @@ public class ConsoleTests
         File.WriteAllText(data + "/StreamingAssets/restart_test.lua", @"print('boot 1'); oldCore = GameCore
             LuaPlayerPrefs:SetString('s2.dofile', 'restart_back.lua')
             LuaSceneManager:LoadLevel('restart', '', '', '', function() end)");
-        File.WriteAllText(data + "/StreamingAssets/restart_back.lua", @"print('boot 2, old GameCore released: '
-            .. tostring(rawget(oldCore, '_ref') == false) .. ', new one: ' .. GameCore:GetMd5('abc')); GameCore:Quit()");
+        File.WriteAllText(data + "/StreamingAssets/restart_back.lua", @"LuaNormalSpawnManager:CreateWithCallback('test_box', 2001,
+            function(name, box) print('boot 2, old GameCore released: ' .. tostring(rawget(oldCore, '_ref') == false) .. ', new one: '
+            .. GameCore:GetMd5('abc') .. ', spawned: ' .. tostring(box ~= nil)); GameCore:Quit() end)");
 
         ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
         foreach (string a in new[] { typeof(Program).Assembly.Location, "--data", data, "--frames", "20000" }) start.ArgumentList.Add(a);
@@ -98,7 +100,7 @@ public class ConsoleTests
             player.WaitForExit();
         }
         int boot1 = output.IndexOf("boot 1"), restart = output.IndexOf("Restart Awake");
-        int boot2 = output.IndexOf("boot 2, old GameCore released: true, new one: 900150983cd24fb0d6963f7d28e17f72");
+        int boot2 = output.IndexOf("boot 2, old GameCore released: true, new one: 900150983cd24fb0d6963f7d28e17f72, spawned: true");
         Assert.True(boot1 >= 0 && restart > boot1 && boot2 > restart, output);
         Assert.Contains("Restart Destroy", output);
         Assert.EndsWith("frames, quit", output.TrimEnd());

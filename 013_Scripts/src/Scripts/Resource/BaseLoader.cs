@@ -113,6 +113,12 @@ namespace Engine.Resource
             FinalSelf();
         }
 
+        // asset bundles outlive the loader object: a loader destroyed with the game's roots (Restart) releases them
+        void OnDestroy()
+        {
+            if (IsInited) FinalLoader();
+        }
+
         protected void LoadConfig(string name, string configText)
         {
             CSVConfig config = new CSVConfig(name,configText, typeof(ResPathConfig));
