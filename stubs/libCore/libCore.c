@@ -66,7 +66,7 @@ int luac(const char *dst, const char *src, int strip)
 
 /* ---- LK packs ---- */
 typedef struct { char *key; long off; int len; int next; } Ent;   /* off < 0: deleted */
-typedef struct Pack { char *dir, *base; Ent *e; int n, cap, *bk, nb, cur; struct Pack *nextAll; } Pack;
+typedef struct Pack { char *dir, *base; Ent *e; int n, cap, *bk, nb, cur, dirty; struct Pack *nextAll; } Pack;   /* dirty: index not written */
 
 static Pack *allPacks;          /* every pack opened, never freed: handles stay valid */
 static Pack **ex; static int nex, capex;   /* LKFileEx search list, newest last */
@@ -175,8 +175,6 @@ static void exRemove(Pack *p)
     nex = j;
 }
 
-void LKFile_UnInit(Pack *p) { exRemove(p); }
-
 int LKFile_Flush(Pack *p)
 {
     char a[4096], b[4096];
@@ -188,8 +186,13 @@ int LKFile_Flush(Pack *p)
     ok = !fclose(f);
     snprintf(a, sizeof a, "%s/index.txt.tmp", p->dir);
     snprintf(b, sizeof b, "%s/index.txt", p->dir);
-    return ok && !rename(a, b);
+    ok = ok && !rename(a, b);
+    if (ok) p->dirty = 0;
+    return ok;
 }
+
+/* closing a pack writes the index of what was put into it since the last flush */
+void LKFile_UnInit(Pack *p) { if (p->dirty) LKFile_Flush(p); exRemove(p); }
 
 int LKFile_PutData(Pack *p, const char *key, const void *data, int len)
 {
@@ -201,11 +204,11 @@ int LKFile_PutData(Pack *p, const char *key, const void *data, int len)
     off = ftell(f);
     ok = fwrite(data, 1, len, f) == (size_t)len;
     ok = !fclose(f) && ok;
-    if (ok) put(p, key, off, len);
+    if (ok) { put(p, key, off, len); p->dirty = 1; }
     return ok;
 }
 
-void LKFile_DeleteFile(Pack *p, const char *key) { Ent *x = find(p, key); if (x) x->off = -1; }
+void LKFile_DeleteFile(Pack *p, const char *key) { Ent *x = find(p, key); if (x) { x->off = -1; p->dirty = 1; } }
 
 void *LKFile_GetData(Pack *p, const char *key, int *len)
 {
@@ -260,7 +263,7 @@ void *LKFile_GetFileList(Pack *p, int *n) { return list(&p, 1, n); }
 
 /* ---- LKFileEx: packs searched newest first ---- */
 int LKFileEx_Init(void) { return 1; }
-int LKFileEx_UnInit(void) { nex = 0; return 1; }
+int LKFileEx_UnInit(void) { while (nex) LKFile_UnInit(ex[nex - 1]); return 1; }
 
 void *LKFileEx_AddFileSystem(const char *dir)
 {

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using Game.Common;
 using UnityEngine;
@@ -71,34 +70,35 @@ public class ConsoleTests
         GameStart.Do("CommandManager.ExcuteCommand = nil; CommandManager.GetEntityIdsByCamp = nil; GMCmd = nil");
     }
 
+    // while profiling is on, the records reach the log server every out-time, and once more when it is switched off
+    [Fact]
+    public void ProfilerRecordsReachTheLogServerEachOutTime()
+    {
+        GameStart.Do("GameCore:EnableErrorLog(true); GameCore:SetProfilerOutTime(1); GameCore:SetProfilerEnable(true); GameCore:SendProfilerLog('profiled')");
+        TestServer.TakeRequests();
+        GameStart.Frames(40);
+        string[] sent = TestServer.TakeRequests();
+        GameStart.Do("GameCore:SendProfilerLog('last'); GameCore:SetProfilerEnable(false)");
+        GameStart.Frames(1);
+        string[] last = TestServer.TakeRequests();
+        GameStart.Do("GameCore:EnableErrorLog(false); GameCore:SetProfilerOutTime(1800)");
+        Assert.Single(sent, r => r.StartsWith("POST /error_log") && r.Contains("<Engine.Common.LogRecord>: <") && r.Contains(">:profiled "));
+        Assert.Single(last, r => r.Contains(">:last ") && !r.Contains("profiled"));
+    }
+
     // Restart takes every part down, so it runs in a Player of its own (answered by this run's update server); a
     // snippet at the start loads the level holding Restart and names the snippet the second start runs, which spawns an asset
     // (the first start's resource layer is released with its roots)
     [Fact]
     public void RestartDestroysTheRunningObjectsAndBootsAgain()
     {
-        GameStart.Lua.GetTop();
-        string data = Path.Combine(Path.GetDirectoryName(GameStart.DataDir), "RestartData");
-        if (Directory.Exists(data)) Directory.Delete(data, true);
-        Program.CopyDir(Path.Combine(Program.FindRepo(), "Data"), data);
-        File.Copy(GameStart.DataDir + "/Resources/Start/url_define.txt", data + "/Resources/Start/url_define.txt", true);
-        Directory.CreateDirectory(data + "/Persistent");
-        File.WriteAllText(data + "/Persistent/PlayerPrefs.txt", "s\ts2.dofile\trestart_test.lua\n");
-        File.WriteAllText(data + "/StreamingAssets/restart_test.lua", @"print('boot 1'); oldCore = GameCore
-            LuaPlayerPrefs:SetString('s2.dofile', 'restart_back.lua')
-            LuaSceneManager:LoadLevel('restart', '', '', '', function() end)");
+        string data = GameStart.PlayerData("RestartData");
         File.WriteAllText(data + "/StreamingAssets/restart_back.lua", @"LuaNormalSpawnManager:CreateWithCallback('test_box', 2001,
             function(name, box) print('boot 2, old GameCore released: ' .. tostring(rawget(oldCore, '_ref') == false) .. ', new one: '
             .. GameCore:GetMd5('abc') .. ', spawned: ' .. tostring(box ~= nil)); GameCore:Quit() end)");
-
-        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-        foreach (string a in new[] { typeof(Program).Assembly.Location, "--data", data, "--frames", "20000" }) start.ArgumentList.Add(a);
-        string output;
-        using (Process player = Process.Start(start))
-        {
-            output = player.StandardOutput.ReadToEnd();
-            player.WaitForExit();
-        }
+        string output = GameStart.RunPlayer(data, @"print('boot 1'); oldCore = GameCore
+            LuaPlayerPrefs:SetString('s2.dofile', 'restart_back.lua')
+            LuaSceneManager:LoadLevel('restart', '', '', '', function() end)");
         int boot1 = output.IndexOf("boot 1"), restart = output.IndexOf("Restart Awake");
         int boot2 = output.IndexOf("boot 2, old GameCore released: true, new one: 900150983cd24fb0d6963f7d28e17f72, spawned: true");
         Assert.True(boot1 >= 0 && restart > boot1 && boot2 > restart, output);

@@ -12,7 +12,7 @@ public class EntityTests
     // the started program, the managers RuntimeEditor hands to Lua, the skill adapter EntityManager sets when it
     // registers (other tests replace its callbacks), the shanghai level (walk grid and heights) with the objects of the
     // start kept, and Lua's equipment configs: the level's battle field (its joints are the battle positions) and a hero
-    // with a sword
+    // with a sword (its effect on the head)
     static void Start()
     {
         GameStart.Lua.GetTop();
@@ -26,7 +26,7 @@ public class EntityTests
         GameStart.Do(@"
             EntityManager:AddEquipConfig(100, 'shanghai_battle', 0, '$AvatarRoot', false, '', 1, '')
             EntityManager:AddEquipConfig(111, 'hero_body', 0, '$AvatarRoot', true, '', 1, 'Config/anim_hero_body.txt')
-            EntityManager:AddEquipConfig(112, 'hero_sword', 0, '$WeaponRoot', true, '', 1, '')");
+            EntityManager:AddEquipConfig(112, 'hero_sword', 0, '$WeaponRoot', true, 'eff_spark:$HeadRoot', 1, '')");
     }
 
     // the battle field (tagged as the battle root) and one fighter per camp at its front battle position, dressed
@@ -74,6 +74,7 @@ public class EntityTests
         Assert.Equal("180", Eval("string.format('%.0f', red:GetRotation())"));
         Assert.Equal(blue.Pos, blue.Avatar.transform.position);
         Assert.StartsWith("hero_sword", blue.GetEntityTrans("$WeaponRoot").GetChild(0).name);
+        Assert.Equal("eff_spark", Eval("table.concat({blue:GetRoot():GetEffectNames()}, ' ')"));
         // the line centres the skills aim at are the battle root's joints for the fighters' camp and index
         Assert.Equal("0 0 -4 0", Eval("table.concat({blue:GetTransPosAndRot('$SelfLineCenter')}, ' ')"));
         Assert.Equal("0 0 -4 0", Eval("table.concat({red:GetTransPosAndRot('$OtherLineCenter')}, ' ')"));

@@ -32,6 +32,33 @@ public static class GameStart
         }
     }
 
+    // a fresh copy of Data/ for a Player process of its own, answered by this run's update server
+    public static string PlayerData(string name)
+    {
+        Lua.GetTop();
+        string data = Path.Combine(Path.GetDirectoryName(DataDir), name);
+        if (Directory.Exists(data)) Directory.Delete(data, true);
+        Program.CopyDir(Path.Combine(Program.FindRepo(), "Data"), data);
+        File.Copy(DataDir + "/Resources/Start/url_define.txt", data + "/Resources/Start/url_define.txt", true);
+        Directory.CreateDirectory(data + "/Persistent");
+        return data;
+    }
+
+    // a Player run on that data, the snippet run at its start (s2.dofile); what it printed
+    public static string RunPlayer(string data, string snippet)
+    {
+        File.WriteAllText(data + "/StreamingAssets/snippet.lua", snippet);
+        File.AppendAllText(data + "/Persistent/PlayerPrefs.txt", "s\ts2.dofile\tsnippet.lua\n");
+        System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (string a in new[] { typeof(Program).Assembly.Location, "--data", data, "--frames", "20000" }) start.ArgumentList.Add(a);
+        using (System.Diagnostics.Process player = System.Diagnostics.Process.Start(start))
+        {
+            string output = player.StandardOutput.ReadToEnd();
+            player.WaitForExit();
+            return output;
+        }
+    }
+
     public static void Frames(int n)
     {
         for (int i = 0; i < n; i++) EngineHost.Step();

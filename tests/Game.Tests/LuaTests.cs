@@ -113,6 +113,19 @@ public class LuaTests
         Assert.Equal("42", Global("deep"));
     }
 
+    // a script inserted from Lua is required at the next start, though only the pack system was closed (no flush)
+    [Fact]
+    public void ScriptInsertedFromLuaIsRequiredAtTheNextStart()
+    {
+        string data = GameStart.PlayerData("LKData");
+        File.WriteAllText(data + "/StreamingAssets/greet_src.lua", "return { text = 'from the last run' }");
+        GameStart.RunPlayer(data, @"local dir = GameCore:GetDataDir(); GameCore:InitLKFileManager(false)
+            GameCore:InsertLKFile(dir .. 'LKFile/Script', 'tests/greet_next.lua', dir .. 'greet_src.lua')
+            GameCore:FinalLKFileManager(); GameCore:Quit()");
+        string output = GameStart.RunPlayer(data, "print('required ' .. require('tests.greet_next').text); GameCore:Quit()");
+        Assert.Contains("required from the last run", output);
+    }
+
     [Fact]
     public void MissingKeyReadsBackEmpty()
     {

@@ -153,6 +153,8 @@ public class ResourceTests
         Assert.True(RunUntil(() => tex != null));
         UnpackFileLoader urlLoader = Res.GetLoader().UnpackLoader;
         Assert.True(urlLoader.IsFileExists(url));
+        // named by the url's md5, so the next run finds it (a string's hash code changes with every .NET process)
+        Assert.True(File.Exists(urlLoader.GetWWWCachePath() + Eval("GameCore:GetMd5('" + url + "')")));
         Do("LuaResourcesManager:ClearCache('" + url + "')");
         Assert.False(urlLoader.IsFileExists(url));
     }

@@ -826,6 +826,10 @@ public class EntityManager : LuaSingleton<EntityManager>
         ec.Effects = _Lua.ToString(++index);
         ec.BaseScale = (float)_Lua.ToNumber(++index);
         ec.AnimConfig = _Lua.ToString(++index);
+        if (EquipData.UseOldEffect == false)
+        {
+            ec.EffectObjs = EquipData.ParseEffects(ec.Effects);
+        }
         EquipData.AddConfig(ec);
         return 0;
     }

@@ -589,7 +589,7 @@ namespace Engine.Resource
 
         public string GetLocalPath(string url)
         {
-            return GetWWWCachePath() + (url).GetHashCode();
+            return GetWWWCachePath() + Util.md5(url);
         }
 
         public bool IsFileExists(string url)

@@ -15,6 +15,16 @@ namespace Engine.Common
         static MultiValuesRecord ms_MultiValues = new MultiValuesRecord();
         static ValueRefRecord ms_ValueRefs = new ValueRefRecord();
 
+        // every record's text through fun, then the records start anew
+        public static void Output(System.Action<string> fun)
+        {
+            foreach (ProfilerRecord record in new ProfilerRecord[] { ms_Logs, ms_Average, ms_MaxValues, ms_MultiValues, ms_ValueRefs })
+            {
+                record.Output(fun);
+                record.Clear();
+            }
+        }
+
         public static void AddLog(string log)
         {
             if (Enable)

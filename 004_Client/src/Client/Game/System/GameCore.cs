@@ -20,6 +20,8 @@ public class GameCore : LuaObject
     private float m_LastCollectTime = 0.0f;
     private int m_pfnPlayMovie;
     public static float ms_ProfilerOutTime = 30 * 60;
+    private bool m_Profiling = false;
+    private float m_LastProfilerOutTime = 0.0f;
 	public static Action<String, String, LogType> ms_PushLogPackageFun = null;
 
     protected override void OnAwake()
@@ -37,7 +39,16 @@ public class GameCore : LuaObject
     #region lateupdate
     void LateUpdate()
     { 
-        
+        // while profiling is on, every ms_ProfilerOutTime seconds (and once when it is switched off) the records go to the log server
+        if (EngineProfiler.Enable != m_Profiling || (m_Profiling && Time.realtimeSinceStartup - m_LastProfilerOutTime >= ms_ProfilerOutTime))
+        {
+            if (m_Profiling)
+            {
+                EngineProfiler.Output(StartManager.Instance.DefaultNetLog);
+            }
+            m_Profiling = EngineProfiler.Enable;
+            m_LastProfilerOutTime = Time.realtimeSinceStartup;
+        }
     }
     #endregion
 
