@@ -89,7 +89,8 @@ public static class Program
                 return () => Input.SetTouches(touches);
             case "key":
                 if (w.Length != 4 || !Enum.TryParse(w[2], true, out key) || (w[3] != "down" && w[3] != "up")) return null;
-                return () => Input.SetKey(key, w[3] == "down");
+                // a key pressed is also the KeyDown event of the next OnGUI pass
+                return () => { Input.SetKey(key, w[3] == "down"); if (w[3] == "down") Event.Enqueue(new Event { type = EventType.KeyDown, keyCode = key }); };
             case "text":
                 return () => Input.SetInputString(rest.Replace("\\n", "\n").Replace("\\b", "\b"));
             case "press":

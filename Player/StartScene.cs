@@ -20,7 +20,7 @@ public static class StartScene
     }
 
     // game_main with the boot class; its NGUI root holds the loading screen (background, status line, version, title)
-    // and its camera (it sees 720 UI units from top to bottom)
+    // and its camera (it sees 720 UI units from top to bottom); it also holds the UI's animation styles, kept across level loads
     public static void Build()
     {
         GameObject main = new GameObject("game_main");
@@ -45,7 +45,7 @@ public static class StartScene
         mask.layer = LayerMask.NameToLayer("UI");
         mask.AddComponent<Camera>().enabled = false;
         Child(mask, "mask_ui_panel").AddComponent<UIPanel>();
-        Object.Instantiate(Resources.Load<GameObject>("anim_style_node")).name = "anim_style_node";
+        Object.Instantiate(Resources.Load<GameObject>("anim_style_node"), main.transform).name = "anim_style_node";
     }
 
     static GameObject Child(GameObject parent, string name)

@@ -1,7 +1,7 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, Event): nothing is drawn. Each OnGUI pass
 // records what it would draw in GUI.drawn (kind, rect, text); the host answers buttons with GUI.PressNext(text) (a Button
-// with that text returns true once in the next pass), types into text areas with GUI.TypeNext(text) and feeds events with
-// Event.Enqueue (one becomes Event.current per pass).
+// with that text returns true once in the next pass), types with Input.SetInputString (the first TextArea drawn in that
+// frame takes the characters) and feeds events with Event.Enqueue (one becomes Event.current per pass).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -60,19 +60,17 @@ namespace UnityEngine
         public static readonly List<(string kind, Rect rect, string text)> drawn = new List<(string, Rect, string)>();
         static readonly List<string> pending = new List<string>(), presses = new List<string>();
         static GUISkin s_skin;
-        static string typedNext, typed;
+        static string typed;
 
         static GUI()
         {
-            EngineHost.BeforeOnGUI += () => { drawn.Clear(); presses.Clear(); presses.AddRange(pending); pending.Clear(); typed = typedNext; typedNext = null; Event.Next(); };
+            EngineHost.BeforeOnGUI += () => { drawn.Clear(); presses.Clear(); presses.AddRange(pending); pending.Clear(); typed = Input.inputString; Event.Next(); };
             EngineHost.AfterOnGUI += () => { presses.Clear(); typed = null; Event.current = null; };
             Event.Next();
         }
         internal static void Hook() { }
         // host: a Button drawn with this text in the next OnGUI pass returns true once
         public static void PressNext(string text) => pending.Add(text);
-        // host: the first TextArea drawn in the next pass returns this text, as if typed into it
-        public static void TypeNext(string text) => typedNext = text;
 
         public static Color color { get; set; } = Color.white;
         public static GUISkin skin { get => s_skin ??= ScriptableObject.CreateInstance<GUISkin>(); set => s_skin = value; }
@@ -83,7 +81,9 @@ namespace UnityEngine
         public static void Box(Rect position, string text) => Draw("Box", position, text);
         public static string TextArea(Rect position, string text)
         {
-            if (typed != null) { text = typed; typed = null; }
+            // the frame's typed characters reach the first one drawn, as the focused one; '\b' erases one
+            foreach (char c in typed ?? "") text = c != '\b' ? text + c : text.Substring(0, System.Math.Max(0, text.Length - 1));
+            typed = null;
             Draw("TextArea", position, text);
             return text;
         }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input.inputString (the characters typed in a frame), for NGUI's UIInput: the host or a test sets
-// it with SetInputString; it is seen during the first frame after it was set.
+// Stand-in for Unity's Input.inputString (the characters typed in a frame), for NGUI's UIInput and GUI.TextArea: the
+// host or a test sets it with SetInputString; it is seen during the first frame after it was set.
 namespace UnityEngine
 {
     public static partial class Input

@@ -47,7 +47,7 @@ public class ConsoleTests
         Assert.True(Drawn("Button", "<--后退"));
 
         Press("GM命令");
-        GUI.TypeNext("additem 1001 5");
+        Input.SetInputString("additem 1001 5");
         Press("发送");
         Assert.Equal((int)ECmdType.GM + ":additem 1001 5", GameStart.Eval("gm"));
 

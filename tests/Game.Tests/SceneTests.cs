@@ -58,6 +58,16 @@ public class SceneTests
         AssertWalkable(Walk(new Vector3(-5, 0, 1), new Vector3(11, 0, 1)));
     }
 
+    // the UI's animation styles outlive a level load, as the UI is used after it (in a Player: this process keeps its roots)
+    [Fact]
+    public void PanelLoadedAfterALevelFindsTheAnimationStyles()
+    {
+        string output = GameStart.RunPlayer(GameStart.PlayerData("LevelData"), @"LuaSceneManager:LoadLevel('shanghai', 'day', 'shanghai_height', 'shanghai_obs', function()
+            CALTENOManager:Load(nil, 'panel_a', 'panel_a', function(a) a:Show(); print('panel loaded'); GameCore:Quit() end, function() end) end)");
+        Assert.Contains("panel loaded", output);
+        Assert.DoesNotContain("not found anim_style_node", output);
+    }
+
     [Fact]
     public void SetTimeOfSceneAppliesItsFogAndColours()
     {
