@@ -290,6 +290,8 @@ public class CameraTests
     [Fact]
     public void DarkSceneTurnsOnTheMaskCameraAndFadesInAMask()
     {
+        // tests that build game_main anew in this process leave the mask manager's masks on the old one's panel
+        UIMaskManager.Instance.Clear();
         Camera maskCam = GameObject.Find("mask_ui_camera").GetComponent<Camera>();
         Transform panel = GameObject.Find("mask_ui_panel").transform;
         CameraManager.Instance.SetMaskCameraState(true);
