@@ -15,6 +15,7 @@ public class AnimStateTrans
 		if(!float.TryParse(param, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out time))
 		{
 			Debug.LogWarning( string.Format( "AnimStateTrans::CreateTrans({0}, {1}) faild", param, isDefaultState ) );
+			time = -1.0f;
 		}
 		
 		if(time < 0.0f)
