@@ -184,6 +184,23 @@ public class AvatarTests
     }
 
     [Fact]
+    public void EquipWhosePrefabIsMissingIsDroppedAndTheOthersShow()
+    {
+        ILuaState lua = Lua;
+        GameStart.Do("EquipConfigs[103] = { 'no_such_equip', 0, '$AvatarRoot', true, '', 1, '' }");
+        GameAvatar avatar = AvatarSpawnManager.Instance.CreateAvatar();
+        avatar.Init();
+        avatar.PushThis();
+        lua.SetGlobal("avt");
+        avatar.AddEquips(new int[] { 101, 103 }, true);
+        Assert.True(RunUntil(() => GameStart.Eval("select('#', avt:GetLoadingEquipIDs())") == "0", 5));
+        Assert.Equal("101", GameStart.Eval("table.concat({avt:GetLoadedEquipIDs()}, ' ')"));
+        Assert.Equal("true", GameStart.Eval("avt:GetEquip(101):GetVisible()"));
+        GameStart.Do("EquipConfigs[103] = nil");
+        Remove(avatar);
+    }
+
+    [Fact]
     public void MissingLuaFunctionsAreReportedAndNotCalled()
     {
         var logs = new List<string>();

@@ -172,6 +172,12 @@ namespace Game.Avatar
 				Equip equip = AvatarSpawnManager.Instance.MakeEquip(obj, equipID);
 				if(equip == null)
 				{
+					m_Avatar.RemoveEquip(equipID);
+					m_HandleAndIDs.Remove(handle);
+					if(m_HandleAndIDs.Count == 0)
+					{
+						AllLoaded();
+					}
 					return;
 				}
 
