@@ -885,6 +885,7 @@ namespace Game.Avatar
 
         public void RevertMaterial()
         {
+            m_IsChangeMat = false;
             for (int i = m_Equips.Count - 1; i >= 0; --i)
             {
                 if (m_Equips[i] != null && m_Equips[i].EquipTrans != null)
