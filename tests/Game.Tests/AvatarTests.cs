@@ -122,6 +122,24 @@ public class AvatarTests
     }
 
     [Fact]
+    public void PausedClipGoesOnFromWhereItStoodOnResume()
+    {
+        GameAvatar avatar = NewAvatar("avt", 101);
+        Animation anim = EquipOf("avt", 101).GetComponent<Animation>();
+        GameStart.Do("avt:SetAnimationState(1001, true, true)");
+        Assert.True(RunUntil(() => anim.IsPlaying("hero_attack")));
+        GameStart.Frames(3);
+        float at = anim["hero_attack"].time;
+        GameStart.Do("avt:PauseAnim(true)");
+        GameStart.Frames(30);
+        Assert.Equal(at, anim["hero_attack"].time);
+        GameStart.Do("avt:PauseAnim(false)");
+        GameStart.Frames(5);
+        Assert.True(anim.IsPlaying("hero_attack") && !anim.IsPlaying("hero_idle"));
+        Remove(avatar);
+    }
+
+    [Fact]
     public void FirstRowOfTheTableHasItsNextStateToo()
     {
         GameAvatar avatar = NewAvatar("avt", 101);

@@ -344,7 +344,7 @@ namespace Game.Avatar
         {
             try
             {
-                if (m_CurrentStateClipTime < 0)
+                if (m_CurrentStateClipTime < 0 || m_IsPause)
                     return;
 
                 m_AnimTime += dTime;
@@ -374,7 +374,8 @@ namespace Game.Avatar
 
         public void Pause()
         {
-            m_Animation.Stop();
+            foreach (AnimationState animState in m_Animation)
+                animState.speed = 0f;
 
             m_IsPause = true;
         }
@@ -383,7 +384,8 @@ namespace Game.Avatar
         {
             if (m_IsPause)
             {
-                m_Animation.Play();
+                foreach (AnimationState animState in m_Animation)
+                    animState.speed = m_Speed;
                 m_IsPause = false;
             }
         }
