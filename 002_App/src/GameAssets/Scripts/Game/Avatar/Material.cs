@@ -368,6 +368,7 @@ namespace Game.Avatar
                     m_MatsInfos[i].Update(dt);
                     if (m_MatsInfos[i].IsEnd())
                     {
+                        m_MatsInfos[i].Final();
                         m_MatsInfos.RemoveAt(i);
                         continue;
                     }
