@@ -48,13 +48,10 @@ namespace Game.Avatar
         public AvatarSpawnManager()
         {
             m_LoadingEquips = new PList<LoadingEquips>();
-
-            Singleton<MaterialHelper>.Instance.Init(MaterialHelper.MaxArrayCount);
         }
 
         ~AvatarSpawnManager()
         {
-            Singleton<MaterialHelper>.Instance.Final();
             m_LoadingEquips.Release();
             m_LoadingEquips = null;
         }
@@ -151,6 +148,12 @@ namespace Game.Avatar
         {
             m_Trans = transform;
             DontDestroyOnLoad(m_Trans.gameObject);
+            Singleton<MaterialHelper>.Instance.Init(MaterialHelper.MaxArrayCount);
+        }
+
+        private void OnDestroy()
+        {
+            Singleton<MaterialHelper>.Instance.Final();
         }
 
         public Transform CatchRoot
