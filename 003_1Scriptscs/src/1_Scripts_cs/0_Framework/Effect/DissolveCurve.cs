@@ -14,7 +14,7 @@ namespace Engine.Effect {
         public override void DoInit() {
             m_Time = 0;
             m_IsStop = false;
-            if (m_Material == null) m_Material = GetComponent<Renderer>().sharedMaterial;
+            if (m_Material == null) m_Material = GetComponent<Renderer>().material;
 
             if (m_Material != null) {
                 float factor = m_FactorCurve.Evaluate(0);
