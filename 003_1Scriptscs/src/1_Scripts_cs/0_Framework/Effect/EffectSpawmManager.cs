@@ -62,7 +62,7 @@ namespace Engine.Effect {
             m_Loadings?.Clear();
             if (m_Usings != null) {
                 for (int i = m_Usings.Size; m_Usings.Size > 0 && i > 0; i--) {
-                    if (m_Usings[0] == null) {
+                    if (m_Usings[0] == null || m_Usings[0].m_GameEffect == null) {
                         m_Usings.RemoveAt(0);
                         continue;
                     }
@@ -249,6 +249,7 @@ namespace Engine.Effect {
                 }
             } else {
                 eft = RemoveLoading(eftImpl);
+                if (eft != null) RealDestory(eft);
             }
         }
 
