@@ -98,6 +98,28 @@ public class EntityTests
         EndBattle();
     }
 
+    [Fact]
+    public void MoveToFromTheArrivalCallbackWalksOnAndCallsBackAgain()
+    {
+        Battle();
+        Entity blue = Get(1);
+        GameStart.Do("legs = 0; blue:MoveTo(0, 0, -8, 0, function() legs = 1; blue:MoveTo(0, 0, -4, 0, function() legs = 2 end) end)");
+        Assert.True(RunUntil(() => Eval("legs") == "2"));
+        Assert.Equal(new Vector3(0, 3, -4), blue.Pos);
+        EndBattle();
+    }
+
+    [Fact]
+    public void MoveToAPointWithinRangeCallsBackAtOnce()
+    {
+        Battle();
+        GameStart.Do("arrived = 0; blue:MoveTo(0, 0, -8, 5, function() arrived = arrived + 1 end)");
+        GameStart.Frames(5);
+        Assert.Equal("1", Eval("arrived"));
+        Assert.Equal(new Vector3(0, 3, -4), Get(1).Pos);
+        EndBattle();
+    }
+
     // an effect eff_fire playing at p
     static bool FireAt(Vector3 p)
     {

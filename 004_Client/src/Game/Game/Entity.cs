@@ -197,7 +197,8 @@ public class Entity : LuaBase
         {
             if (m_MoveProcess != null)
             {
-                if (m_MoveProcess.Invoke(t) == true)
+                Func<float, bool> process = m_MoveProcess;
+                if (process.Invoke(t) == true && ReferenceEquals(process, m_MoveProcess))
                 {
                     StopMove(true);
                     m_MoveProcess = null;
@@ -899,10 +900,12 @@ public class Entity : LuaBase
             {
                 if (arr == null || arr.Length == 1)
                 {
+                    if (callback != null) callback();
                     return;
                 }
                 if (Vector3.Distance(arr[0], arr[arr.Length-1]) <= range)
                 {
+                    if (callback != null) callback();
                     return;
                 }
 
