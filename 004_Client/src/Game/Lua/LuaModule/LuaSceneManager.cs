@@ -11,7 +11,6 @@ public class LuaSceneManager : LuaSingleton<LuaSceneManager>
     private const int LUA_REGISTRYINDEX = -10000;
 
     private int m_pfnSetTos;
-    private int m_pfnAdditiveLevelLoaded;
 
     public static void SetExceptionCallback(Action callback)
     {
@@ -35,7 +34,6 @@ public class LuaSceneManager : LuaSingleton<LuaSceneManager>
     protected override void ManualUnRegister()
     {
         UnBind(ref m_pfnSetTos);
-        UnBind(ref m_pfnAdditiveLevelLoaded);
         base.ManualUnRegister();
     }
 
@@ -266,12 +264,13 @@ public class LuaSceneManager : LuaSingleton<LuaSceneManager>
             Debug.LogWarning("Call loadleveladditive failed.");
             return 0;
         }
-        Bind(ref self.m_pfnAdditiveLevelLoaded, 4);
+        int pfnLoaded = Bind(4);
 
 
         SceneManager.Instance.LoadLevelAdditive(path, delegate(GameObject subRoot)
         {
-            self.Call_LoadLevelAdditiveCallback(self.m_pfnAdditiveLevelLoaded, rootName, subRoot);
+            self.Call_LoadLevelAdditiveCallback(pfnLoaded, rootName, subRoot);
+            UnBind(ref pfnLoaded);
         });
 
         return 0;
