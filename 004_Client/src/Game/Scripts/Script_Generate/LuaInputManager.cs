@@ -248,6 +248,10 @@ public class LuaInputManager : LuaSingleton<LuaInputManager>
                     lua.Pop(1);
                 }
             }
+            else
+            {
+                lua.Pop(1);
+            }
         }
     }
     void OnDragStartCallback(GameObject gameObj)
