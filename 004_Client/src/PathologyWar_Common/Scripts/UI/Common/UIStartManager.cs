@@ -214,6 +214,7 @@ public class UIStartmanager : SingletonMonoBehaviour<UIStartmanager> {
                 {
                     //重新设置图片
                     SetBgSprite(url);
+                    DoShowFinish();
                 }
                 else
                 {
