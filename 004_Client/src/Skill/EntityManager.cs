@@ -478,6 +478,10 @@ public class EntityManager : LuaSingleton<EntityManager>
         EEntityType type = (EEntityType)_Lua.L_CheckInteger(3);
 
         Entity entity = self.CreateEntity(id, type);
+        if (null == entity)
+        {
+            return 0;
+        }
         entity.PushThis();
         return 1;
     }
@@ -1558,24 +1562,24 @@ public class EntityManager : LuaSingleton<EntityManager>
                                 {
                                     t.SetVisible(!hide);
                                 }
-                                LuaSingleton<LuaCommandManager>.Instance.SendCommand(ECmdType.CT_ShowOrHideEntity, new object[2] { t.ID, !hide });
+                                if ((EHideRegion.OTHERS_REAL & (EHideRegion)mask) != 0)
+                                {
+                                    LuaSingleton<LuaCommandManager>.Instance.SendCommand(ECmdType.CT_ShowOrHideEntity, new object[2] { t.ID, !hide });
+                                }
                             }
                             else
                             {
-                                for (int j = 0; j < entity.CombineIDs.Size; ++j)
+                                if (!entity.CombineIDs.Contains(t.ID))
                                 {
-                                    if (entity.CombineIDs[j] != t.ID)
+                                    if ((EHideRegion.OTHERS_MODEL & (EHideRegion)mask) != 0)
                                     {
-                                        if ((EHideRegion.OTHERS_MODEL & (EHideRegion)mask) != 0)
-                                        {
-                                            t.SetVisible(!hide);
-                                        }
-                                        if ((EHideRegion.OTHERS_REAL & (EHideRegion)mask) != 0)
-                                        {
-                                            LuaSingleton<LuaCommandManager>.Instance.SendCommand(ECmdType.CT_ShowOrHideEntity, new object[2] { t.ID, !hide });
-                                        }
-                                    }                             
-                                }
+                                        t.SetVisible(!hide);
+                                    }
+                                    if ((EHideRegion.OTHERS_REAL & (EHideRegion)mask) != 0)
+                                    {
+                                        LuaSingleton<LuaCommandManager>.Instance.SendCommand(ECmdType.CT_ShowOrHideEntity, new object[2] { t.ID, !hide });
+                                    }
+                                }                             
                             }                           
                         }
                     }
