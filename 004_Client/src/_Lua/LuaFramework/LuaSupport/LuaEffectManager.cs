@@ -239,7 +239,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         int callback = LuaBase.Bind(5);
         if (callback == -1)
         {
-            return -1;
+            return 0;
         }
         Action cbShowFish = () =>
         {
@@ -288,7 +288,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         int callback = LuaBase.Bind(11);
         if (callback == -1)
         {
-            return -1;
+            return 0;
         }
         Action cbShowFish = () =>
         {
@@ -340,7 +340,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         int callback = LuaBase.Bind(13);
         if (callback == -1)
         {
-            return -1;
+            return 0;
         }
         Action cbShowFish = () =>
         {
@@ -383,7 +383,7 @@ public class LuaEffectManager : LuaSingleton<LuaEffectManager>
         int callback = LuaBase.Bind(8);
         if (callback == -1)
         {
-            return -1;
+            return 0;
         }
         Action cbShowFish = () =>
         {
