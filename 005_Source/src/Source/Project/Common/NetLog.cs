@@ -3,6 +3,7 @@ namespace Game.Common
     using Engine.Utility;
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Net;
     using System.Net.NetworkInformation;
     using System.Reflection;
@@ -252,7 +253,45 @@ namespace Game.Common
 
             public string ToJson()
             {
-                return JsonUtility.ToJson(this, true);
+                var sb = new StringBuilder("{");
+                var props = this.GetType().GetProperties();
+                for (int i = 0; i < props.Length; ++i)
+                {
+                    var value = props[i].Name == "password" ? "***" : props[i].GetValue(this, null);
+                    sb.Append(i > 0 ? ",\n    " : "\n    ");
+                    sb.AppendFormat("\"{0}\": ", props[i].Name);
+                    if (value == null || value is string)
+                    {
+                        sb.Append('"').Append(JsonEscape(Convert.ToString(value))).Append('"');
+                    }
+                    else
+                    {
+                        sb.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
+                    }
+                }
+                sb.Append("\n}");
+                return sb.ToString();
+            }
+
+            private static string JsonEscape(string s)
+            {
+                var sb = new StringBuilder();
+                foreach (var c in s)
+                {
+                    if (c == '"' || c == '\\')
+                    {
+                        sb.Append('\\').Append(c);
+                    }
+                    else if (c < ' ')
+                    {
+                        sb.AppendFormat("\\u{0:x4}", (int)c);
+                    }
+                    else
+                    {
+                        sb.Append(c);
+                    }
+                }
+                return sb.ToString();
             }
 
             public override string ToString()
