@@ -182,7 +182,7 @@ public class LKFileSystemMgr
             return false;
         }
         // 重新初始化
-        if (!Init())
+        if (!Init(m_Readonly))
         {
             return false;
         }
