@@ -327,6 +327,7 @@ public class LuaBase : ILuaBase
                 _Lua.Pop(2);
 
                 _Lua.RawGetI(LuaDef.LUA_REGISTRYINDEX, iRef);
+                _Lua.L_Unref(LuaDef.LUA_REGISTRYINDEX, iRef);
                 return 1;
             }
         }
@@ -344,7 +345,7 @@ public class LuaBase : ILuaBase
 	
     public virtual void UnrefLua()
     {
-        if (TempDisableUnref)
+        if (TempDisableUnref || _luaIndex == 0)
         {
             return;
         }
@@ -365,6 +366,11 @@ public class LuaBase : ILuaBase
         if (_refCount[_Type] > 1)
         {
             _refCount[_Type]--;
+            if (_pUserDataHandle.IsAllocated)
+            {
+                _pUserDataHandle.Free();
+            }
+            ms_LuaBaseCount--;
             return;
         }
 
