@@ -8,6 +8,9 @@ namespace UniLua
     {
         private static LuaState m_GlobalLuaState;
 
+        private static readonly LuaAPI.lua_CFunction s_PanicFun = Lua_Panic;
+        private static readonly LuaAPI.lua_CFunction s_DispatchFun = Lua_DispatchFun;
+
         private static bool m_EnableException = true;
         public static bool EnableException
         {
@@ -42,7 +45,7 @@ namespace UniLua
         {
             m_GlobalLuaState = this;
             m_lua = lua;
-            LuaAPI.lua_atpanic(m_lua, Lua_Panic);
+            LuaAPI.lua_atpanic(m_lua, s_PanicFun);
             CheckStack(1000);
         }
 
@@ -639,7 +642,7 @@ namespace UniLua
             IntPtr ptr = GCHandle.ToIntPtr(oo);
             LuaAPI.lua_pushlightuserdata(m_lua, ptr);
             LuaAPI.lua_insert(m_lua, -(n + 1));
-            LuaAPI.lua_pushcclosure(m_lua, Lua_DispatchFun, n + 1);
+            LuaAPI.lua_pushcclosure(m_lua, s_DispatchFun, n + 1);
             return oo;
         }
 
@@ -653,7 +656,7 @@ namespace UniLua
             GCHandle oo = GCHandle.Alloc(f);
             IntPtr ptr = GCHandle.ToIntPtr(oo);
             LuaAPI.lua_pushlightuserdata(m_lua, ptr);
-            LuaAPI.lua_pushcclosure(m_lua, Lua_DispatchFun, 1);
+            LuaAPI.lua_pushcclosure(m_lua, s_DispatchFun, 1);
 
             return oo;
         }
@@ -953,7 +956,6 @@ namespace UniLua
 
             object o = oo1.Target;
   
-            oo1.Free();
             return o;
         }
 
@@ -1037,7 +1039,7 @@ namespace UniLua
 
         public int UpvalueIndex(int i)
         {
-            return -10000 - (i + 1);
+            return -10002 - (i + 1);
         }
 
         public void XMove(ILuaState to, int n)
