@@ -8,7 +8,7 @@ namespace UniLua {
 		public static void SetObjectPtrInfo(object o, IntPtr ptr)
 		{
 			if (ms_WriteLogCallback != null)
-				ms_WriteLogCallback(o.ToString(), ptr.ToInt32());
+				ms_WriteLogCallback(o.ToString(), unchecked((int)ptr.ToInt64()));
 		}
 
 		public static string GetObjectPtrInfo(IntPtr ptr)
