@@ -39,7 +39,7 @@ public class BufferWriter
 
     public void WriteChar8(double n)
     {
-        string text = n.ToString();
+        string text = n.ToString(System.Globalization.CultureInfo.InvariantCulture);
         for (int i = 0; i < text.Length; i++)
         {
             this.m_buffer[this.m_nOffset + i] = (byte)text[i];
@@ -77,7 +77,7 @@ public class BufferWriter
 
     public void WriteIntes(int[] src, int nSrcOffset, int nSrcLength)
     {
-        System.Buffer.BlockCopy(src, nSrcOffset, this.m_buffer, this.m_nOffset, 4 * nSrcLength);
+        System.Buffer.BlockCopy(src, 4 * nSrcOffset, this.m_buffer, this.m_nOffset, 4 * nSrcLength);
         this.m_nOffset += 4 * nSrcLength;
     }
 
