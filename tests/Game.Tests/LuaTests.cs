@@ -80,6 +80,14 @@ public class LuaTests
         Assert.Equal("knob", Global("child"));
     }
 
+    // a script asks an object at the scene root (GameCore's) for its parent
+    [Fact]
+    public void ARootObjectHasNoParent()
+    {
+        string output = GameStart.RunPlayer(GameStart.PlayerData("RootParent"), "print('parent ' .. tostring(GameCore:GetParent())); GameCore:Quit()");
+        Assert.Contains("parent nil", output);
+    }
+
     [Fact]
     public void ManagerIsCalledByItsGlobalName()
     {

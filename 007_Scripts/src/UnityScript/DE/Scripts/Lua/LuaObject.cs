@@ -851,6 +851,11 @@ public class LuaObject : MonoBehaviour , ILuaBase
         }
 
         Transform trans = obj.CachedTrans;
+        if (trans.parent == null)
+        {
+            lua.PushNil();
+            return 1;
+        }
         LuaObject parent = trans.parent.GetComponent<LuaObject>();
         if (parent == null)
         {

@@ -719,7 +719,7 @@ namespace Engine.CALTENO {
 		static int Lua_GetParent(System.IntPtr l) {
 
 			CALTENOWidget self = LuaObject.GetLuaObject(_Lua, 1) as CALTENOWidget;
-			if (self == null) {
+			if (self == null || self.transform.parent == null) {
 				return 0;
 			}
 
