@@ -69,6 +69,7 @@ public partial class UIMaskManager : Singleton<UIMaskManager>
         {
             UnloadPanel();
             Active = false;
+            Used = false;
         }
 
         public void Open(EGameLayer layer, int depth, Vector4 color, ActionType action= ActionType.Normal)
@@ -79,6 +80,7 @@ public partial class UIMaskManager : Singleton<UIMaskManager>
             m_Action = action;
 
             Active = true;
+            Used = true;
 
             LoadPanel(ms_UIMaskName);
             if (null != m_Obj)
@@ -187,7 +189,10 @@ public partial class UIMaskManager : Singleton<UIMaskManager>
             }
 
             Transform panelTrans = m_Obj.transform;
-            panelTrans.parent = m_MaskUiPanel.transform;
+            if (null != m_MaskUiPanel)
+            {
+                panelTrans.parent = m_MaskUiPanel.transform;
+            }
             panelTrans.localPosition = Vector3.zero;
             panelTrans.localScale = Vector3.one;
 
