@@ -174,6 +174,19 @@ public class SkillTests
         Assert.Equal(new[] { "fx_slash,fx_hit", "cam_skill", "done" }, got);
     }
 
+    // a stored skill asset whose event carries a param that event has not: that param is passed over, the event still loads
+    [Fact]
+    public void AssetParamUnknownToItsEventIsPassedOver()
+    {
+        Start();
+        var asset = ScriptableObject.CreateInstance<SkillInfoAsset>();
+        asset.m_Events = new[] { new SkillEventData { m_Name = "PlayAudio", m_Enbale = true,
+            m_Params = new[] { new EventParamData("Volume", "1"), new EventParamData("Audio", "ui_click") } } };
+        SkillInfo info = SkillInfo.CreateData(1004);
+        SkillInfoAsset.Serialize(asset, ref info);
+        Assert.Equal(new[] { "PlayAudio" }, info.GetEventList(0).ConvertAll(e => e.GetName()));
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     static WeakReference ClearedManager()
     {

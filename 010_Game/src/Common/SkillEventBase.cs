@@ -168,8 +168,9 @@ namespace Game.Skill
             if (!HasParam(key))
             {
                 Debug.LogWarning("SkillEventBase::GetParam dont contain key " + key);
-                if (ms_ParamTable.Contains(key))
-                    return ms_ParamTable[key];
+                Hashtable ht = GetParamTable();
+                if (ht.Contains(key))
+                    return ht[key];
                 else
                     return new object();
             }
