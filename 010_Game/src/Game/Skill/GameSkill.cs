@@ -125,6 +125,7 @@ namespace Game.Skill
         {
             m_CasterID = casterID;
             m_EventListIndex = -1;
+            m_SkillTime = 0f;
             m_EndCallback = endCallback;
             UerData = 0;
 
