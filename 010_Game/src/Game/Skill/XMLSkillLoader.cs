@@ -288,8 +288,11 @@ namespace Game.Skill
         {
 
             AnimationLine line = new AnimationLine();
-            line.m_PreWrapMode = (WrapMode)Enum.Parse(typeof(WrapMode), reader);
-            line.m_PostWrapMode = (WrapMode)Enum.Parse(typeof(WrapMode), reader);
+            if (Enum.IsDefined(typeof(WrapMode), reader))
+            {
+                line.m_PreWrapMode = (WrapMode)Enum.Parse(typeof(WrapMode), reader);
+                line.m_PostWrapMode = (WrapMode)Enum.Parse(typeof(WrapMode), reader);
+            }
 
             string lines = reader;
 
