@@ -232,7 +232,8 @@ namespace Engine.CALTENO
                     else if (c >= 'A' && c <= 'Z') sb.Append(c);
                     else if (c == '_' || c == '@' || c == '.') sb.Append(c);
                 }
-                _textInput.value = sb.ToString();
+                strText = sb.ToString();
+                _textInput.value = strText;
             }
 
 
