@@ -93,8 +93,8 @@ namespace Engine.CALTENO
 				action = () => { self.CallLuaCallback(); };
 			}
 			
-			self.mCount = self.myTween.Length;
-			self.myTween[self.mCount - 1].PlayWithDestination2(destination, normalDir, action);
+			self.mCount = 1;
+			self.myTween[self.myTween.Length - 1].PlayWithDestination2(destination, normalDir, action);
 			
 			return 0;
 		}
@@ -133,8 +133,8 @@ namespace Engine.CALTENO
 				return 0;
 			}
 			
-			self.mCount = self.myTween.Length;
-			self.myTween[self.mCount - 1].PlayWithDestination(myTargetTransform, targetTransform, action);
+			self.mCount = 1;
+			self.myTween[self.myTween.Length - 1].PlayWithDestination(myTargetTransform, targetTransform, action);
 			
 			return 0;
 		}
