@@ -67,6 +67,10 @@ namespace Engine.CALTENO
 
         public void PlayAnime(string NamePrefix, int Second)
 		{
+            if (uiAnim == null)
+            {
+                uiAnim = base.gameObject.AddComponent<UISpriteAnimation>();
+            }
             uiAnim.namePrefix = NamePrefix;
             uiAnim.framesPerSecond = Second;
         }
@@ -78,7 +82,8 @@ namespace Engine.CALTENO
         public void ShutAnime() {
             if (uiAnim != null)
             {
-                UnityEngine.Object.Destroy(GetComponent<UISpriteAnimation>());
+                UnityEngine.Object.Destroy(uiAnim);
+                uiAnim = null;
             }
         }
 
