@@ -155,6 +155,19 @@ public class UiWidgetTests
     }
 
     [Fact]
+    public void ButtonCountDownStartedAgainGivesBackItsStateAndText()
+    {
+        CALTENORoot panel = NewPanel();
+        Do("panel.btn:SetEnable(false, 1)");
+        GameStart.Frames(3);
+        Do("panel.btn:SetEnable(false, 1)");
+        GameStart.Frames(40);
+        Assert.Equal("OK", panel.transform.Find("btn/label").GetComponent<UILabel>().text);
+        Assert.True(panel.transform.Find("btn").GetComponent<UIButton>().isEnabled);
+        RemovePanel();
+    }
+
+    [Fact]
     public void TypedTextReachesTheInputOnChange()
     {
         CALTENORoot panel = NewPanel();

@@ -83,6 +83,14 @@ namespace Engine.CALTENO
 				Debug.LogWarning("The CALTENOButton have not found SetEnable foundation...");
 				return 0;
 			}
+			if (obj._delay > 0.0f)
+			{
+				obj._mybutton.isEnabled = obj._orgState;
+				if (obj._label != null)
+				{
+					obj._label.text = obj._orgString;
+				}
+			}
 			obj._delay = 0.0f;
 			bool state = LuaObject._Lua.ToBoolean(2);
 			if (LuaObject._Lua.Type(3) == LuaType.LUA_TNUMBER)
