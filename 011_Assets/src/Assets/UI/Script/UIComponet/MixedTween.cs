@@ -373,6 +373,13 @@ public class MixedTween : BasicTween
     {
         FastTweenTimeTemp += time;
         FastTweenDist += dist;
+        if (FastTweenTimeTemp <= 0)
+        {
+            m_OffsetFix += FastTweenDist;
+            FastTweenDist = Vector3.zero;
+            FastTweenTimeTemp = 0;
+            return;
+        }
         FastTweenV = FastTweenDist / FastTweenTimeTemp;
         m_FastTween = true;
     }
