@@ -220,6 +220,17 @@ public class UiListTests
     }
 
     [Fact]
+    public void PrinterWithFewerTimesThanTextsStillFinishes()
+    {
+        Transform panel = NewPanel();
+        Do("done = 0; panel.printer:SetOnFinish(function() done = done + 1 end); panel.printer:Print({'one', 'two'}, {0.1})");
+        GameStart.Frames(10);
+        Assert.Equal("", panel.Find("printer").GetComponent<UILabel>().text);
+        Assert.True(LuaTrue("done == 1"));
+        RemovePanel();
+    }
+
+    [Fact]
     public void TextListPrinterMarqueeAndParticles()
     {
         Transform panel = NewPanel();

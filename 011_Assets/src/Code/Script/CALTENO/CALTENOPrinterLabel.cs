@@ -84,7 +84,7 @@ namespace Engine.CALTENO
                 }
             }
 
-            self.m_Timers = new float[timeLen];
+            self.m_Timers = new float[totalLen];
             for ( int i = 1 ; i <= timeLen ; ++i )
             {
                 LuaObject._Lua.PushInteger(i);
