@@ -300,6 +300,10 @@ namespace Engine.CALTENO
                 return 0;
             }
             GameObject ret = self._centerOnChild.centeredObject;
+            if (ret == null)
+            {
+                return 0;
+            }
             CALTENOWidget child = ret.GetComponent<CALTENOWidget>();
             if (child == null)
             {
