@@ -168,6 +168,15 @@ public class UiWidgetTests
     }
 
     [Fact]
+    public void PopupAnswersItsChoiceInTheLoadCallback()
+    {
+        Do("panel = nil; ui_host:AddChildAsync('panel', 'widget_sample', function(w) panel = w; choice = w.popup:GetCurValue(); index = w.popup:GetCurSelectIndex() end)");
+        Assert.True(RunUntil(() => LuaTrue("panel ~= nil")));
+        Assert.True(LuaTrue("choice == 'English' and index == 0"));
+        RemovePanel();
+    }
+
+    [Fact]
     public void TypedTextReachesTheInputOnChange()
     {
         CALTENORoot panel = NewPanel();

@@ -23,6 +23,11 @@ namespace Engine.CALTENO
         static int Lua_GGetCurValue(IntPtr l)
         {
             CALTENOPopupList self = LuaObject.GetLuaObject(LuaObject._Lua, 1) as CALTENOPopupList;
+            if (self == null || self.pl == null)
+            {
+                LuaObject._Lua.PushNil();
+                return 1;
+            }
             LuaObject._Lua.PushString(self.pl.value);
             return 1;
         }
@@ -30,13 +35,18 @@ namespace Engine.CALTENO
         static int Lua_GetCurSelectIndex(IntPtr l)
         {
             CALTENOPopupList self = LuaObject.GetLuaObject(LuaObject._Lua, 1) as CALTENOPopupList;
+            if (self == null || self.pl == null)
+            {
+                LuaObject._Lua.PushNil();
+                return 1;
+            }
             LuaObject._Lua.PushInteger(self.pl.index);
             return 1;
         }
 
-        public override void Start()
+        protected override void OnAwake()
         {
-            base.Start();
+            base.OnAwake();
             pl = base.GetComponent<UIPopupList>();
             if (pl == null)
             {
