@@ -286,6 +286,7 @@ namespace Engine.CALTENO
             }
 
             self._tweenPos.ResetToBeginning();
+            self._tweenPos.enabled = false;
             return 0;
         }
 
