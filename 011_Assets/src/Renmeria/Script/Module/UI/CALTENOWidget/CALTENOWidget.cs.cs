@@ -162,7 +162,7 @@ namespace Engine.CALTENO {
 				if (sprite != null) {
 					sprite.spriteName = value;
 				} else {
-					sprite.spriteName = string.Empty;
+					Debug.LogWarning("not a sprite");
 				}
 			}
 		}
@@ -1692,7 +1692,7 @@ namespace Engine.CALTENO {
 				return string.Empty;
 			}
 			UISprite sprite = StaticWidget as UISprite;
-			return sprite.spriteName;
+			return sprite != null ? sprite.spriteName : string.Empty;
 		}
 
 		public UISprite GetUISprite() {
@@ -2051,6 +2051,7 @@ namespace Engine.CALTENO {
 
 		public void LoadAtlas(string szAtlas) {
 			if (m_UserAtlasHandle.IsEmpty || szAtlas != m_UserAtlasHandle.Name) {
+				DestroyUserAtlas();
 				m_UserAtlasHandle = ResHandle.CreateResHandle(szAtlas, EResType.ERT_SYSTEM_ATLAS, 0);
 				AssetSpawnManager.Instance.SpawnAsset(m_UserAtlasHandle, OnAtlasLoadedCallback);
 			}
