@@ -177,6 +177,20 @@ public class UiWidgetTests
     }
 
     [Fact]
+    public void SubCloneGoesUnderAWidgetAndASubClickFiresEveryTime()
+    {
+        CALTENORoot panel = NewPanel();
+        Do("cloned = panel:SubCloneAsChild('icon', 'title')");
+        Assert.True(LuaTrue("cloned == 'title_0'"));
+        Assert.NotNull(panel.transform.Find("icon/title_0"));
+        Do("subClicks = 0; panel:SubSetClick('btn', function() subClicks = subClicks + 1 end)");
+        Click(panel.transform.Find("btn").position);
+        Click(panel.transform.Find("btn").position);
+        Assert.True(LuaTrue("subClicks == 2"));
+        RemovePanel();
+    }
+
+    [Fact]
     public void TypedTextReachesTheInputOnChange()
     {
         CALTENORoot panel = NewPanel();

@@ -262,7 +262,7 @@ namespace Engine.CALTENO
 
             if (m_BasicFunctions != null)
             {
-                m_BasicComponents.Remove(name);
+                RemoveChildFunction(name);
             }
 
             base.RemoveChild(name);
@@ -752,7 +752,17 @@ namespace Engine.CALTENO
                 onClickCallbackFn =
                     (GameObject obj) =>
                     {
-                        self.CallLuaCallback(subName);
+                        int clickFn = 0;
+                        if (self.TryGetChildFunction(subName, ref clickFn) && clickFn != 0)
+                        {
+                            var lua = LibCore.GetLuaContex().Lua;
+                            lua.RawGetI(LUA_REGISTRYINDEX, clickFn);
+                            if (lua.PCall(0, 0, 0) != UniLua.ThreadStatus.LUA_OK)
+                            {
+                                UnityEngine.Debug.LogWarning(lua.ToString(-1));
+                                lua.Pop(1);
+                            }
+                        }
                     };
             }
 
@@ -1009,8 +1019,7 @@ namespace Engine.CALTENO
             UIWidget widget = buddyTrans.GetComponent<UIWidget>();
             if (null != widget)
             {
-                UIWidget widgetClone = goTrans as UIWidget;
-                NGUITools.MarkParentAsChanged(widgetClone.gameObject, widget.parent, widget.staticPanel, false);
+                NGUITools.MarkParentAsChanged(go, widget.parent, widget.staticPanel, false);
             }
             LuaObject._Lua.PushString(go.name);
             return 1;
