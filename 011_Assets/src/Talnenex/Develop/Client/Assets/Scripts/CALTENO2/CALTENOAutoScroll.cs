@@ -48,7 +48,10 @@ namespace Engine.CALTENO
             {
                 c.Content = c.GetComponentInChildren<UIWrapContent>();
             }
-            c.Content.SortAlphabetically();
+            if (c.Content != null)
+            {
+                c.Content.SortAlphabetically();
+            }
 
             bool bForward = _Lua.ToBoolean(2);
             c.Scroll.Move(bForward);
