@@ -231,10 +231,9 @@ public abstract class BasicTween : MonoBehaviour
         {
             if (UseScaleCurve)
             {
-                Vector3 pos = Vector3.one;
+                Vector3 pos = m_SrcScale + m_ScaleDist * ScaleAnimTween.Evaluate(1f);
                 if (m_CacheTransform.GetComponent<UIPanel>() != null)
                 {
-                    pos = m_SrcScale + m_ScaleDist * ScaleAnimTween.Evaluate(1f);
                     pos.x = (int)(pos.x * 100f);
                     pos.y = (int)(pos.y * 100f);
                     pos.z = (int)(pos.z * 100f);
