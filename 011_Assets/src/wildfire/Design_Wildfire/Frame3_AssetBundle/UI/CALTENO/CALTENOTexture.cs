@@ -259,12 +259,8 @@ namespace Engine.CALTENO
         private Action<bool> m_TexLoaded;
         private void OnTexLoadedCallback(ResHandle handle, UnityEngine.Object obj)
         {
-            if (m_TexLoaded != null)
-            {
-                var cb = m_TexLoaded;
-                m_TexLoaded = null;
-                cb(obj != null);
-            }
+            var cb = m_TexLoaded;
+            m_TexLoaded = null;
 
             Texture tex = obj as Texture;
             if (tex == null)
@@ -293,6 +289,11 @@ namespace Engine.CALTENO
             }
 
             m_IsIcon = false;
+
+            if (cb != null)
+            {
+                cb(obj != null);
+            }
         }
 
         private void OnIconLoadedCallback(ResHandle handle, UnityEngine.Object obj)
