@@ -60,7 +60,7 @@ public class CustomCopyItem
             if (PluginTool.Instance.FileExist(srcPath))
             {
                 Util.MakeFolder(dstDir);
-                System.IO.File.Copy(srcPath, dstDir, true);
+                System.IO.File.Copy(srcPath, System.IO.Path.Combine(dstDir, System.IO.Path.GetFileName(srcPath)), true);
             }
             else
             {
