@@ -76,6 +76,7 @@ public class CustomCopyManager : SingletonMonoBehaviour<CustomCopyManager>
 		if(m_CopyIndex >= m_RequestInfoList.Count)
 		{
 			Debug.LogError("CustomCopyManager:AndroidCopy failed, m_CopyIndex >= Request Count!");
+			ToEnd(false);
 			return false;
 		}
 		string srcPath = m_RequestInfoList[m_CopyIndex].m_SrcPath;
