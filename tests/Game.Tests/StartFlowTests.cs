@@ -126,6 +126,20 @@ public class StartFlowTests
     }
 
     [Fact]
+    public void ADownloadOverALargerLeftoverZipGetsTheServedFile()
+    {
+        Assert.NotNull(GameStart.Lua);
+        string url = File.ReadAllLines(GameStart.DataDir + "/Resources/Start/url_define.txt")[0].Split('=')[1];
+        string dst = Root + "Tmp/leftover/script.zip";
+        Directory.CreateDirectory(Path.GetDirectoryName(dst));
+        File.WriteAllBytes(dst, new byte[2048]);
+        bool ok = false;
+        new CustomHttpItem("script.zip", url.Replace("server_list.xml", "win/1.0.0.1/script.zip"), dst, (key, isSuccess) => ok = isSuccess).ReadToFile();
+        Assert.True(ok);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(TestServer.Folder, "win/1.0.0.1/script.zip")), File.ReadAllBytes(dst));
+    }
+
+    [Fact]
     public void LuaStartManagerAnswersFromTheStartData()
     {
         Assert.Equal("1.0.0.1", GameStart.Eval("LuaStartManager:GetAppVersion()"));

@@ -120,6 +120,12 @@ public class CustomHttpItem
             httpRequest.Timeout = 5000;
             httpRequest.ReadWriteTimeout = 5000;
             httpResponse = httpRequest.GetResponse() as HttpWebResponse;
+            if (startPos != 0 && httpResponse.StatusCode != HttpStatusCode.PartialContent)
+            {
+                fileStreamDst.SetLength(0);
+                fileStreamDst.Seek(0, SeekOrigin.Begin);
+                startPos = 0;
+            }
 
             streamResponse = httpResponse.GetResponseStream();           
             byte[] byteArray = new byte[BufferSize];
