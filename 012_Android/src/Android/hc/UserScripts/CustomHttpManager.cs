@@ -109,7 +109,11 @@ public class CustomHttpManager : SingletonMonoBehaviour<CustomHttpManager>
             for (int i = 0; i < m_RequestInfoList.Count; ++i)
             {
                 RequestInfo info = m_RequestInfoList[i];
-                CustomHttpItem item = new CustomHttpItem(info.m_KeyName, info.m_URL, info.m_DstPath, ThreadFinishCallback);
+                CustomHttpItem item = new CustomHttpItem(info.m_KeyName, info.m_URL, info.m_DstPath, (keyName, isSuccess) =>
+                {
+                    info.m_IsError = !isSuccess;
+                    info.m_IsActive = false;
+                });
                 m_HttpItemList.Add(item);
                 Thread thread = new Thread(item.ReadToFile);
                 thread.IsBackground = true;
