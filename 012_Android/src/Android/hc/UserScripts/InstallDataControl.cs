@@ -183,7 +183,7 @@ public class InstallDataControl : MonoBehaviour
 
     private void ThreadFinishNotify(bool isSuccess)
     {
-        --m_CurThreadCount;
+        Interlocked.Decrement(ref m_CurThreadCount);
         if (!isSuccess)
         {
             m_IsSuccess = false;
@@ -193,6 +193,7 @@ public class InstallDataControl : MonoBehaviour
     private bool UnZipBegin()
     {
         Debug.LogError(string.Format("[UnZip] Begin Time: {0}", DateTime.Now.ToString("hh:mm:ss.fff")));
+        int i = 0;
         try
         {
             if (Debug.isDebugBuild)
@@ -203,12 +204,12 @@ public class InstallDataControl : MonoBehaviour
             m_CurThreadCount = m_SrcPaths.Length;
             string sdCardPath = PluginTool.Instance.GetDataDir();
             string srcPath = null;
-            for (int i = 0; i < m_SrcPaths.Length; i++)
+            for (; i < m_SrcPaths.Length; i++)
             {
                 srcPath = (sdCardPath + m_SrcPaths[i]);
                 if (!m_SrcPaths[i].EndsWith(ZipHelper.ms_ExtZip) || !File.Exists(srcPath))
                 {
-                    --m_CurThreadCount;
+                    Interlocked.Decrement(ref m_CurThreadCount);
                     continue;
                 }
                 Debug.LogError("<<<<<<<<<<<<<<<<UnZip" + srcPath);
@@ -223,6 +224,8 @@ public class InstallDataControl : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError(string.Format("InstallDataControl:UnZipBegin hit Exception: {0}", e.ToString()));
+            m_IsSuccess = false;
+            Interlocked.Add(ref m_CurThreadCount, -(m_SrcPaths.Length - i));
             return false;
         }
         return true;
