@@ -378,9 +378,9 @@ namespace Engine.Resource
             {
                 Texture2D tex = null;
 
-                if (!string.IsNullOrEmpty(www.error))
+                if (www == null || !string.IsNullOrEmpty(www.error))
                 {
-                    Debug.LogWarning("UnpackFileLoader::LoadTextureByWWW www error " + www.error + " " + handle.Name);
+                    Debug.LogWarning("UnpackFileLoader::LoadTextureByWWW www error " + (www != null ? www.error : "null") + " " + handle.Name);
                 }
                 else
                 {
