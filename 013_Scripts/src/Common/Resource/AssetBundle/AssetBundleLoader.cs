@@ -899,6 +899,15 @@ namespace Engine.Resource
         private bool ImmLoad(ResHandle handle, System.Action<ResHandle, UnityEngine.Object> callback)
         {
             string realAbName = GetRealAssetBundleName(handle);
+            if (string.IsNullOrEmpty(realAbName))
+            {
+                Debug.LogWarning("AssetBundleLoader::ImmLoad GetRealAssetBundleName faild handle is " + handle.Name);
+                if (callback != null)
+                {
+                    callback(handle, null);
+                }
+                return false;
+            }
             SAssetBundleLoadRequest req = GetUnusedReq(handle, realAbName, callback, true);
             m_AbRequests.Add(req);
             SAssetBundleInfo abInfo = IsABAndDepsLoaded(realAbName);
@@ -910,6 +919,14 @@ namespace Engine.Resource
             else
             {
                 ImmLoadAB(realAbName);
+                if (m_AbRequests.Remove(req))
+                {
+                    if (callback != null)
+                    {
+                        callback(handle, null);
+                    }
+                    AddUnusedReq(req);
+                }
             }
             return true;
         }
@@ -1567,20 +1584,29 @@ namespace Engine.Resource
                         UnityEngine.Debug.LogError("AssetBundleLoader::OnUpdate LoadFromFile faild " + abLoading.ABName);
                         if (m_AbRequests != null)
                         {
-                            SAssetBundleLoadRequest badReq = null;
+                            List<SAssetBundleLoadRequest> badReqs = new List<SAssetBundleLoadRequest>();
                             for (int ab_idx = 0; ab_idx < m_AbRequests.Count; ab_idx++)
                             {
-                                if (m_AbRequests[ab_idx].ABName.GetHashCode() == abLoading.ABName.GetHashCode())
+                                bool isBad = m_AbRequests[ab_idx].ABName.GetHashCode() == abLoading.ABName.GetHashCode();
+                                for (int p = 0; !isBad && p < abLoading.ParentCount(); p++)
                                 {
-                                    badReq = m_AbRequests[ab_idx];
+                                    isBad = m_AbRequests[ab_idx].ABName == abLoading.Parents[p];
+                                }
+                                if (isBad)
+                                {
+                                    badReqs.Add(m_AbRequests[ab_idx]);
                                 }
                             }
-                            m_AbRequests.Remove(badReq);
-                            if (badReq != null && badReq.Callback != null)
+                            for (int b = 0; b < badReqs.Count; b++)
                             {
-                                badReq.Callback(badReq.Handle, null);
+                                SAssetBundleLoadRequest badReq = badReqs[b];
+                                m_AbRequests.Remove(badReq);
+                                if (badReq != null && badReq.Callback != null)
+                                {
+                                    badReq.Callback(badReq.Handle, null);
+                                }
+                                AddUnusedReq(badReq);
                             }
-                            AddUnusedReq(badReq);
                         }
                     }
                     m_LoadingABs[i] = null;
