@@ -217,7 +217,7 @@ namespace Engine.Resource
                     {
                         m_Loading.RemoveAt(i);
 
-                        SingletonMonoBehaviour<ResourceManager>.Instance.CancelLoad(handle, callback);
+                        SingletonMonoBehaviour<ResourceManager>.Instance.CancelLoad(handle, OnLoadedCallback);
                     }
                     else
                     {
@@ -310,6 +310,7 @@ namespace Engine.Resource
             }
             else
             {
+                SingletonMonoBehaviour<ResourceManager>.Instance.Unload(handle, obj);
                 if (m_OutLog)
                 {
                     UnityEngine.Debug.LogWarning(string.Format("AssetSpawnManager::OnLoadedCallback not in Loadings {0}, {1}", handle.Name, handle.TypeID));
