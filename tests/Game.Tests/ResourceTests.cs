@@ -1,5 +1,6 @@
 using static GameStart;
 using System;
+using System.Globalization;
 using System.IO;
 using Engine.Resource;
 using UniLua;
@@ -81,6 +82,22 @@ public class ResourceTests
         Do("LuaResourcesManager:RemoveResHold('m_box', 2004); LuaResourcesManager:RemoveResHold('m_box', 2004)");
         Assert.False(Res.ResHolds.ContainsKey(mat));
         Assert.Equal(0, Res.Loaded[mat].Ref);
+    }
+
+    [Fact]
+    public void CsvTableReadsTheSameWhateverTheCulture()
+    {
+        ResourceManager res = Res;
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            ConfigManager.Instance.AddCsvFile("template", typeof(TemplateConfig));
+            ConfigManager.Instance.LoadAllConfig();
+            Assert.True(RunUntil(() => ConfigManager.Instance.IsAllLoaded()));
+            Assert.Equal(55.5f, ConfigManager.Instance.GetCsvConfig<TemplateConfig>(1).Weight);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.IO;
 using System.Reflection;
+using System.Globalization;
 using System.Collections.Generic;
 
 namespace Engine.Resource
@@ -392,11 +393,11 @@ public class CSVConfig
                             }
                             else if (propertyInfo.PropertyType == typeof(float))
                             {
-                                propertyInfo.SetValue(config, float.Parse(value), null);
+                                propertyInfo.SetValue(config, float.Parse(value, CultureInfo.InvariantCulture), null);
                             }
                             else if (propertyInfo.PropertyType == typeof(double))
                             {
-                                propertyInfo.SetValue(config, double.Parse(value), null);
+                                propertyInfo.SetValue(config, double.Parse(value, CultureInfo.InvariantCulture), null);
                             }
                             else if (propertyInfo.PropertyType == typeof(string))
                             {
@@ -428,7 +429,7 @@ public class CSVConfig
                                     }
                                     else if (elementType == typeof(float))
                                     {
-                                        instance.SetValue(float.Parse(valueArray[j]), j);
+                                        instance.SetValue(float.Parse(valueArray[j], CultureInfo.InvariantCulture), j);
                                     }
                                     else if (elementType == typeof(string))
                                     {
@@ -482,6 +483,7 @@ public class CSVConfig
         else
         {
             Debug.LogWarning("CSVConfig::LoadCallback TextAsset is null");
+            LoadState = ConfigManager.ELoadState.Loaded;
         }
         SingletonMonoBehaviour<AssetSpawnManager>.Instance.UnspawnAsset(obj);
     }
