@@ -122,6 +122,24 @@ public class AvatarTests
     }
 
     [Fact]
+    public void PausedClipGoesOnFromWhereItStoodOnResume()
+    {
+        GameAvatar avatar = NewAvatar("avt", 101);
+        Animation anim = EquipOf("avt", 101).GetComponent<Animation>();
+        GameStart.Do("avt:SetAnimationState(1001, true, true)");
+        Assert.True(RunUntil(() => anim.IsPlaying("hero_attack")));
+        GameStart.Frames(3);
+        float at = anim["hero_attack"].time;
+        GameStart.Do("avt:PauseAnim(true)");
+        GameStart.Frames(30);
+        Assert.Equal(at, anim["hero_attack"].time);
+        GameStart.Do("avt:PauseAnim(false)");
+        GameStart.Frames(5);
+        Assert.True(anim.IsPlaying("hero_attack") && !anim.IsPlaying("hero_idle"));
+        Remove(avatar);
+    }
+
+    [Fact]
     public void FirstRowOfTheTableHasItsNextStateToo()
     {
         GameAvatar avatar = NewAvatar("avt", 101);
@@ -180,6 +198,23 @@ public class AvatarTests
         Assert.Equal("101 102", GameStart.Eval("table.concat({avt:GetLoadedEquipIDs()}, ' ')"));
         Assert.Equal("HP_Weapons01", EquipOf("avt", 102).transform.parent.name);
         Assert.Equal("true", GameStart.Eval("avt:GetEquip(101):GetVisible()"));
+        Remove(avatar);
+    }
+
+    [Fact]
+    public void EquipWhosePrefabIsMissingIsDroppedAndTheOthersShow()
+    {
+        ILuaState lua = Lua;
+        GameStart.Do("EquipConfigs[103] = { 'no_such_equip', 0, '$AvatarRoot', true, '', 1, '' }");
+        GameAvatar avatar = AvatarSpawnManager.Instance.CreateAvatar();
+        avatar.Init();
+        avatar.PushThis();
+        lua.SetGlobal("avt");
+        avatar.AddEquips(new int[] { 101, 103 }, true);
+        Assert.True(RunUntil(() => GameStart.Eval("select('#', avt:GetLoadingEquipIDs())") == "0", 5));
+        Assert.Equal("101", GameStart.Eval("table.concat({avt:GetLoadedEquipIDs()}, ' ')"));
+        Assert.Equal("true", GameStart.Eval("avt:GetEquip(101):GetVisible()"));
+        GameStart.Do("EquipConfigs[103] = nil");
         Remove(avatar);
     }
 

@@ -155,6 +155,42 @@ public class UiWidgetTests
     }
 
     [Fact]
+    public void ButtonCountDownStartedAgainGivesBackItsStateAndText()
+    {
+        CALTENORoot panel = NewPanel();
+        Do("panel.btn:SetEnable(false, 1)");
+        GameStart.Frames(3);
+        Do("panel.btn:SetEnable(false, 1)");
+        GameStart.Frames(40);
+        Assert.Equal("OK", panel.transform.Find("btn/label").GetComponent<UILabel>().text);
+        Assert.True(panel.transform.Find("btn").GetComponent<UIButton>().isEnabled);
+        RemovePanel();
+    }
+
+    [Fact]
+    public void PopupAnswersItsChoiceInTheLoadCallback()
+    {
+        Do("panel = nil; ui_host:AddChildAsync('panel', 'widget_sample', function(w) panel = w; choice = w.popup:GetCurValue(); index = w.popup:GetCurSelectIndex() end)");
+        Assert.True(RunUntil(() => LuaTrue("panel ~= nil")));
+        Assert.True(LuaTrue("choice == 'English' and index == 0"));
+        RemovePanel();
+    }
+
+    [Fact]
+    public void SubCloneGoesUnderAWidgetAndASubClickFiresEveryTime()
+    {
+        CALTENORoot panel = NewPanel();
+        Do("cloned = panel:SubCloneAsChild('icon', 'title')");
+        Assert.True(LuaTrue("cloned == 'title_0'"));
+        Assert.NotNull(panel.transform.Find("icon/title_0"));
+        Do("subClicks = 0; panel:SubSetClick('btn', function() subClicks = subClicks + 1 end)");
+        Click(panel.transform.Find("btn").position);
+        Click(panel.transform.Find("btn").position);
+        Assert.True(LuaTrue("subClicks == 2"));
+        RemovePanel();
+    }
+
+    [Fact]
     public void TypedTextReachesTheInputOnChange()
     {
         CALTENORoot panel = NewPanel();
