@@ -752,17 +752,7 @@ namespace Engine.CALTENO
                 onClickCallbackFn =
                     (GameObject obj) =>
                     {
-                        int clickFn = 0;
-                        if (self.TryGetChildFunction(subName, ref clickFn) && clickFn != 0)
-                        {
-                            var lua = LibCore.GetLuaContex().Lua;
-                            lua.RawGetI(LUA_REGISTRYINDEX, clickFn);
-                            if (lua.PCall(0, 0, 0) != UniLua.ThreadStatus.LUA_OK)
-                            {
-                                UnityEngine.Debug.LogWarning(lua.ToString(-1));
-                                lua.Pop(1);
-                            }
-                        }
+                        self.CallLuaCallback(subName, false);
                     };
             }
 
@@ -1427,7 +1417,7 @@ namespace Engine.CALTENO
         /// </summary>
         /// <param name="subName"></param>
         /// <returns></returns>
-        private void CallLuaCallback(string subName)
+        private void CallLuaCallback(string subName, bool once = true)
         {
             int pfn = -1;
             if (!TryGetChildFunction(subName, ref pfn))
@@ -1443,7 +1433,10 @@ namespace Engine.CALTENO
                     UnityEngine.Debug.LogWarning(lua.ToString(-1));
                     lua.Pop(1);
                 }
-                RemoveChildFunction(subName);
+                if (once)
+                {
+                    RemoveChildFunction(subName);
+                }
             }
         }
 
