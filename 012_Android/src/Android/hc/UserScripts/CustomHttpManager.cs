@@ -78,19 +78,6 @@ public class CustomHttpManager : SingletonMonoBehaviour<CustomHttpManager>
         m_RequestInfoList.Add(info);
         return true;
     }
-    private static void ThreadFinishCallback(string keyName, bool isSuccess)
-    {
-        for (int i = 0; i < m_RequestInfoList.Count; ++i)
-        {
-            RequestInfo info = m_RequestInfoList[i];
-            if (info.m_KeyName == keyName)
-            {
-                info.m_IsActive = false;
-                info.m_IsError = !isSuccess;
-                break;
-            }
-        }
-    }
 
     public void ToBegin()
     {
