@@ -1601,7 +1601,7 @@ namespace Engine.Resource
                             {
                                 SAssetBundleLoadRequest badReq = badReqs[b];
                                 m_AbRequests.Remove(badReq);
-                                if (badReq != null && badReq.Callback != null)
+                                if (badReq.Callback != null)
                                 {
                                     badReq.Callback(badReq.Handle, null);
                                 }
