@@ -80,6 +80,18 @@ public class LuaTests
         Assert.Equal("knob", Global("child"));
     }
 
+    // a C# function called from inside a coroutine reads its arguments from, and answers on, the coroutine's stack
+    [Fact]
+    public void CSharpFunctionCalledInACoroutineWorksOnItsStack()
+    {
+        Lua.PushCSharpFunction(l => { l.PushInteger(l.ToInteger(1) * 2); return 1; });
+        Lua.SetGlobal("twice");
+
+        Do("doubled = coroutine.wrap(function(n) return twice(n) end)(21)");
+
+        Assert.Equal("42", Global("doubled"));
+    }
+
     // a script asks an object at the scene root (GameCore's) for its parent
     [Fact]
     public void ARootObjectHasNoParent()

@@ -163,6 +163,24 @@ public class SceneTests
         Assert.True(bird.position.x > -5);
     }
 
+    // the dog stands where it is while it has no radius to run in, and runs about within it once it has one
+    [Fact]
+    public void DogStaysPutWithNoRadiusAndRunsWithinOne()
+    {
+        LoadShanghai();
+        Transform dog = GameObject.Find("scene_root/object_dynamic/dog").transform;
+        Component run = dog.GetComponent("AnimalRandomRun");
+        System.Reflection.FieldInfo radius = run.GetType().GetField("m_Radius");
+        Vector3 home = dog.position;
+        radius.SetValue(run, 0f);
+        GameStart.Frames(120);
+        Assert.Equal(home, dog.position);
+
+        radius.SetValue(run, 3f);
+        Assert.True(RunUntil(() => Vector3.Distance(dog.position, home) > 1, 5));
+        Assert.True(Vector3.Distance(dog.position, home) <= 3.01f);
+    }
+
     [Fact]
     public void UnknownLevelCallsBackWithNoTimeOfScene()
     {

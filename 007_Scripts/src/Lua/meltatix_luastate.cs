@@ -522,7 +522,17 @@ namespace UniLua
                 
                 if (m_GlobalLuaState.m_lua != IntPtr.Zero)
                 {
-                    ret = oo(m_GlobalLuaState);
+                    // the function works on the stack of the thread that called it (a coroutine has its own)
+                    IntPtr main = m_GlobalLuaState.m_lua;
+                    m_GlobalLuaState.m_lua = L;
+                    try
+                    {
+                        ret = oo(m_GlobalLuaState);
+                    }
+                    finally
+                    {
+                        m_GlobalLuaState.m_lua = main;
+                    }
                 }
                 else
                 {

@@ -100,9 +100,9 @@ class AnimalRandomRun : MonoBehaviour
     }
     bool StartRun()
     {
-        m_State = EState.Run;
         if (m_Radius > 0.0f && m_Speed > 0.0)
         {
+            m_State = EState.Run;
             m_RunStart = m_Trans.position;
             m_RunEnd = m_RunStart;
             float dist = 0.0f;
